@@ -1,0 +1,9 @@
+namespace AlarmClock.MVVM.Services
+{
+    public enum OperatingSystem
+    {
+        Android,
+
+        IOS
+    }
+}

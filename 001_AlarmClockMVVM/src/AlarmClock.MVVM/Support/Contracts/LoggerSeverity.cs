@@ -1,0 +1,9 @@
+namespace AlarmClock.MVVM.Support
+{
+    public enum LoggerSeverity
+    {
+        Warning,
+
+        Error
+    }
+}

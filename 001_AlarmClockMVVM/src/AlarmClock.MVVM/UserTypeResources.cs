@@ -1,0 +1,13 @@
+namespace AlarmClock.MVVM
+{
+    public static class UserTypeResources
+    {
+        public const string Admin = "Admin";
+
+        public const string Subscribers = "Subscriber";
+
+        public const string TrialUsers = "Trial";
+
+        public const string ExpiredUsers = "Expired";
+    }
+}

@@ -1,0 +1,7 @@
+namespace AlarmClock.MVVM.ViewModels
+{
+    public interface IViewModelVisible
+    {
+        void IsVisible(bool isVisible);
+    }
+}

@@ -1,0 +1,133 @@
+using AlarmClock.MVVM.Services;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Platform;
+
+namespace AlarmClock.MVVM.Support
+{
+    public class AudioFileModel : MvxViewModel
+    {
+        private string _category;
+        private string _fileName;
+        private bool _isLocal;
+        private bool _isSelected;
+        private int _mediaId;
+        private int _remoteMediaId;
+        private string _title;
+        private string _mobileFileName;
+        private bool _isRandom;
+
+        public int RemoteMediaId
+        {
+            get { return _remoteMediaId; }
+            set
+            {
+                _remoteMediaId = value;
+                RaisePropertyChanged(() => RemoteMediaId);
+            }
+        }
+
+        public string MobileFileName
+        {
+            get { return _mobileFileName; }
+            set
+            {
+                _mobileFileName = value;
+                RaisePropertyChanged(() => MobileFileName);
+            }
+        }
+
+        public int DownloadedId { get; set; }
+
+        public Media Media
+        {
+            get
+            {
+                var mediaDataService = Mvx.Resolve<IMediaDataService>();
+                if (MediaId == 0)
+                {
+                    return null;
+                }
+                return mediaDataService.Get(MediaId);
+            }
+        }
+
+        public int MediaId
+        {
+            get { return _mediaId; }
+            set
+            {
+                _mediaId = value;
+                RaisePropertyChanged(() => MediaId);
+            }
+        }
+
+        public string Category
+        {
+            get { return _category; }
+            set
+            {
+                _category = value;
+                RaisePropertyChanged(() => Category);
+            }
+        }
+
+        public bool IsRContent { get; set; }
+
+        public string Title
+        {
+            get { return _title; }
+            set
+            {
+                _title = value;
+                RaisePropertyChanged(() => Title);
+            }
+        }
+
+        public string FileName
+        {
+            get { return _fileName; }
+            set
+            {
+                _fileName = value;
+                RaisePropertyChanged(() => FileName);
+            }
+        }
+
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set
+            {
+                _isSelected = value;
+                RaisePropertyChanged(() => IsSelected);
+            }
+        }
+
+        public bool IsLocal
+        {
+            get { return _isLocal; }
+            set
+            {
+                _isLocal = value;
+                RaisePropertyChanged(() => IsLocal);
+            }
+        }
+
+        public bool IsRandom
+        {
+            get { return _isRandom; }
+            set
+            {
+                _isRandom = value;
+                RaisePropertyChanged(() => IsRandom);
+            }
+        }
+
+        public bool? IsDownloaded
+        {
+            get { return IsRandom ? (bool?)null : IsLocal; }
+        }
+
+        public bool IsForEveryone { get; set; }
+    }
+}

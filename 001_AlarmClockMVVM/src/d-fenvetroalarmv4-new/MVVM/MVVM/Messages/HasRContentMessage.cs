@@ -1,0 +1,11 @@
+using MvvmCross.Plugins.Messenger;
+
+namespace AlarmClock.MVVM.Messages
+{
+    public class HasRContentMessage : MvxMessage
+    {
+        public HasRContentMessage(object sender) : base(sender)
+        {
+        }
+    }
+}
