@@ -88,7 +88,7 @@ namespace AlarmClock.Droid.Views
                 popoverLoadingProgress = FindViewById<ProgressBar>(Resource.Id.popoverLoadingProgress);
 
                 this.LoadingVisibility(ViewStates.Visible, ViewStates.Visible);
-                this.StartMedia("android.resource://" + PackageName + "/" + Resource.Raw.Intro);
+                this.StartMedia("android.resource://" + PackageName + "/" + Resource.Raw.intro);
                 this.LoadMemory();
             }
             else
