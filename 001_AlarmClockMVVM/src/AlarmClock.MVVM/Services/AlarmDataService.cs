@@ -5,7 +5,7 @@ using AlarmClock.MVVM.Support;
 using MvvmCross.Plugins.Sqlite;
 using MvvmCross.Platform;
 using System.Collections.Generic;
-using NCrontab.PCL;
+using NCrontab;
 using MvvmCross.Plugins.Messenger;
 using AlarmClock.MVVM.Messages;
 
@@ -243,7 +243,7 @@ namespace AlarmClock.MVVM.Services
 
                 var device = Mvx.Resolve<IDeviceDataService>().Get();
 
-                if (device == null || device.OS != OS.Android)
+                if (device == null || device.OS != OperatingSystem.Android)
                 {
                     Mvx.Resolve<IMvxMessenger>().Publish(new AlarmTimeChangedMessage(this)
                     {

@@ -1,3 +1,5 @@
+global using OperatingSystem = AlarmClock.MVVM.Services.OperatingSystem;
+
 namespace AlarmClock.MVVM.Services
 {
     public enum OperatingSystem

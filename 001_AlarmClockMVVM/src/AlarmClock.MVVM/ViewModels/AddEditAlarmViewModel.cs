@@ -278,15 +278,15 @@ namespace AlarmClock.MVVM.ViewModels
 
             ShowViewModel<SettingsAudioVideoViewModel>(new
             {
-                parentId = GetType().Name,
-                alarmId = Id
+                requestingViewModelType = GetType().Name,
+                id = Id
             },
             null,
             new MvxRequestedBy(MvxRequestedByType.AutomatedService, "AddEditAlarmViewModel"));
 
             var device = Mvx.Resolve<IDeviceDataService>().Get();
 
-            if (device.Id != 0 && device.OS == DeviceOS.iOS)
+            if (device.Id != 0 && device.OS == OperatingSystem.IOS)
             {
                 Close(this);
             }
@@ -385,7 +385,7 @@ namespace AlarmClock.MVVM.ViewModels
 
             var device = Mvx.Resolve<IDeviceDataService>().Get();
 
-            if (device.Id != 0 && device.OS == DeviceOS.iOS)
+            if (device.Id != 0 && device.OS == OperatingSystem.IOS)
             {
                 Close(this);
             }
@@ -401,7 +401,7 @@ namespace AlarmClock.MVVM.ViewModels
 
             var device = Mvx.Resolve<IDeviceDataService>().Get();
 
-            if (device.Id != 0 && device.OS == DeviceOS.iOS)
+            if (device.Id != 0 && device.OS == OperatingSystem.IOS)
             {
                 Close(this);
             }

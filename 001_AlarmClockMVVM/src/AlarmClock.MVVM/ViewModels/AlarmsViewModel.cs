@@ -126,7 +126,7 @@ namespace AlarmClock.MVVM.ViewModels
             var devices = Mvx.Resolve<IDeviceDataService>();
             var phone = devices.Get();
 
-            if (phone.Id != 0 && phone.OS == DeviceType.Android)
+            if (phone.Id != 0 && phone.OS == OperatingSystem.Android)
             {
                 Close(this);
             }
@@ -146,7 +146,7 @@ namespace AlarmClock.MVVM.ViewModels
             var devices = Mvx.Resolve<IDeviceDataService>();
             var phone = devices.Get();
 
-            if (phone.Id != 0 && phone.OS == DeviceType.Android)
+            if (phone.Id != 0 && phone.OS == OperatingSystem.Android)
             {
                 Close(this);
             }

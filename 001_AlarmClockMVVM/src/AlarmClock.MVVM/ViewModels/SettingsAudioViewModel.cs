@@ -96,7 +96,7 @@ namespace AlarmClock.MVVM.ViewModels
         {
             if (IsPowerNap)
             {
-                ShowViewModel<SettingsVideoViewModel>(new { requestingViewModelType = typeof(PowerNapViewModel).Name },
+                ShowViewModel<SettingsVideoViewModel>(new { requestingViewModelType = typeof(PowerNapViewModel).Name, id = -1 },
                                                       new MvxRequestedBy(MvxRequestedByType.AutomatedService, typeof(PowerNapViewModel).Name));
                 return;
             }

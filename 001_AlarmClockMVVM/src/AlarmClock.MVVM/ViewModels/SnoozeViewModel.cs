@@ -77,7 +77,7 @@ namespace AlarmClock.MVVM.ViewModels
 
             var device = Mvx.Resolve<IDeviceDataService>().Get();
 
-            if (device.Id != 0 && device.OS == DeviceOS.iOS)
+            if (device.Id != 0 && device.OS == OperatingSystem.IOS)
             {
                 Close(this);
             }

@@ -1436,11 +1436,11 @@ namespace AlarmClock.Droid.Views
 		private void InspireMe_Click(object sender, System.EventArgs args)
 		{
 			StopMedia();
-			var medias = mediaDataService.GetAll().Where(m => !m.IsDefaultContent && m.FromResource && m.MediaTypeId == (int)MediaType.InspireMe).ToList();
+			var medias = mediaDataService.GetAll().Where(m => !m.IsDefaultContent && m.FromResource && m.MediaTypeId == (int)MediaTypes.Motivational).ToList();
 
 			if (AlarmClock.MVVM.Session.RemoteContentReady && MyGlobals.networkState == NetworkInfo.State.Connected)
 			{
-				medias.AddRange(AlarmClock.MVVM.Session.RemoteContent.Where(rm => rm.MediaTypeId == (int)MediaType.InspireMe).Select(rm =>
+				medias.AddRange(AlarmClock.MVVM.Session.RemoteContent.Where(rm => rm.MediaTypeId == (int)MediaTypes.Motivational).Select(rm =>
 					new Media()
 					{
 						Id = rm.Id,

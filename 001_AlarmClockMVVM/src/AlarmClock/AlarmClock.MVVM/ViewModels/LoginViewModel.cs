@@ -83,7 +83,7 @@ namespace AlarmClock.MVVM.ViewModels {
         public void DoNavigateToAudioVideoViewCommand()
         {
             Session.ShouldReverseTransition = true;
-            ShowViewModel<SettingsAudioVideoViewModel>(new {requestingViewModel = _requestingViewModel, id= Id}, 
+            ShowViewModel<SettingsAudioVideoViewModel>(new {requestingViewModelType = _requestingViewModel, id= Id}, 
                 new MvxRequestedBy(MvxRequestedByType.Other, "AddEditAlarmViewModel"));
             var deviceDataService = Mvx.Resolve<IDeviceDataService>();
             var device = deviceDataService.Get();

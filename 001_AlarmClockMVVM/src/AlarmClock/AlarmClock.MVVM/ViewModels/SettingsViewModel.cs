@@ -264,7 +264,7 @@ namespace AlarmClock.MVVM.ViewModels
 
         private void DoNavigateToAudioVideoCommand()
         {
-            ShowViewModel<SettingsAudioVideoViewModel>(new {requestingViewModel = typeof(PowerNapViewModel).Name, id= -1},
+            ShowViewModel<SettingsAudioVideoViewModel>(new {requestingViewModelType = typeof(PowerNapViewModel).Name, id= -1},
                 new MvxRequestedBy(MvxRequestedByType.Other, "PowerNapViewModel"));
             var deviceDataService = Mvx.Resolve<IDeviceDataService>();
             var device = deviceDataService.Get();

@@ -134,7 +134,7 @@ namespace AlarmClock.MVVM
 
         private void DoNavigateToLoginViewCommand()
         {
-            ShowViewModel<LoginViewModel>(new { requestingView = _requestingViewModel, id = _id }, null, new MvxRequestedBy(MvxRequestedByType.Other, "SettingsAudioVideoViewModel"));
+            ShowViewModel<LoginViewModel>(new { requestingViewModelType = _requestingViewModel, id = _id }, null, new MvxRequestedBy(MvxRequestedByType.Other, "SettingsAudioVideoViewModel"));
             
             Device Device = Mvx.Resolve<IDeviceDataService>().Get();
             // Android behavior

@@ -309,7 +309,7 @@ namespace AlarmClock.MVVM.ViewModels
             var deviceDataService = Mvx.Resolve<IDeviceDataService>();
             var deviceInfo = deviceDataService.Get();
 
-            if (deviceInfo.Id != 0 && deviceInfo.OS == DeviceOS.Android) {
+            if (deviceInfo.Id != 0 && deviceInfo.OS == OperatingSystem.Android) {
                 Close(this);
             }
         }
@@ -326,12 +326,12 @@ namespace AlarmClock.MVVM.ViewModels
 
         private void DoNavigateToAddEditAlarmCommand()
         {
-            ShowViewModel<AddEditAlarmViewModel>(new { alarmId = 0 });
+            ShowViewModel<AddEditAlarmViewModel>(new { id = 0 });
 
             var deviceDataService = Mvx.Resolve<IDeviceDataService>();
             var deviceInfo = deviceDataService.Get();
 
-            if (deviceInfo.Id != 0 && deviceInfo.OS == DeviceOS.Android)
+            if (deviceInfo.Id != 0 && deviceInfo.OS == OperatingSystem.Android)
             {
                 Close(this);
             }
@@ -530,7 +530,7 @@ namespace AlarmClock.MVVM.ViewModels
                 allowRatedR = pgRating.AllowRContent;
             }
 
-            var medias = _mediaDataService.GetAll().Where(m => m.MediaTypeId == (int)MediaType.Video && !m.IsDefaultContent && m.FromResource).ToList();
+            var medias = _mediaDataService.GetAll().Where(m => m.MediaTypeId == (int)MediaTypes.Motivational && !m.IsDefaultContent && m.FromResource).ToList();
             var mediaList = medias.Where(m => !m.IsRRated).Select(m => new MotivationalFileModel { FileName = m.Filename, MediaId = m.Id}).ToList();
 
             if (allowRatedR)

@@ -78,8 +78,8 @@ namespace AlarmClock.MVVM.ViewModels
         {
             var parameters = new
                                {
-				previous = this.GetType().Name,
-				alarmId = -1,
+				requestingViewModelType = this.GetType().Name,
+				id = -1,
                                };
 
             ShowViewModel<SettingsAudioViewModel>(parameters, requestedBy: new MvxRequestedBy(MvxRequestedByType.Other, "PowerNapViewModel"));

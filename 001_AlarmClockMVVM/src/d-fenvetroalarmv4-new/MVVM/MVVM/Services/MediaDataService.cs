@@ -464,6 +464,7 @@ namespace AlarmClock.MVVM.Services
                             }
                         }
 
+                        Session.RemoteContentReady = true;
                         Mvx.Trace("Remote content ready...");
                     }
                 }

@@ -367,13 +367,13 @@ namespace AlarmClock.Droid.Views
         private void InspireMe_Click(object sender, EventArgs args)
         {
             StopMedia (); 
-            var media = mediaDataService.GetAll().Where(m => !m.IsDefaultContent && m.FromResource && m.MediaTypeId == MediaType.Image).ToList();
+            var media = mediaDataService.GetAll().Where(m => !m.IsDefaultContent && m.FromResource && m.MediaTypeId == (int)MediaTypes.Motivational).ToList();
 
             if (AlarmClock.MVVM.Session.RemoteContentReady && MyGlobals.networkState == NetworkInfo.State.Connected)
             {
                 var remoteMedia = 
                     AlarmClock.MVVM.Session.RemoteContent
-                    .Where(rm => rm.MediaTypeId == AlarmClock.MVVM.Services.MediaType.Image)
+                    .Where(rm => rm.MediaTypeId == (int)AlarmClock.MVVM.Services.MediaTypes.Motivational)
                     .Select(rm => new AlarmClock.MVVM.Services.Media
                     { 
                        Id = rm.Id,

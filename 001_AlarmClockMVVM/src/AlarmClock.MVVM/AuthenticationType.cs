@@ -1,0 +1,7 @@
+namespace AlarmClock.MVVM
+{
+    public enum AuthenticationType
+    {
+        Mobile
+    }
+}

@@ -1,0 +1,6 @@
+namespace AlarmClock.MVVM.Services
+{
+    public interface ILocationService
+    {
+    }
+}
