@@ -11,10 +11,7 @@ namespace MvvmCross.Plugins.Messenger
     {
         protected MvxMessage(object sender)
         {
-            Sender = sender;
         }
-
-        public object Sender { get; private set; }
     }
 
     public enum MvxReference

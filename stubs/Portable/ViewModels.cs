@@ -36,12 +36,7 @@ namespace MvvmCross.Core.ViewModels
     {
         public MvxRequestedBy(MvxRequestedByType type, string additionalInfo)
         {
-            Type = type;
-            AdditionalInfo = additionalInfo;
         }
-
-        public MvxRequestedByType Type { get; private set; }
-        public string AdditionalInfo { get; private set; }
     }
 
     public class MvxViewModelRequest
