@@ -1,7 +1,6 @@
 using System;
 using System.Net.NetworkInformation;
 using Android.Content;
-using Android.R;
 using Android.Telephony;
 using Android.Media;
 using Android.Util;
