@@ -83,7 +83,8 @@ namespace Xamarin.Auth
             base.OnCreate(savedInstanceState);
             var authenticator = Authenticator.Pending;
             var identity = new EditText(this);
-            var builder = new AlertDialog.Builder(this).SetTitle("Sign in to " + authenticator.Provider).SetView(identity)
+            var builder = new AlertDialog.Builder(this).SetTitle("Sign in to " + authenticator.Provider)
+                .SetMessage("Type the identity to sign in as").SetView(identity)
                 .SetPositiveButton("Sign in", (s, e) =>
                 {
                     var account = new Account(identity.Text);

@@ -89,18 +89,18 @@ namespace Android.Content
         /// <summary>Registers the receiver; connectivity is a sticky broadcast, delivered at once.</summary>
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
-            Device.Receivers.Add((receiver, filter));
+            Device.Receivers.Add(receiver);
             var sticky = filter.Actions.Contains(ConnectivityManager.ConnectivityAction) ? new Intent(ConnectivityManager.ConnectivityAction) : null;
             if (sticky != null)
                 Device.Post(() =>
                 {
-                    if (Device.Receivers.Any(r => r.Receiver == receiver))
+                    if (Device.Receivers.Contains(receiver))
                         receiver.OnReceive(this, sticky);
                 });
             return sticky;
         }
 
-        public void UnregisterReceiver(BroadcastReceiver receiver) => Device.Receivers.RemoveAll(r => r.Receiver == receiver);
+        public void UnregisterReceiver(BroadcastReceiver receiver) => Device.Receivers.Remove(receiver);
     }
 
     public class ContextWrapper : Context

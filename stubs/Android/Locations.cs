@@ -46,17 +46,25 @@ namespace Android.Locations
 
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
-            Listeners.Add(listener);
+            lock (Listeners)
+                Listeners.Add(listener);
             var fix = Location.Fix();
             if (fix != null)
                 Device.Post(() =>
                 {
-                    if (Listeners.Contains(listener))
+                    bool registered;
+                    lock (Listeners)
+                        registered = Listeners.Contains(listener);
+                    if (registered)
                         listener.OnLocationChanged(fix);
                 });
         }
 
-        public void RemoveUpdates(ILocationListener listener) => Listeners.RemoveAll(l => l == listener);
+        public void RemoveUpdates(ILocationListener listener)
+        {
+            lock (Listeners)
+                Listeners.RemoveAll(l => l == listener);
+        }
     }
 
     public class Criteria : Java.Lang.Object

@@ -28,7 +28,7 @@ namespace StandIn
         internal static bool SetupDone;
         internal static readonly List<Activity> Stack = new List<Activity>();
         internal static readonly List<Alarm> Alarms = new List<Alarm>();
-        internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> Receivers = new List<(BroadcastReceiver, IntentFilter)>();
+        internal static readonly List<BroadcastReceiver> Receivers = new List<BroadcastReceiver>();
         internal static readonly List<MediaPlayer> Playing = new List<MediaPlayer>();
 
         /// <summary>Dialogs on the screen, the last one on top.</summary>
@@ -85,7 +85,8 @@ namespace StandIn
         public static View Find(string idName)
         {
             int id = ResId("Id", idName);
-            return Dialogs.Select(d => d.View?.FindViewById(id)).LastOrDefault(v => v != null) ?? Current?.FindViewById(id);
+            lock (Dialogs)
+                return Dialogs.Select(d => d.View?.FindViewById(id)).LastOrDefault(v => v != null) ?? Current?.FindViewById(id);
         }
 
         /// <summary>A tap: raises Click when the view is enabled and shown.</summary>
@@ -141,7 +142,9 @@ namespace StandIn
         public static int FireAlarms(DateTime time)
         {
             long at = new DateTimeOffset(time.ToUniversalTime()).ToUnixTimeMilliseconds();
-            var due = Alarms.Where(a => a.At <= at).OrderBy(a => a.At).ToList();
+            List<Alarm> due;
+            lock (Alarms)
+                due = Alarms.Where(a => a.At <= at).OrderBy(a => a.At).ToList();
             due.ForEach(Fire);
             return due.Count;
         }
@@ -153,11 +156,15 @@ namespace StandIn
             var s = new StringBuilder("== " + (Current?.GetType().Name ?? "(app closed)") + " ==\n");
             foreach (var v in Visible(Current?.Content))
                 s.Append(Describe(v)).Append('\n');
-            foreach (var p in Playing.Where(p => p.View == null))
-                s.Append("sound: ").Append(Source(p.Source)).Append('\n');
-            for (int i = 0; i < Dialogs.Count; i++)
+            lock (Playing)
+                foreach (var p in Playing.Where(p => p.View == null))
+                    s.Append("sound: ").Append(Source(p.Source)).Append('\n');
+            List<Dialog> dialogs;
+            lock (Dialogs)
+                dialogs = Dialogs.ToList();
+            for (int i = 0; i < dialogs.Count; i++)
             {
-                var d = Dialogs[i];
+                var d = dialogs[i];
                 s.Append("dialog ").Append(i).Append(": ").Append(d.GetType().Name).Append(" \"").Append(d.Title).Append("\" \"").Append(d.Message).Append('"');
                 d.Buttons.ForEach(b => s.Append(" [").Append(b.Text).Append(']'));
                 for (int j = 0; j < (d.Items?.Length ?? 0); j++)
@@ -221,8 +228,15 @@ namespace StandIn
             return source.StartsWith(prefix) ? "raw/" + ResName("Raw", int.Parse(source.Substring(prefix.Length))) : source;
         }
 
+        // Closes what the last start left open (so its timers stop), then forgets the device's state.
         private static void Reset()
         {
+            while (Stack.Count > 0)
+            {
+                var top = Current;
+                try { Close(top); }
+                catch (Exception) { Stack.Remove(top); }
+            }
             lock (Gate)
             {
                 Queue.Clear();
@@ -280,26 +294,31 @@ namespace StandIn
 
         internal static void SetAlarm(PendingIntent pending, long at)
         {
-            CancelAlarm(pending);
             var alarm = new Alarm { Pending = pending, At = at };
             alarm.Timer = new Timer(_ => Post(() => Fire(alarm)));
-            Alarms.Add(alarm);
+            lock (Alarms)
+            {
+                CancelAlarm(pending);
+                Alarms.Add(alarm);
+            }
             alarm.Timer.Change(Math.Clamp(at - Now, 0, 4294967294L), Timeout.Infinite);
         }
 
         internal static void CancelAlarm(PendingIntent pending)
         {
-            foreach (var a in Alarms.Where(a => a.Pending.Matches(pending)).ToList())
-            {
-                a.Timer.Dispose();
-                Alarms.Remove(a);
-            }
+            lock (Alarms)
+                foreach (var a in Alarms.Where(a => a.Pending.Matches(pending)).ToList())
+                {
+                    a.Timer.Dispose();
+                    Alarms.Remove(a);
+                }
         }
 
         private static void Fire(Alarm alarm)
         {
-            if (!Alarms.Remove(alarm))
-                return;
+            lock (Alarms)
+                if (!Alarms.Remove(alarm))
+                    return;
             alarm.Timer.Dispose();
             alarm.Pending.Send();
         }

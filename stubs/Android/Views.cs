@@ -182,6 +182,10 @@ namespace Android.Views
                     case "id": view.Id = Device.ResId("Id", value.Substring(value.IndexOf('/') + 1)); break;
                     case "text": ((TextView)view).Text = value; break;
                     case "max": ((ProgressBar)view).Max = int.Parse(value); break;
+                    case "background":
+                        view.Background = value.StartsWith("@drawable/") ? context.Resources.GetDrawable(Device.ResId("Drawable", value.Substring(10)))
+                            : new Graphics.Drawables.ColorDrawable(Color.ParseColor(value));
+                        break;
                     case "visibility": view.Visibility = (ViewStates)Enum.Parse(typeof(ViewStates), value, true); break;
                     case "MvxBind": view.Binding = value; break;
                 }
