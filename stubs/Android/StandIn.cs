@@ -225,7 +225,8 @@ namespace StandIn
         private static string Source(string source)
         {
             string prefix = "android.resource://" + Android.Content.Context.Package + "/";
-            return source.StartsWith(prefix) ? "raw/" + ResName("Raw", int.Parse(source.Substring(prefix.Length))) : source;
+            return source.StartsWith(prefix) ? "raw/" + ResName("Raw", int.Parse(source.Substring(prefix.Length)))
+                : source.StartsWith("/") ? System.IO.Path.GetFileName(source) : source;
         }
 
         // Closes what the last start left open (so its timers stop), then forgets the device's state.
