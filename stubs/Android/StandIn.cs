@@ -154,7 +154,7 @@ namespace StandIn
         public static string Screen()
         {
             var s = new StringBuilder("== " + (Current?.GetType().Name ?? "(app closed)") + " ==\n");
-            foreach (var v in Visible(Current?.Content))
+            foreach (var v in All(Current?.Content, true).Where(v => v.Id != 0))
                 s.Append(Describe(v)).Append('\n');
             lock (Playing)
                 foreach (var p in Playing.Where(p => p.View == null))
@@ -170,7 +170,7 @@ namespace StandIn
                 for (int j = 0; j < (d.Items?.Length ?? 0); j++)
                     s.Append(" (").Append(j).Append(") ").Append(d.Items[j]);
                 s.Append('\n');
-                foreach (var v in Visible(d.View))
+                foreach (var v in All(d.View, true).Where(v => v.Id != 0))
                     s.Append("  ").Append(Describe(v)).Append('\n');
             }
             lock (Toasts)
@@ -199,26 +199,15 @@ namespace StandIn
             return s.ToString();
         }
 
-        private static IEnumerable<View> Visible(View view)
+        /// <summary>The view and the views inside it; with <paramref name="shown"/>, only those shown.</summary>
+        internal static IEnumerable<View> All(View view, bool shown = false)
         {
-            if (view == null || view.Visibility != ViewStates.Visible)
-                yield break;
-            if (view.Id != 0)
-                yield return view;
-            if (view is ViewGroup group)
-                for (int i = 0; i < group.ChildCount; i++)
-                    foreach (var child in Visible(group.GetChildAt(i)))
-                        yield return child;
-        }
-
-        internal static IEnumerable<View> All(View view)
-        {
-            if (view == null)
+            if (view == null || (shown && view.Visibility != ViewStates.Visible))
                 yield break;
             yield return view;
             if (view is ViewGroup group)
                 for (int i = 0; i < group.ChildCount; i++)
-                    foreach (var child in All(group.GetChildAt(i)))
+                    foreach (var child in All(group.GetChildAt(i), shown))
                         yield return child;
         }
 
@@ -432,7 +421,8 @@ namespace StandIn
                 return;
             a.State = 4;
             a.Destroy();
-            Dialogs.RemoveAll(d => d.Context == a);
+            lock (Dialogs)
+                Dialogs.RemoveAll(d => d.Context == a);
         }
 
         internal class Alarm
