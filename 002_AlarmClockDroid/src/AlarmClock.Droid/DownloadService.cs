@@ -17,7 +17,7 @@ namespace AlarmClock.Droid.Services
 
 		static readonly string[] SizeSuffixes = { "bytes", "KB", "MB", "GB", "TB", "PB", "EB", "ZB", "YB" };
 
-		public static string SizeSuffix(long value)
+		public static string SizeSuffix(this long value)
 		{
 			if (value < 0) { return "-" + SizeSuffix(-value); }
 

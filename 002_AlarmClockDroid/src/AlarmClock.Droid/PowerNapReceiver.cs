@@ -10,7 +10,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using AlarmClock.Droid.Views;
-using AlarmClock.MVVM.Views;
 using AlarmClock.MVVM.Support;
 using AlarmClock.MVVM.Services;
 using MvvmCross.Platform;

@@ -12,7 +12,6 @@ using AlarmClock.Droid.Services;
 using AlarmClock.MVVM.Services;
 using AlarmClock.MVVM.ViewModels;
 using MvvmCross.Platform;
-using AsyncProgressReporting.Common;
 using Android.OS;
 using Android.Util;
 using Android.Graphics.Drawables;

@@ -22,7 +22,6 @@ using AlarmClock.MVVM.Support;
 using MvvmCross.Droid.Views;
 using MvvmCross.Plugins.Messenger;
 using MvvmCross.Platform;
-using AlarmClock.MVVM.Helpers;
 using Java.IO;
 
 namespace AlarmClock.Droid.Views
@@ -669,7 +668,7 @@ namespace AlarmClock.Droid.Views
             {
                 medias = currentAlarm.IsAlarm ?
                     medias.Where(a => a.MediaTypeId == Convert.ToInt16(MediaTypes.Alarm)).ToList() :
-                    medias.Where(a => a.MediaTypeId == Convert.ToInt16(MediaTypes.Nature)).ToList();
+                    medias.Where(a => a.MediaTypeId == Convert.ToInt16(MediaTypes.Reminder)).ToList();
 
                 if (!AllowRContent)
                     medias = medias.Where(a => a.IsRRated == false).ToList();
@@ -727,7 +726,7 @@ namespace AlarmClock.Droid.Views
                     medias = medias.Where(a => a.MediaTypeId == Convert.ToInt16(MediaTypes.Alarm)).ToList();
                 }
                 else
-                    medias = medias.Where(a => a.MediaTypeId == Convert.ToInt16(MediaTypes.Nature)).ToList();
+                    medias = medias.Where(a => a.MediaTypeId == Convert.ToInt16(MediaTypes.Reminder)).ToList();
 
                 if (!AllowRContent)
                     medias = medias.Where(a => a.IsRRated == false).ToList();

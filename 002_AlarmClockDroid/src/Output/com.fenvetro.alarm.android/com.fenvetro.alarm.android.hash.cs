@@ -14,6 +14,8 @@ namespace AlarmClock.Droid.Services
 
 		InUseFromPowerNap = 0,
 
+		InUseFromProgram = 7,
+
 		InUseFromSnooze = 2,
 
 		NotWorking = -1,

@@ -17,7 +17,6 @@ using HockeyApp;
 using HockeyApp.Android;
 using MvvmCross.Platform;
 using Xamarin.Auth;
-using AlarmClock.MVVM.Model;
 using System.Threading.Tasks;
 using AlarmClock.Droid.Services;
 using AlarmClock.MVVM.Services;

@@ -1,6 +1,6 @@
 using System;
 using Android.Media;
-using Android.Os;
+using Android.OS;
 using Android.Util;
 using Android.Widget;
 
