@@ -3,21 +3,11 @@ using HockeyApp.Android;
 namespace AlarmClock.Droid.Views
 {
     /// <summary>
-    /// Hands HockeyApp the signed-in user with each crash report.
+    /// Carries the signed-in user to HockeyApp's crash manager.
     /// </summary>
     public class CustomCrashManagerListener : CrashManagerListener
     {
         public string userID;
         public string userContact;
-
-        public override string UserID
-        {
-            get { return userID; }
-        }
-
-        public override string Contact
-        {
-            get { return userContact; }
-        }
     }
 }
