@@ -324,6 +324,6 @@ namespace Android.Content.Res
     /// <summary>The app's Assets/ output folder.</summary>
     public class AssetManager : Java.Lang.Object
     {
-        public Stream Open(string fileName) => System.IO.File.OpenRead(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", fileName));
+        public System.IO.Stream Open(string fileName) => System.IO.File.OpenRead(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", fileName));
     }
 }

@@ -14,7 +14,12 @@ namespace AlarmClock.Tests
     // The core joined as a Setup joins it (plugins, then App), on a fresh database; navigation goes nowhere
     internal sealed class CoreSetup : IMvxViewDispatcher, IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "alarmclock-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = NewFolder();
+
+        public static string NewFolder()
+        {
+            return Path.Combine(Path.GetTempPath(), "alarmclock-" + Guid.NewGuid().ToString("N"));
+        }
 
         public CoreSetup()
         {
