@@ -10,9 +10,13 @@ using StandIn;
 
 class Program
 {
+    // A person's pace: what the app started in the background settles before the screen is printed
+    const double Pace = 0.5;
+
     static void Main()
     {
         Device.Start(typeof(SplashScreen));
+        Device.Pump(Pace);
         Console.Write(Device.Screen());
         string line;
         while ((line = Console.ReadLine()?.Trim()) != null && line != "quit")
@@ -25,7 +29,7 @@ class Program
             {
                 Console.WriteLine("error: " + e.Message);
             }
-            Device.Pump();
+            Device.Pump(Pace);
             Console.Write(Device.Screen());
             lock (Device.Toasts)
                 Device.Toasts.Clear();

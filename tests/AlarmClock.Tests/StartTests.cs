@@ -28,6 +28,7 @@ namespace AlarmClock.Tests
             using (new AppSetup())
             {
                 Assert.IsType<IntroPopoverActivity>(Device.Current);
+                Assert.True(Device.Pump(5, () => ((VideoView)Device.Find("videoView")).IsPlaying));
                 Device.Tap(Device.Find("popoverStopButton"));
                 Device.Pump();
 
