@@ -95,12 +95,12 @@ namespace MvvmCross.Platform
 
         public static void Warning(string format, params object[] args)
         {
-            Console.Error.WriteLine("mvx:Warning: " + Format(format, args));
+            Debug.WriteLine("mvx:Warning: " + Format(format, args));
         }
 
         public static void Error(string format, params object[] args)
         {
-            Console.Error.WriteLine("mvx:Error: " + Format(format, args));
+            Debug.WriteLine("mvx:Error: " + Format(format, args));
         }
 
         private static void Register(Type type, Func<object> resolver)
