@@ -68,10 +68,7 @@ namespace StandIn
                         next = Queue.Dequeue();
                 if (next != null)
                 {
-                    var old = SynchronizationContext.Current;
-                    SynchronizationContext.SetSynchronizationContext(Context);
-                    try { next(); }
-                    finally { SynchronizationContext.SetSynchronizationContext(old); }
+                    Act(next);
                     continue;
                 }
                 var left = end - DateTime.UtcNow;
@@ -79,6 +76,16 @@ namespace StandIn
                     return until == null;
                 Posted.WaitOne(left);
             }
+        }
+
+        // Runs a person's action on the UI thread as its looper runs it: the awaits of its handlers come back to it.
+        private static void Act(Action action)
+        {
+            ui = Thread.CurrentThread;
+            var old = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(Context);
+            try { action(); }
+            finally { SynchronizationContext.SetSynchronizationContext(old); }
         }
 
         /// <summary>The view of the current activity (or of the top dialog) with the id named in the app's Resource.Id.</summary>
@@ -93,23 +100,23 @@ namespace StandIn
         public static void Tap(View view)
         {
             if (view.Enabled && view.Visibility == ViewStates.Visible)
-                view.PerformClick();
+                Act(() => view.PerformClick());
         }
 
         /// <summary>Drags a seek bar to <paramref name="progress"/>: StartTrackingTouch, ProgressChanged, StopTrackingTouch.</summary>
-        public static void Seek(SeekBar bar, int progress)
+        public static void Seek(SeekBar bar, int progress) => Act(() =>
         {
             bar.Track(true);
             bar.Progress = progress;
             bar.Track(false);
-        }
+        });
 
         /// <summary>The back key.</summary>
-        public static void Back() => Current?.OnBackPressed();
+        public static void Back() => Act(() => Current?.OnBackPressed());
 
         /// <summary>Answers a dialog: a button's text, an item (text or index), a time "HH:MM" for a time picker,
         /// or a value typed into its number picker or text field and confirmed with its positive button.</summary>
-        public static void Answer(Dialog dialog, string answer)
+        public static void Answer(Dialog dialog, string answer) => Act(() =>
         {
             var button = dialog.Buttons.FirstOrDefault(b => string.Equals(b.Text, answer, StringComparison.OrdinalIgnoreCase));
             int index = dialog.Items == null ? -1 : Array.FindIndex(dialog.Items, i => string.Equals(i, answer, StringComparison.OrdinalIgnoreCase));
@@ -129,7 +136,7 @@ namespace StandIn
                 button = dialog.Buttons.First(b => b.Which == Dialog.Positive);
                 dialog.Click(button.Which, button.Handler);
             }
-        }
+        });
 
         /// <summary>Opens a notification: it leaves the list and its content intent is sent.</summary>
         public static void Open(Notification notification)

@@ -57,7 +57,7 @@ namespace AlarmClock.Droid.Views
 
             _downloadedContentService = Mvx.Resolve<IMediaDataService>();
             _downloadLimitService = Mvx.Resolve<IDownloadLimitService>();
-            if ((Resource.Drawable.gearsvideo) == LayoutBackgroundImageId)
+            if ((Resource.Drawable.background_1) == LayoutBackgroundImageId)
             {
                 VideoView picture_of_gears = FindViewById<VideoView>(Resource.Id.picture_of_gears);
                 StartGears(picture_of_gears);

@@ -4,7 +4,7 @@ using MvvmCross.Platform;
 
 namespace AlarmClock.MVVM.Support
 {
-    public class AudioFileModel : MvxViewModel
+    public class AudioFileModel : MvxViewModel, IMediaFileModel
     {
         private string _category;
         private string _fileName;

@@ -73,7 +73,7 @@ namespace AlarmClock.Droid.Views
             }
 
 
-            if (Resource.Drawable.digital_settings_bg == BaseView.LayoutBackgroundImageId)
+            if (Resource.Drawable.background_1 == BaseView.LayoutBackgroundImageId)
             {
                 var loginBackgroundView = FindViewById<VideoView>(Resource.Id.loginBackgroundView);
                 StartGears(loginBackgroundView);
@@ -247,7 +247,7 @@ namespace AlarmClock.Droid.Views
                         });
 
                         var uri = new Uri(requestUrl);
-                        var result = await client.DownloadStringTaskAsync(uri);
+                        var result = (await new OAuth2Request("GET", uri, null, args.Account).GetResponseAsync()).GetResponseText();
                         var response = result;
                         if (string.IsNullOrWhiteSpace(response))
                         {

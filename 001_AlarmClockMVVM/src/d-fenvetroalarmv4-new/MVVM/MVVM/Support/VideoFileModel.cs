@@ -4,7 +4,7 @@ using MvvmCross.Platform;
 
 namespace AlarmClock.MVVM.Support
 {
-    public class VideoFileModel : MvxViewModel
+    public class VideoFileModel : MvxViewModel, IMediaFileModel
     {
         private string _category;
         private string _fileName;

@@ -10,6 +10,7 @@ using AlarmClock.Droid.Services;
 using AlarmClock.Droid.Views;
 using AlarmClock.MVVM;
 using AlarmClock.MVVM.Services;
+using AlarmClock.MVVM.Support;
 using MvvmCross.Platform;
 
 namespace AlarmClock.Droid.Adapters
@@ -17,10 +18,9 @@ namespace AlarmClock.Droid.Adapters
     /// <summary>
     /// What the audio list and the video grid of the media picker share: a tap on an item offers to select,
     /// preview or download it; the selection is stored on the alarm or the power nap and shown as [ TITLE ];
-    /// a downloaded item is kept as local media. AudioFileModel and VideoFileModel have the same members
-    /// and no common type, so the items are read as dynamic here.
+    /// a downloaded item is kept as local media.
     /// </summary>
-    public abstract class MediaItemAdapter<T> : BaseAdapter where T : class
+    public abstract class MediaItemAdapter<T> : BaseAdapter where T : class, IMediaFileModel
     {
         protected readonly BaseView context;
         protected readonly SettingsAudioVideoViewModel viewModel;
@@ -82,8 +82,7 @@ namespace AlarmClock.Droid.Adapters
 
         protected Android.Net.Uri MediaUri(T file)
         {
-            dynamic media = file;
-            return Android.Net.Uri.Parse(media.IsLocal ? Path.Combine(context.FilesDir.AbsolutePath, media.FileName) : media.MobileFileName);
+            return Android.Net.Uri.Parse(file.IsLocal ? Path.Combine(context.FilesDir.AbsolutePath, file.FileName) : file.MobileFileName);
         }
 
         protected static string Untitled(string title)
@@ -93,7 +92,7 @@ namespace AlarmClock.Droid.Adapters
 
         protected void Item_OnClick(int position)
         {
-            dynamic file = items[position];
+            T file = items[position];
             if (file.IsRandom)
             {
                 Select(position);
@@ -101,7 +100,7 @@ namespace AlarmClock.Droid.Adapters
             }
 
             string[] options = file.IsLocal ? new[] { "Select", "Preview" } : new[] { "Select", "Preview", "Download" };
-            var dialog = new MediaDialogFragment(options, position, items.ToList().FindIndex(f => ((dynamic)f).IsSelected));
+            var dialog = new MediaDialogFragment(options, position, items.ToList().FindIndex(f => f.IsSelected));
             dialog.Dialog_OnSelectItem = (sender, args) =>
             {
                 if (args.Which == 0)
@@ -116,13 +115,13 @@ namespace AlarmClock.Droid.Adapters
 
         private void Select(int position)
         {
-            foreach (dynamic other in viewModel.AudioFiles.Cast<object>().Concat(viewModel.VideoFiles).Where(f => ((dynamic)f).IsSelected))
+            foreach (IMediaFileModel other in viewModel.AudioFiles.Cast<IMediaFileModel>().Concat(viewModel.VideoFiles).Where(f => f.IsSelected))
             {
                 other.IsSelected = false;
                 other.Title = Untitled(other.Title);
             }
 
-            dynamic file = items[position];
+            T file = items[position];
             string title = Untitled(file.Title);
             file.IsSelected = true;
             file.Title = "[ " + title + " ]";
@@ -166,7 +165,9 @@ namespace AlarmClock.Droid.Adapters
                 return;
             }
 
-            DownloadingFragment downloading = new DownloadingFragment((dynamic)file, position, new EventHandler(AfterDownload), fileSize);
+            DownloadingFragment downloading = file is AudioFileModel audio
+                ? new DownloadingFragment(audio, position, new EventHandler(AfterDownload), fileSize)
+                : new DownloadingFragment(file as VideoFileModel, position, new EventHandler(AfterDownload), fileSize);
             downloading.Show(context.FragmentManager.BeginTransaction(), "Downloading");
         }
 
@@ -180,7 +181,7 @@ namespace AlarmClock.Droid.Adapters
                 if (fileName != null)
                 {
                     int position = (int)downloaded[0];
-                    dynamic file = downloaded[1];
+                    var file = (T)downloaded[1];
                     var media = new Media
                     {
                         Filename = Path.GetFileName(fileName), Title = Untitled(file.Title), IsLocal = true, FromResource = false,
