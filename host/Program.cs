@@ -33,6 +33,7 @@ class Program
             Console.Write(Device.Screen());
             lock (Device.Toasts)
                 Device.Toasts.Clear();
+            Device.Opened.Clear();
         }
     }
 
@@ -49,9 +50,11 @@ class Program
             case "item": Device.Tap(((ViewGroup)Find(id)).GetChildAt(int.Parse(value))); break;
             case "dialog": Device.Answer(Device.Dialogs.Last(), line.Substring("dialog".Length).Trim()); break;
             case "notification": Device.Open(Device.Notifications[int.Parse(id)]); break;
+            case "doubletap": Device.DoubleTap(); break;
+            case "turn": Device.Turn(Find(id), double.Parse(value, CultureInfo.InvariantCulture)); break;
             case "back": Device.Back(); break;
             case "wait": Device.Pump(double.Parse(id, CultureInfo.InvariantCulture)); break;
-            default: Console.WriteLine("commands: screen, tap ID, type ID TEXT, check ID on|off, seek ID N, item ID N, dialog ANSWER, notification N, back, wait SECONDS, quit"); break;
+            default: Console.WriteLine("commands: screen, tap ID, type ID TEXT, check ID on|off, seek ID N, item ID N, dialog ANSWER, notification N, doubletap, turn ID DEGREES, back, wait SECONDS, quit"); break;
         }
     }
 

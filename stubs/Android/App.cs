@@ -36,6 +36,7 @@ namespace Android.App
 
         public Intent Intent { get; set; }
         public Window Window { get; } = new Window();
+        public Android.Net.Uri Referrer => Intent?.Referrer == null ? null : Android.Net.Uri.Parse("android-app://" + Intent.Referrer);
         public View CurrentFocus => null;
         public Stream VolumeControlStream { get; set; }
         public LayoutInflater LayoutInflater => new LayoutInflater(this);

@@ -74,12 +74,14 @@ namespace Android.Content
 
         public Permission CheckSelfPermission(string permission) => Permission.Granted;
 
-        /// <summary>Starts the app activity the intent names, on the UI queue; an intent for a web page is
-        /// left to a browser the device does not have; anything else has no activity.</summary>
+        /// <summary>Starts the app activity the intent names, on the UI queue; the other app's activity is noted as
+        /// opened; an intent for a web page is left to a browser the device does not have; anything else has no activity.</summary>
         public void StartActivity(Intent intent)
         {
             if (intent.Component != null)
                 Device.Post(() => Device.Launch(intent));
+            else if (intent.Package != null && intent.Package == Device.Referrer)
+                Device.Opened.Add(intent.Package);
             else if (intent.Action != Intent.ActionView || !(intent.Data?.ToString().StartsWith("http") ?? false))
                 throw new ActivityNotFoundException();
         }
@@ -123,6 +125,7 @@ namespace Android.Content
         internal string Action;
         internal Android.Net.Uri Data;
         internal ActivityFlags Flags;
+        internal string Package, Referrer = Context.Package;
         private readonly List<string> categories = new List<string>();
         private readonly Dictionary<string, object> extras = new Dictionary<string, object>();
 
@@ -155,9 +158,10 @@ namespace Android.Content
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddCategory(string category) { categories.Add(category); return this; }
 
-        /// <summary>Names a class of this app's package; another package's class is not on the device.</summary>
+        /// <summary>Names a class of this app's package; another package's class is not in this app.</summary>
         public Intent SetComponent(ComponentName component)
         {
+            Package = component.PackageName;
             Component = component.PackageName == Context.Package ? Device.AppType(component.ClassName) : null;
             return this;
         }
@@ -248,19 +252,24 @@ namespace Android.Content.PM
     [Flags]
     public enum PackageInfoFlags { Activities = 1 }
 
-    /// <summary>Only this app is installed.</summary>
+    /// <summary>This app is installed, and the app that started it, with a launcher activity.</summary>
     public class PackageManager : Java.Lang.Object
     {
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
+            if (packageName == Device.Referrer && packageName != null)
+                return new PackageInfo { VersionName = "1.0", Activities = new[] { OtherApp() } };
             if (packageName != Context.Package)
                 throw new NameNotFoundException();
             return new PackageInfo { VersionName = "1.0", Activities = Device.App.GetTypes().Where(t => typeof(Activity).IsAssignableFrom(t)).Select(Info).ToList() };
         }
 
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
-            Device.App.GetTypes().Where(t => t.GetCustomAttribute<ActivityAttribute>(false)?.MainLauncher == true)
-                .Select(t => new ResolveInfo { ActivityInfo = Info(t) }).ToList();
+            Device.App.GetTypes().Where(t => t.GetCustomAttribute<ActivityAttribute>(false)?.MainLauncher == true).Select(Info)
+                .Concat(Device.Referrer == null ? new ActivityInfo[0] : new[] { OtherApp() })
+                .Select(a => new ResolveInfo { ActivityInfo = a }).ToList();
+
+        private static ActivityInfo OtherApp() => new ActivityInfo { PackageName = Device.Referrer, Name = Device.Referrer + ".MainActivity" };
 
         private static ActivityInfo Info(Type type) => new ActivityInfo { PackageName = Context.Package, Name = type.FullName };
 

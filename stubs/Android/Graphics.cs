@@ -19,6 +19,9 @@ namespace Android.Graphics
         public int Width { get; }
         public int Height { get; }
 
+        /// <summary>The drawable it was decoded from, which the screen names.</summary>
+        internal string Name;
+
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => new Bitmap(dstWidth, dstHeight);
     }
 
@@ -30,7 +33,12 @@ namespace Android.Graphics
         {
             var file = Resources.File("Drawable", id);
             using (var stream = file == null ? Stream.Null : File.OpenRead(file))
-                return Decode(stream, opts);
+            {
+                var bitmap = Decode(stream, opts);
+                if (bitmap != null)
+                    bitmap.Name = StandIn.Device.ResName("Drawable", id);
+                return bitmap;
+            }
         }
 
         public static Bitmap DecodeStream(Stream stream) => Decode(stream, null);

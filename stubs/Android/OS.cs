@@ -190,6 +190,8 @@ namespace Android.Net
 
         public static Uri Parse(string uriString) => new Uri(uriString);
 
+        public string Host => System.Uri.TryCreate(uri, UriKind.Absolute, out var parsed) ? parsed.Host : null;
+
         public override string ToString() => uri;
     }
 

@@ -37,13 +37,19 @@ namespace StandIn
         public static readonly List<string> Toasts = new List<string>();
         /// <summary>Notifications posted and not opened yet.</summary>
         public static readonly List<Notification> Notifications = new List<Notification>();
+        /// <summary>Other apps the app opened; the host may clear it once printed.</summary>
+        public static readonly List<string> Opened = new List<string>();
+        /// <summary>The package of the app that started this one (the setting ALARMCLOCK_REFERRER; none: the home
+        /// screen); it is the one other app on the device.</summary>
+        internal static string Referrer;
 
         /// <summary>Resets the device, starts the launcher activity and pumps the UI queue.</summary>
         public static Activity Start(Type launcher)
         {
             Reset();
             App = launcher.Assembly;
-            Post(() => Launch(new Intent(Intent.ActionMain) { Component = launcher }));
+            Referrer = Environment.GetEnvironmentVariable("ALARMCLOCK_REFERRER");
+            Post(() => Launch(new Intent(Intent.ActionMain) { Component = launcher, Referrer = Referrer }));
             Pump();
             return Current;
         }
@@ -104,6 +110,22 @@ namespace StandIn
             bar.Track(false);
         }
 
+        /// <summary>Two taps on the screen outside its controls, as quick as a double tap.</summary>
+        public static void DoubleTap()
+        {
+            for (int i = 0; i < 4; i++)
+                Current?.OnTouchEvent(new MotionEvent(i % 2 == 0 ? MotionEventActions.Down : MotionEventActions.Up));
+        }
+
+        /// <summary>Turns a view that follows the finger (a dial) to <paramref name="degrees"/> about its pivot
+        /// (0 points right, -90 up): a touch down on it, lifted at that angle.</summary>
+        public static void Turn(View view, double degrees)
+        {
+            view.TouchListener?.OnTouch(view, new MotionEvent(MotionEventActions.Down, view.PivotX, view.PivotY));
+            double a = degrees * Math.PI / 180;
+            view.TouchListener?.OnTouch(view, new MotionEvent(MotionEventActions.Up, (float)(view.PivotX + 100 * Math.Cos(a)), (float)(view.PivotY + 100 * Math.Sin(a))));
+        }
+
         /// <summary>The back key.</summary>
         public static void Back() => Current?.OnBackPressed();
 
@@ -149,11 +171,13 @@ namespace StandIn
             return due.Count;
         }
 
-        /// <summary>What the screen shows: the current activity, its visible views that have an id, the sounds
-        /// playing, then dialogs, toasts and notifications.</summary>
+        /// <summary>What the screen shows: the current activity (and its brightness when set), its visible views
+        /// that have an id, the sounds playing, then dialogs, toasts, notifications and the other apps opened.</summary>
         public static string Screen()
         {
             var s = new StringBuilder("== " + (Current?.GetType().Name ?? "(app closed)") + " ==\n");
+            if (Current?.Window.Attributes.ScreenBrightness >= 0)
+                s.Append("brightness ").Append(Current.Window.Attributes.ScreenBrightness.ToString(CultureInfo.InvariantCulture)).Append('\n');
             foreach (var v in All(Current?.Content, true).Where(v => v.Id != 0))
                 s.Append(Describe(v)).Append('\n');
             lock (Playing)
@@ -177,15 +201,20 @@ namespace StandIn
                 Toasts.ForEach(t => s.Append("toast: ").Append(t.Replace('\n', ' ')).Append('\n'));
             for (int i = 0; i < Notifications.Count; i++)
                 s.Append("notification ").Append(i).Append(": ").Append(Notifications[i].Title).Append(" - ").Append(Notifications[i].Text).Append('\n');
+            Opened.ForEach(p => s.Append("opened app: ").Append(p).Append('\n'));
             return s.ToString();
         }
 
-        /// <summary>One line for a view: id, type, text, checked, enabled, what it plays.</summary>
+        /// <summary>One line for a view: id, type, text, image, turn, checked, enabled, what it plays.</summary>
         public static string Describe(View v)
         {
             var s = new StringBuilder(ResName("Id", v.Id) ?? "-").Append(' ').Append(v.GetType().Name);
             if (v is TextView t && !string.IsNullOrEmpty(t.Text))
                 s.Append(" \"").Append(t.Text).Append('"');
+            if (v is ImageView && (v.Background as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap?.Name is string image)
+                s.Append(" <").Append(image).Append('>');
+            if (v.Rotation != 0)
+                s.Append(" turned ").Append(v.Rotation.ToString(CultureInfo.InvariantCulture));
             if (v is CompoundButton c)
                 s.Append(c.Checked ? " [x]" : " [ ]");
             if (v is ProgressBar p)
@@ -242,6 +271,7 @@ namespace StandIn
             Dialogs.Clear();
             Toasts.Clear();
             Notifications.Clear();
+            Opened.Clear();
             Android.Locations.LocationManager.Listeners.Clear();
             Xamarin.Auth.AccountStore.Accounts.Clear();
             SetupDone = false;

@@ -23,6 +23,7 @@ namespace Android.Views
         /// <summary>The layout's local:MvxBind text, and a hook the binding uses to hear the view change.</summary>
         internal string Binding;
         internal Action Changed;
+        internal IOnTouchListener TouchListener;
 
         public View(Context context)
         {
@@ -43,8 +44,9 @@ namespace Android.Views
         public float Rotation { get; set; }
         public float PivotX { get; set; }
         public float PivotY { get; set; }
-        public int Width => 0;
-        public int Height => 0;
+        // as large as its background image (as a view that wraps its content), else nothing
+        public int Width => (Background as BitmapDrawable)?.Bitmap?.Width ?? 0;
+        public int Height => (Background as BitmapDrawable)?.Bitmap?.Height ?? 0;
         public IBinder WindowToken => null;
         public Resources Resources => Context.Resources;
 
@@ -67,7 +69,7 @@ namespace Android.Views
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
         public void SetBackgroundResource(int resid) => Background = Resources.GetDrawable(resid);
         public void StartAnimation(Animations.Animation animation) => animation.Start();
-        public void SetOnTouchListener(IOnTouchListener l) { }
+        public void SetOnTouchListener(IOnTouchListener l) => TouchListener = l;
         public void SetPadding(int left, int top, int right, int bottom) { }
         public void GetLocationOnScreen(int[] location) { }
         public void BringToFront() { }
@@ -190,14 +192,26 @@ namespace Android.Views
                     case "MvxBind": view.Binding = value; break;
                 }
             }
-            foreach (var child in element.Elements())
-                ((ViewGroup)view).AddView(Build(context, child));
+            foreach (var child in element.Elements().Select(e => Build(context, e)))
+            {
+                // a child of a relative layout is laid out by its rules, as inflating gives it
+                if (view is RelativeLayout)
+                    child.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                ((ViewGroup)view).AddView(child);
+            }
             return view;
         }
     }
 
     public class MotionEvent : Java.Lang.Object
     {
+        internal MotionEvent(MotionEventActions action, float x = 0, float y = 0)
+        {
+            Action = action;
+            RawX = x;
+            RawY = y;
+        }
+
         public MotionEventActions Action { get; }
         public float RawX { get; }
         public float RawY { get; }
@@ -205,11 +219,27 @@ namespace Android.Views
 
     public enum MotionEventActions { Down = 0, Up = 1, Move = 2 }
 
+    /// <summary>Two touches down within the double-tap timeout are a double tap.</summary>
     public class GestureDetector : Java.Lang.Object
     {
-        public GestureDetector(IOnGestureListener listener) { }
+        private const int DoubleTapTimeout = 300;
+        private readonly SimpleOnGestureListener listener;
+        private long lastDown = long.MinValue / 2;
 
-        public bool OnTouchEvent(MotionEvent e) => false;
+        public GestureDetector(IOnGestureListener listener)
+        {
+            this.listener = listener as SimpleOnGestureListener;
+        }
+
+        public bool OnTouchEvent(MotionEvent e)
+        {
+            if (e.Action != MotionEventActions.Down || listener == null)
+                return false;
+            long now = Device.Now;
+            bool second = now - lastDown <= DoubleTapTimeout;
+            lastDown = second ? long.MinValue / 2 : now;
+            return second ? listener.OnDoubleTap(e) : listener.OnDown(e);
+        }
 
         public interface IOnGestureListener
         {

@@ -387,6 +387,7 @@ namespace AlarmClock.Droid.Views
 				string Error = ee.Message;
 			}
 
+			mediaDataService = Mvx.Resolve<IMediaDataService>();
 			if (MyGlobals.HasAlarmNotification)
 			{
 				MyGlobals.HasAlarmNotification = false;
@@ -396,7 +397,6 @@ namespace AlarmClock.Droid.Views
 				return;
 			}
 
-			mediaDataService = Mvx.Resolve<IMediaDataService>();
 			if (MyGlobals.networkState == NetworkInfo.State.Connected && !AlarmClock.MVVM.Session.RemoteContentReady)
 			{
 				Task.Run(() =>
@@ -1288,7 +1288,7 @@ namespace AlarmClock.Droid.Views
 			{
 				FindViewById<TextView>(Resource.Id.NextAlarmDayTextView).Visibility = ViewStates.Visible;
 				SetText(VM.NextAlarm.DayOfWeek.ToString().Substring(0, 4).ToUpperInvariant(), FindViewById<TextView>(Resource.Id.NextAlarmTextView));
-				SetText(VM.NextAlarm.ToString(VM.IsAmPmHidden ? "hh:mm" : "hh:mm"), FindViewById<TextView>(Resource.Id.NextalarmTextView2));
+				SetText(VM.NextAlarm.ToString(VM.IsAmPmHidden ? "HH:mm" : "hh:mm"), FindViewById<TextView>(Resource.Id.NextalarmTextView2));
 				SetText(VM.NextAlarm.ToString("tt"), FindViewById<TextView>(Resource.Id.NextAlarmAMPMTextView));
 				FindViewById<TextView>(Resource.Id.NextAlarmAMPMTextView).Visibility = ViewStates.Visible;
 				SetBackgroundOptimizedBitmap(Resource.Id.NextAlarmLine, Resource.Drawable.sound_alarm_on, (int)(smallRatio * 61.2375), (int)(smallRatio * 58.575), densityRatio);
@@ -1489,7 +1489,6 @@ namespace AlarmClock.Droid.Views
 			else
 			{
 				Toast.MakeText(this, "Sorry! There is no media content to show.", ToastLength.Short).Show();
-				Finish();
 			}
 		}
 

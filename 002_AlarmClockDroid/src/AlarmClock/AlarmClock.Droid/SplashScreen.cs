@@ -32,14 +32,9 @@ namespace AlarmClock.Droid
             MyGlobals.AlarmId = Intent.GetIntExtra("AlarmId", 0);
             MyGlobals.SnoozedAlarmId = Intent.GetIntExtra("SnoozedAlarmId", 0);
 
-            try
-            {
-                PackageManager.GetPackageInfo(Resources.GetString(Resource.String.Package_FenveTro_Name), PackageInfoFlags.Activities);
-                MyGlobals.FENVETROAppButtonVisibility = true;
-            }
-            catch (PackageManager.NameNotFoundException)
-            {
-            }
+            // Started from the DORVEFEN Yoga app: the clock offers the way back to it.
+            MVVM.Session.StartedFromDORVEFENYogaApp = MyGlobals.FENVETROAppButtonVisibility =
+                Referrer?.Host == Resources.GetString(Resource.String.Package_FenveTro_Name);
 
             CopyBundledMedia();
         }

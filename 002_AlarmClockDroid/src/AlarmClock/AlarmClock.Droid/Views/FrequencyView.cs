@@ -478,7 +478,8 @@ namespace AlarmClock.Droid.Views
 						Filename = rm.MobileContentUrl, 
 						IsAudio = rm.IsAudio, 
 						IsLocal = false, 
-						IsRRated = rm.IsRRated
+						IsRRated = rm.IsRRated,
+						Title = rm.Title
 					}));
 				}
 

@@ -335,6 +335,7 @@ namespace AlarmClock.Droid.Views
 
             VM.StartTimeUpdater();
 
+            mediaDataService = Mvx.Resolve<IMediaDataService>();
             if (MyGlobals.HasAlarmNotification)
             {
                 MyGlobals.HasAlarmNotification = false;
@@ -343,7 +344,6 @@ namespace AlarmClock.Droid.Views
                 return;
             }
 
-            mediaDataService = Mvx.Resolve<IMediaDataService>();
             if (MyGlobals.networkState == NetworkInfo.State.Connected && !AlarmClock.MVVM.Session.RemoteContentReady)
                 Task.Run(() => mediaDataService.GetAllRemote());
 
@@ -425,7 +425,6 @@ namespace AlarmClock.Droid.Views
             else
             {
                 Toast.MakeText (this, "Sorry! There is no media content to show.", ToastLength.Short).Show ();
-                Finish();
             }
         }
 		
