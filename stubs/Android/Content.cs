@@ -74,14 +74,16 @@ namespace Android.Content
 
         public Permission CheckSelfPermission(string permission) => Permission.Granted;
 
-        /// <summary>Starts the app activity the intent names, on the UI queue; an intent for a web page is
-        /// left to a browser the device does not have; anything else has no activity.</summary>
+        /// <summary>Starts the app activity the intent names, on the UI queue; a web page opens in a browser that
+        /// the person leaves at once (the app's top activity pauses and resumes); anything else has no activity.</summary>
         public void StartActivity(Intent intent)
         {
             if (intent.Component != null)
                 Device.Post(() => Device.Launch(intent));
             else if (intent.Action != Intent.ActionView || !(intent.Data?.ToString().StartsWith("http") ?? false))
                 throw new ActivityNotFoundException();
+            else
+                Device.Post(Device.Visit);
         }
 
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));

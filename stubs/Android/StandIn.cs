@@ -362,6 +362,13 @@ namespace StandIn
                 Close(below);
         }
 
+        // A browser comes over the app and the person comes back: the top activity pauses, then the top one resumes.
+        internal static void Visit()
+        {
+            Pause(Current);
+            Resume(Current);
+        }
+
         internal static void Finished(Activity activity)
         {
             if (activity.State == 4 || !Stack.Contains(activity))

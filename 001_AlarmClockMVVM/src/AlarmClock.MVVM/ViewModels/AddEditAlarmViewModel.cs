@@ -385,7 +385,7 @@ namespace AlarmClock.MVVM.ViewModels
 
             var device = Mvx.Resolve<IDeviceDataService>().Get();
 
-            if (device.Id != 0 && device.OS == OperatingSystem.IOS)
+            if (device.Id != 0)
             {
                 Close(this);
             }
@@ -485,22 +485,7 @@ namespace AlarmClock.MVVM.ViewModels
 
             if (Session.MemoizedAlarm == null)
             {
-                Session.MemoizedAlarm = new Alarm()
-                {
-                    Enabled = Enabled,
-                    FileName = FileName,
-                    Frequency = Frequency,
-                    IsAlarm = IsAlarm,
-                    Id = Id,
-                    IsAudio = IsAudio,
-                    IsRandom = IsRandom,
-                    IsSaved = IsSaved,
-                    Time = Time,
-                    Title = Title,
-                    MediaId = MediaId,
-                    RemoteMediaId = RemoteMediaId,
-                    IsNextAlarm = IsNextAlarm
-                };
+                Session.MemoizedAlarm = alarm;
             }
 
             IsReminder = !IsAlarm;

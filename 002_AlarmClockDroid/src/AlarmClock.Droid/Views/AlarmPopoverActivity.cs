@@ -130,7 +130,7 @@ namespace AlarmClock.Droid.Views
                     UpdateCurrentAlarm();
                 }
 
-                if (MyGlobals.popoverState == PopoverState.NotWorking || currentAlarm == null || MyGlobals.popoverState == PopoverState.InUseFromAlarm && activityPopoverState == PopoverState.InUseFromSnooze)
+                if (currentAlarm == null || MyGlobals.popoverState == PopoverState.InUseFromAlarm && activityPopoverState == PopoverState.InUseFromSnooze)
                 {
                     Finish();
                 }
@@ -772,7 +772,7 @@ namespace AlarmClock.Droid.Views
             {
                 chosenMedia = (currentAlarm.Media.IsRRated && AllowRContent == false) ? defaultMedia : currentAlarm.Media;
             }
-            else if (currentAlarm.RemoteMedia != null && MyGlobals.networkState == NetworkInfo.State.Connected)
+            else if (currentAlarm.RemoteMediaId != 0 && MyGlobals.networkState == NetworkInfo.State.Connected)
             {
                 if (getRemoteMediasTask == null)
                 {
@@ -783,7 +783,7 @@ namespace AlarmClock.Droid.Views
                     }
                 }
 
-                RemoteContentResult to = AlarmClock.MVVM.Session.RemoteContent.Where(r => r.Id == currentAlarm.RemoteMedia.Id).FirstOrDefault();
+                RemoteContentResult to = AlarmClock.MVVM.Session.RemoteContent.Where(r => r.Id == currentAlarm.RemoteMediaId).FirstOrDefault();
                 if (to == null) // When not exist in session because of network connection issue!
                     chosenMedia = defaultMedia;
                 else
@@ -793,7 +793,7 @@ namespace AlarmClock.Droid.Views
                     IsAudio = currentAlarm.IsAudio,
                     IsDefaultContent = false,
                     IsLocal = false,
-                    IsRRated = currentAlarm.RemoteMedia.IsRRated,
+                    IsRRated = to.IsRRated,
                     Title = currentAlarm.Title
                 };
             }
@@ -964,10 +964,10 @@ namespace AlarmClock.Droid.Views
             RelativeLayout loadingLayout = FindViewById<RelativeLayout>(Resource.Id.loadingContainer);
             ProgressBar loadingProgressBar = FindViewById<ProgressBar>(Resource.Id.loadingProgressBar);
 
-            if (loadingLayout == null)
+            if (loadingLayout != null)
                 loadingLayout.RequestLayout();
 
-            if (loadingProgressBar == null)
+            if (loadingProgressBar != null)
                 loadingProgressBar.RequestLayout();
 
             loadingLayout.Visibility = background;

@@ -1,4 +1,5 @@
 using Android.Content;
+using AlarmClock.Droid.Services;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Platform;
 using MvvmCross.Droid.Views;
@@ -32,6 +33,12 @@ namespace AlarmClock.Droid
             Mvx.RegisterSingleton<IMvxJsonConverter>(new MvxJsonConverter());
 
             base.InitializeFirstChance();
+        }
+
+        protected override void InitializeLastChance()
+        {
+            Mvx.RegisterSingleton(new AlarmScheduler(ApplicationContext));
+            base.InitializeLastChance();
         }
 
         protected override IMvxAndroidViewPresenter CreateViewPresenter()

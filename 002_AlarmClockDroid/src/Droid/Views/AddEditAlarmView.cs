@@ -326,7 +326,7 @@ namespace AlarmClock.Droid.Views
         private void AddEditAlarmTypeReminderButton_Click(object sender, EventArgs args)
         {
             // Add Mediatype for add alarm
-            MyGlobals.MediaTypeId = 1;
+            MyGlobals.MediaTypeId = 2;
             MyGlobals.selectedAudioAlarmIndex = -1;
             MyGlobals.selectedVideoAlarmIndex = 0;
 
@@ -340,7 +340,7 @@ namespace AlarmClock.Droid.Views
 
         private void AddEditAlarmTypeAlarmButton_Click(object sender, EventArgs args)
         {
-            MyGlobals.MediaTypeId = 2;
+            MyGlobals.MediaTypeId = 1;
             MyGlobals.selectedAudioAlarmIndex = -1;
             MyGlobals.selectedVideoAlarmIndex = 0;
             AddEditAlarmTypeAlarmButton.SetTextColor(blue);
