@@ -75,7 +75,8 @@ namespace Android.Content
         public Permission CheckSelfPermission(string permission) => Permission.Granted;
 
         /// <summary>Starts the app activity the intent names, on the UI queue; the other app's activity is noted as
-        /// opened; an intent for a web page is left to a browser the device does not have; anything else has no activity.</summary>
+        /// opened; a web page opens in a browser that the person leaves at once (the app's top activity pauses
+        /// and resumes); anything else has no activity.</summary>
         public void StartActivity(Intent intent)
         {
             if (intent.Component != null)
@@ -84,6 +85,8 @@ namespace Android.Content
                 Device.Opened.Add(intent.Package);
             else if (intent.Action != Intent.ActionView || !(intent.Data?.ToString().StartsWith("http") ?? false))
                 throw new ActivityNotFoundException();
+            else
+                Device.Post(Device.Visit);
         }
 
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
