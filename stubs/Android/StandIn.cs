@@ -24,6 +24,10 @@ namespace StandIn
         private static readonly HashSet<Timer> Timers = new HashSet<Timer>();
         private static readonly UiContext Context = new UiContext();
         private static Thread ui;
+        // The app's process: the work it starts (threads, timers, awaits) carries its number, and once the process has
+        // ended, what that work posts to the UI thread is dropped
+        private static readonly AsyncLocal<int> Process = new AsyncLocal<int>();
+        private static int process;
         internal static Assembly App;
         internal static bool SetupDone;
         internal static readonly List<Activity> Stack = new List<Activity>();
@@ -43,10 +47,11 @@ namespace StandIn
         /// screen); it is the one other app on the device.</summary>
         internal static string Referrer;
 
-        /// <summary>Resets the device, starts the launcher activity and pumps the UI queue.</summary>
+        /// <summary>Resets the device, starts the launcher activity in a new process and pumps the UI queue.</summary>
         public static Activity Start(Type launcher)
         {
-            Reset();
+            Stop();
+            Process.Value = ++process;
             App = launcher.Assembly;
             Referrer = Environment.GetEnvironmentVariable("ALARMCLOCK_REFERRER");
             Post(() => Launch(new Intent(Intent.ActionMain) { Component = launcher, Referrer = Referrer }));
@@ -254,9 +259,11 @@ namespace StandIn
                 : source.StartsWith("/") ? System.IO.Path.GetFileName(source) : source;
         }
 
-        // Closes what the last start left open (so its timers stop), then forgets the device's state.
-        private static void Reset()
+        /// <summary>Ends the app's process: closes what the last start left open (so its timers stop), then forgets the
+        /// device's state.</summary>
+        public static void Stop()
         {
+            process++;
             while (Stack.Count > 0)
             {
                 var top = Current;
@@ -286,6 +293,8 @@ namespace StandIn
 
         internal static void Post(Action action)
         {
+            if (Process.Value != process && Process.Value != 0)
+                return;
             lock (Gate)
                 Queue.Enqueue(action);
             Posted.Set();

@@ -364,7 +364,6 @@ namespace AlarmClock.Tests
                     Assert.EndsWith("plays " + plays, Playing());
                     Tap("popover_stop_button");
                 }
-                MVVM.Session.RemoteContent = new List<RemoteContentResult>();
             }
         }
 

@@ -25,10 +25,6 @@ namespace AlarmClock.Tests
         public ClockTests()
         {
             Environment.SetEnvironmentVariable("ALARMCLOCK_API_URL", "http://localhost:1/");
-            MVVM.Session.RemoteContentReady = false;
-            MVVM.Session.RemoteContent.Clear();
-            Droid.Views.Session.PrevAlarm = null;
-            MyGlobals.LastScreenBrightness = null;
         }
 
         public void Dispose()
@@ -258,6 +254,8 @@ namespace AlarmClock.Tests
             {
                 AnalogLayout();
                 var dial = Device.Find("FirstViewAnalogNatureButton");
+                // the dial is drawn once its picture, loaded in the background, is set
+                Assert.True(Device.Pump(2, () => dial.Width > 0));
                 var sounds = new[] { "waterFlowingNatureSound", "womanLaughingSound", "windChimesNatureSound", "youveGotThisSound" };
                 for (int i = 1; i <= 4; i++)
                 {

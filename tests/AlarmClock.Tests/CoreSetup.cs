@@ -24,7 +24,7 @@ namespace AlarmClock.Tests
         public CoreSetup()
         {
             Mvx.Reset();
-            Session.Alarm = Session.MemoizedAlarm = null;
+            AppSetup.NewProcess();
             Mvx.RegisterSingleton<IMvxSqliteConnectionFactory>(new MvxSqliteConnectionFactory(_folder));
             Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
             Mvx.RegisterSingleton<IMvxJsonConverter>(new MvxJsonConverter());

@@ -40,7 +40,6 @@ namespace AlarmClock.Tests
             {
                 _server.Stop();
                 Environment.SetEnvironmentVariable("ALARMCLOCK_API_URL", null);
-                SecurityContext.Clear();
             }
         }
 
@@ -292,28 +291,21 @@ namespace AlarmClock.Tests
             {
                 Assert.True(CoreSetup.Construct<LoginViewModel>().LoginCore("subscriber@example.com", "subscriber1"));
                 var ratings = Mvx.Resolve<IPGRatingDataService>();
-                try
+                foreach (var (allowed, low) in new[] { (true, false), (false, true) })
                 {
-                    foreach (var (allowed, low) in new[] { (true, false), (false, true) })
-                    {
-                        ratings.Update(new PGRating { Id = ratings.Get().Id, AllowRContent = allowed });
-                        Session.LowBandwidth = low;
-                        var picker = CoreSetup.Construct<SettingsAudioVideoViewModel>();
-                        picker.GetVideoFiles();
-                        picker.GetAudioFiles();
-                        picker.GetRemoteFiles();
-                        picker.SetupActualLists();
+                    ratings.Update(new PGRating { Id = ratings.Get().Id, AllowRContent = allowed });
+                    Session.LowBandwidth = low;
+                    var picker = CoreSetup.Construct<SettingsAudioVideoViewModel>();
+                    picker.GetVideoFiles();
+                    picker.GetAudioFiles();
+                    picker.GetRemoteFiles();
+                    picker.SetupActualLists();
 
-                        Assert.Equal(allowed, picker.VideoFiles.Any(v => v.RemoteMediaId == 103));
-                        Assert.Equal(allowed, picker.AudioFiles.Any(a => a.RemoteMediaId == 104));
-                        var flow = picker.VideoFiles.Single(v => v.RemoteMediaId == 102);
-                        Assert.EndsWith(low ? "/morning-flow-low.mp4" : "/morning-flow.mp4", flow.MobileFileName);
-                        Assert.EndsWith("/morning-flow.mp4", flow.DownloadUrl);
-                    }
-                }
-                finally
-                {
-                    Session.LowBandwidth = false;
+                    Assert.Equal(allowed, picker.VideoFiles.Any(v => v.RemoteMediaId == 103));
+                    Assert.Equal(allowed, picker.AudioFiles.Any(a => a.RemoteMediaId == 104));
+                    var flow = picker.VideoFiles.Single(v => v.RemoteMediaId == 102);
+                    Assert.EndsWith(low ? "/morning-flow-low.mp4" : "/morning-flow.mp4", flow.MobileFileName);
+                    Assert.EndsWith("/morning-flow.mp4", flow.DownloadUrl);
                 }
             }
         }

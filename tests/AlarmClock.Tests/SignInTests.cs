@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using AlarmClock.Droid;
 using AlarmClock.Droid.Views;
 using AlarmClock.MVVM;
 using AlarmClock.MVVM.Services;
@@ -21,7 +20,7 @@ namespace AlarmClock.Tests
     public class SignInTests
     {
         // The server replacement on a free loopback port (running or not), on a copy of its data file; the app
-        // pointed at it. Disposing restores the setting and forgets the sign-in and the content it gave.
+        // pointed at it. Disposing restores the setting.
         private sealed class Server : IDisposable
         {
             private readonly string _setting = Environment.GetEnvironmentVariable("ALARMCLOCK_API_URL");
@@ -56,9 +55,6 @@ namespace AlarmClock.Tests
                     _api.Stop();
                 File.Delete(DataFile);
                 Environment.SetEnvironmentVariable("ALARMCLOCK_API_URL", _setting);
-                SecurityContext.Clear();
-                Session.RemoteContentReady = Session.HasExpectationFailed = false;
-                Session.RemoteContent.Clear();
             }
         }
 
@@ -113,7 +109,7 @@ namespace AlarmClock.Tests
         public void SubscriberSignsInAndIsStillSignedInAfterARestartWhileWrongAndExpiredUsersStaySignedOut()
         {
             using (new Server())
-            using (new AppSetup())
+            using (var app = new AppSetup())
             {
                 OpenPicker();
                 Assert.True(Shows("MORNING FLOW"));
@@ -131,8 +127,7 @@ namespace AlarmClock.Tests
                 Assert.True(Shows("SUN SALUTATION"));
                 Assert.DoesNotContain("btnLogin TextView", Device.Screen());
 
-                SecurityContext.Clear();
-                Device.Start(typeof(SplashScreen));
+                app.Restart();
                 OpenPicker();
                 Assert.Equal("subscriber@example.com", SecurityContext.UserName);
                 Assert.True(Shows("SUN SALUTATION"));

@@ -487,6 +487,8 @@ namespace AlarmClock.Droid.Views
 
 			DisposeImages(imageViewIds);
 			VM.StopTimeUpdater();
+			VM.StopNextAlarmUpdater();
+			StopPowerNapTimer();
 			powerNap.StartTrackingTouch -= PowerNap_StartTrackingTouch;
 			powerNap.StopTrackingTouch -= PowerNap_StopTrackingTouch;
 			

@@ -565,6 +565,9 @@ namespace AlarmClock.Droid.Views
 
             base.OnDestroy ();
             natureSoundStopTimer.Close ();
+            StopPowerNapTimer ();
+            VM.StopTimeUpdater ();
+            VM.StopNextAlarmUpdater ();
         }
 
         private void PowerNap_StartTrackingTouch (object sender, EventArgs args)
