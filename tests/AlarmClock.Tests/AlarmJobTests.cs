@@ -346,22 +346,24 @@ namespace AlarmClock.Tests
                 };
                 var ratings = Mvx.Resolve<IPGRatingDataService>();
 
+                int cuckoo = Mvx.Resolve<IMediaDataService>().GetAll().First(m => m.Filename == "Cuckoo.mp3").Id;
+
                 foreach (var (allowed, mediaId, remoteId, url, plays) in new[]
                 {
-                    (true, rated.Id, 0, null, "rated.mp4"), (false, rated.Id, 0, null, "Peaceful.mp4"),
-                    (false, 0, 102, flow, flow), (false, 0, 103, fire, "Peaceful.mp4")
+                    (true, rated.Id, 0, null, "plays rated.mp4"), (false, rated.Id, 0, null, "plays Peaceful.mp4"),
+                    (false, 0, 102, flow, "plays " + flow), (false, 0, 103, fire, "plays Peaceful.mp4"), (false, cuckoo, 0, null, "sound: Cuckoo.mp3")
                 })
                 {
                     var rating = ratings.Get();
                     rating.AllowRContent = allowed;
                     ratings.Update(rating);
                     var alarm = new Alarm { Title = plays, Time = Minute.AddHours(1), Frequency = "0000000", Enabled = true, IsSaved = true, IsAlarm = true,
-                        MediaId = mediaId, RemoteMediaId = remoteId, MobileContentUrl = url };
+                        MediaId = mediaId, RemoteMediaId = remoteId, MobileContentUrl = url, IsAudio = plays.StartsWith("sound") };
                     Alarms.Insert(alarm);
                     new AlarmReceiver().SetAlarm(Device.Current, alarm.Id, alarm.Time);
 
-                    Ring(alarm.Time);
-                    Assert.EndsWith("plays " + plays, Playing());
+                    Assert.Equal(1, Device.FireAlarms(alarm.Time));
+                    Assert.True(Device.Pump(5, () => Device.Screen().Contains(plays + "\n")));
                     Tap("popover_stop_button");
                 }
             }

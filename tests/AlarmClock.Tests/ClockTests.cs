@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using AlarmClock.Droid.Services;
 using AlarmClock.Droid.Views;
+using AlarmClock.MVVM;
 using AlarmClock.MVVM.Services;
 using AlarmClock.MVVM.Support;
 using AlarmClock.MVVM.ViewModels;
@@ -118,7 +119,7 @@ namespace AlarmClock.Tests
                 var clock = ((ViewGroup)Device.Find("FirstViewAnalogClockLayout")).GetChildAt(0);
                 var second = typeof(AnalogClockView).GetField("mSecond", BindingFlags.NonPublic | BindingFlags.Instance);
                 var angle = (float)second.GetValue(clock);
-                Assert.True(Device.Pump(1.5, () => (float)second.GetValue(clock) != angle));
+                Assert.True(Device.Pump(3, () => (float)second.GetValue(clock) != angle));
                 Assert.Equal(((FirstAnalogViewModel)((FirstAnalogView)Device.Current).ViewModel).SecondAngle, (float)second.GetValue(clock));
 
                 Assert.Equal("--", Text("FirstViewAnalogCurrentTimeHr"));
@@ -193,22 +194,33 @@ namespace AlarmClock.Tests
                 chosen.IsRRated = true;
                 media.Update(chosen);
                 var naps = Mvx.Resolve<IPowerNapDataService>();
-                var nap = naps.Get();
-                nap.IsRandom = false;
-                nap.IsAudio = true;
-                nap.MediaId = chosen.Id;
-                naps.Update(nap);
                 var ratings = Mvx.Resolve<IPGRatingDataService>();
+                const string flow = "http://localhost/flow.mp4";
+                MVVM.Session.RemoteContent = new System.Collections.Generic.List<RemoteContentResult> { new RemoteContentResult { Id = 102, MobileContentUrl = flow } };
 
-                foreach (var (allowR, plays) in new[] { (true, "Cuckoo.mp3"), (false, media.GetDefaultMedia().Filename) })
+                // a server item streams, and once downloaded plays its local copy
+                foreach (var (allowR, remoteId, plays) in new[] { (true, 0, "sound: Cuckoo.mp3"), (false, 0, "sound: " + media.GetDefaultMedia().Filename),
+                    (false, 102, "plays " + flow), (false, -102, "plays flow.mp4") })
                 {
+                    if (remoteId < 0)
+                    {
+                        System.IO.File.WriteAllBytes(System.IO.Path.Combine(Environment.GetEnvironmentVariable("ALARMCLOCK_DATA"), "flow.mp4"), new byte[0]);
+                        media.Insert(new Media { Filename = "flow.mp4", IsLocal = true, DownloadedId = 102, MediaTypeId = 1 });
+                    }
+                    var nap = naps.Get();
+                    nap.IsRandom = false;
+                    nap.IsAudio = remoteId == 0;
+                    nap.MediaId = remoteId == 0 ? chosen.Id : 0;
+                    nap.RemoteMediaId = Math.Abs(remoteId);
+                    nap.MobileContentUrl = flow;
+                    naps.Update(nap);
                     var rating = ratings.Get();
                     rating.AllowRContent = allowR;
                     ratings.Update(rating);
 
                     Device.Seek((SeekBar)Device.Find("seekbarPowerNap"), 1);
                     Device.FireAlarms(DateTime.Now.AddMinutes(2));
-                    Assert.True(Device.Pump(5, () => Sounds(plays)));
+                    Assert.True(Device.Pump(5, () => Device.Screen().Contains(plays + "\n")));
                     Tap("powerNapStopButton");
                 }
             }

@@ -342,6 +342,10 @@ namespace AlarmClock.MVVM.ViewModels
             {
                 alarm.Time = alarm.IsOnce ? (Time - now).TotalSeconds <= 0 ? Time.AddDays(1) : Time : Time;
             }
+            else
+            {
+                alarm.Time = Time;
+            }
 
             Time = alarm.Time;
             alarm.IsSaved = true;

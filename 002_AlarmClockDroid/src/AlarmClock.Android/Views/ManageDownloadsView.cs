@@ -187,6 +187,7 @@ namespace AlarmClock.Droid.Views
             EventHandler<DialogClickEventArgs> YesClickHandler = delegate(object s, DialogClickEventArgs de)
             {
                 DownloadService.DeleteDownloadedFiles(FilesDir.AbsolutePath);
+                dataSize = 0;
                 txtLimit.Text = "0.0 MB / " + _downloadLimitService.Get().Limit.SizeSuffix();
                 FindViewById<TextView>(Resource.Id.txtUsedMemory).Text = "0.0 MB";
             };

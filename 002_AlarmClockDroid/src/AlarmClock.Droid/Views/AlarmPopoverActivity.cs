@@ -865,7 +865,7 @@ namespace AlarmClock.Droid.Views
         {
             if (chosenMedia.IsAudio)
             {
-                if (IsVideoOnSeekComplete && IsPlayerOnSeekComplete)
+                if (IsPlayerOnSeekComplete)
                 {
                     IsVideoOnSeekComplete = false;
                     IsPlayerOnSeekComplete = false;

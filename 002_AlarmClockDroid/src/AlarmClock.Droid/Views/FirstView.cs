@@ -1413,6 +1413,7 @@ namespace AlarmClock.Droid.Views
 					r.AddRule(LayoutRules.AlignRight, Resource.Id.FenveTroImageView);
 					b.LayoutParameters = r;
 				}
+				b.Click -= FenveTroAppButton_Click;
 				b.Click += FenveTroAppButton_Click;
 				b.Visibility = ViewStates.Visible;
 				b2.Visibility = ViewStates.Visible;

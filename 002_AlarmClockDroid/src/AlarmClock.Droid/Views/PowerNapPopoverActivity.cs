@@ -359,7 +359,7 @@ namespace AlarmClock.Droid.Views
 
         private void CheckPowerNapMedia()
         {
-            if (!currentPowerNap.IsRandom && currentPowerNap.Media == null && currentPowerNap.RemoteMedia == null)
+            if (!currentPowerNap.IsRandom && currentPowerNap.Media == null && currentPowerNap.RemoteMediaId == 0)
             {
                 var name = (currentPowerNap.IsAudio ? "RANDOM AUDIO" : "RANDOM VIDEO");
                 currentPowerNap.FileName = name;
@@ -371,7 +371,7 @@ namespace AlarmClock.Droid.Views
 
                 _powerNapDataService.Update(currentPowerNap);
             }
-            else if (!currentPowerNap.IsRandom && currentPowerNap.RemoteMedia != null && currentPowerNap.RemoteMediaId != 0)
+            else if (!currentPowerNap.IsRandom && currentPowerNap.RemoteMediaId != 0)
             {
                 var media = _mediaDataService.GetAll().Where(m => m.DownloadedId == currentPowerNap.RemoteMediaId).FirstOrDefault();
 
@@ -485,11 +485,11 @@ namespace AlarmClock.Droid.Views
             {
                 chosenMedia = (currentPowerNap.Media.IsRRated == true && AllowRContent == false) ? _mediaDataService.GetDefaultMedia() : currentPowerNap.Media;
             }
-            else if (currentPowerNap.RemoteMedia != null && MyGlobals.networkState == NetworkInfo.State.Connected)
+            else if (currentPowerNap.RemoteMediaId != 0 && MyGlobals.networkState == NetworkInfo.State.Connected)
             {
                 _mediaDataService.GetAllRemote();
 
-                var remote = Session.RemoteContent.Where(r => r.Id == currentPowerNap.RemoteMedia.Id).FirstOrDefault();
+                var remote = Session.RemoteContent.Where(r => r.Id == currentPowerNap.RemoteMediaId).FirstOrDefault();
 
                 if (remote == null)
                 {
@@ -500,7 +500,7 @@ namespace AlarmClock.Droid.Views
                     chosenMedia = (remote.IsRRated && AllowRContent == false) || string.IsNullOrWhiteSpace(currentPowerNap.MobileContentUrl) ? 
                         _mediaDataService.GetDefaultMedia() : 
                         new Media { Filename = currentPowerNap.MobileContentUrl, IsAudio = currentPowerNap.IsAudio, 
-                            IsDefaultContent = false, IsLocal = false, IsRRated = currentPowerNap.RemoteMedia.IsRRated };
+                            IsDefaultContent = false, IsLocal = false, IsRRated = remote.IsRRated };
                 }
             }
             else

@@ -367,6 +367,7 @@ namespace AlarmClock.Droid.Views
         {
             imgHowItWorks = FindViewById<ImageView>(Resource.Id.loadedImage);
             imgHowItWorks.SetBackgroundResource(Resource.Drawable.yuklenecek);
+            imgHowItWorks.Click -= İmgHowItWorks_Click;
             imgHowItWorks.Click += İmgHowItWorks_Click;
         }
 

@@ -938,6 +938,7 @@ namespace AlarmClock.Droid.Views
                     FenveTroAppButton.LayoutParameters = dorvefenButtonLayoutParams;
                 }
 
+                FenveTroAppButton.Click -= FenveTroAppButton_Click;
                 FenveTroAppButton.Click += FenveTroAppButton_Click;
                 FenveTroAppButton.Visibility = ViewStates.Visible;
                 FenveTroAppImageView.Visibility = ViewStates.Visible;
