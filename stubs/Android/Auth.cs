@@ -82,6 +82,7 @@ namespace Xamarin.Auth
         {
             base.OnCreate(savedInstanceState);
             var authenticator = Authenticator.Pending;
+            Authenticator.Pending = null;
             var identity = new EditText(this);
             var builder = new AlertDialog.Builder(this).SetTitle("Sign in to " + authenticator.Provider)
                 .SetMessage("Type the identity to sign in as").SetView(identity)

@@ -18,6 +18,7 @@ namespace Android.Media
         internal bool IsPrepared;
         private readonly Stopwatch clock = new Stopwatch();
         private int run;
+        private System.Threading.Timer pending;
 
         public event EventHandler Completion;
         public event EventHandler Prepared;
@@ -90,7 +91,7 @@ namespace Android.Media
 
         private void Schedule(int current)
         {
-            Device.PostDelayed(Length - CurrentPosition, () =>
+            pending = Device.PostDelayed(Length - CurrentPosition, () =>
             {
                 if (current != run || !IsPlaying)
                     return;
@@ -132,6 +133,7 @@ namespace Android.Media
         private void Halt()
         {
             run++;
+            Device.Cancel(pending);
             IsPlaying = false;
             clock.Stop();
             lock (Device.Playing)

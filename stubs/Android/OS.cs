@@ -71,6 +71,7 @@ namespace Android.OS
     {
         private readonly long millisInFuture, countDownInterval;
         private int run;
+        private System.Threading.Timer pending;
 
         protected CountDownTimer(long millisInFuture, long countDownInterval)
         {
@@ -89,7 +90,11 @@ namespace Android.OS
             return this;
         }
 
-        public void Cancel() => run++;
+        public void Cancel()
+        {
+            run++;
+            Device.Cancel(pending);
+        }
 
         private void Tick(int current, long end)
         {
@@ -102,7 +107,7 @@ namespace Android.OS
                 return;
             }
             OnTick(left);
-            Device.PostDelayed(Math.Min(countDownInterval, left), () => Tick(current, end));
+            pending = Device.PostDelayed(Math.Min(countDownInterval, left), () => Tick(current, end));
         }
     }
 

@@ -308,7 +308,7 @@ namespace StandIn
                 Post(action);
         }
 
-        internal static void PostDelayed(long milliseconds, Action action)
+        internal static Timer PostDelayed(long milliseconds, Action action)
         {
             Timer timer = null;
             lock (Gate)
@@ -324,6 +324,15 @@ namespace StandIn
                 Timers.Add(timer);
                 timer.Change(Math.Clamp(milliseconds, 0, 4294967294L), Timeout.Infinite);
             }
+            return timer;
+        }
+
+        // A delayed post cancelled before its time is dropped, and with it what it holds.
+        internal static void Cancel(Timer timer)
+        {
+            lock (Gate)
+                if (timer != null && Timers.Remove(timer))
+                    timer.Dispose();
         }
 
         internal static long Now => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
@@ -474,6 +483,8 @@ namespace StandIn
                 return;
             a.State = 4;
             a.Destroy();
+            foreach (var video in All(a.Content).OfType<VideoView>())
+                video.Player.Release();
             lock (Dialogs)
                 Dialogs.RemoveAll(d => d.Context == a);
         }

@@ -299,20 +299,25 @@ namespace Android.Views.Animations
     {
         internal long Duration;
         private int run;
+        private System.Threading.Timer pending;
 
         public event EventHandler<AnimationEndEventArgs> AnimationEnd;
 
         internal void Start()
         {
             int current = ++run;
-            Device.PostDelayed(Duration, () =>
+            pending = Device.PostDelayed(Duration, () =>
             {
                 if (current == run)
                     AnimationEnd?.Invoke(this, new AnimationEndEventArgs());
             });
         }
 
-        public void Cancel() => run++;
+        public void Cancel()
+        {
+            run++;
+            Device.Cancel(pending);
+        }
 
         public class AnimationEndEventArgs : EventArgs
         {

@@ -147,8 +147,8 @@ namespace AlarmClock.Tests
             using (new AppSetup())
             {
                 Start();
-                var first = AddAlarm("Stretch", Minute.AddHours(1));
                 var second = AddAlarm("Meditate", Minute.AddHours(2));
+                var first = AddAlarm("Stretch", Minute.AddHours(1));
                 OpenAlarms();
                 var rows = (ViewGroup)Device.Find("ListAlarms");
                 Assert.Equal(new[] { first.Time.ToString("HH:mm"), "Stretch", "ONCE", "[ALARM]" },
@@ -168,16 +168,25 @@ namespace AlarmClock.Tests
                 Assert.Equal(0, Device.FireAlarms(first.Time));
                 Check("AlarmsListItemCheckBox", true);
 
+                // the list closed and opened again (three times in all): the row deleted is the one shown, alone
+                for (int i = 0; i < 2; i++)
+                {
+                    Device.Back();
+                    Device.Pump();
+                    Tap("sleepTimerButton");
+                }
                 Tap("AlarmsEditButton");
-                rows = (ViewGroup)Device.Find("ListAlarms");
-                Device.Tap(rows.GetChildAt(1).FindViewById(Id.AlarmsListItemDeleteButton));
-                Device.Pump();
-                Assert.Equal(new[] { "Stretch" }, Alarms.GetAll().Select(a => a.Title));
-                Assert.Equal(1, rows.ChildCount);
+                Tap("AlarmsListItemDeleteButton");
+                Assert.Equal(new[] { "Meditate" }, Alarms.GetAll().Select(a => a.Title));
+                Assert.Equal(1, ((ViewGroup)Device.Find("ListAlarms")).ChildCount);
+                Assert.Equal(0, Device.FireAlarms(first.Time));
+                Ring(second.Time);
+                Assert.Equal("Meditate", Text("popover_title_textview"));
+                Tap("popover_stop_button");
+                Tap("AlarmsEditButton");
                 Tap("AlarmsListItemDeleteButton");
                 Assert.Empty(Alarms.GetAll());
                 Assert.Equal(ViewStates.Visible, Device.Find("txtTutorial").Visibility);
-                Assert.Equal(0, Device.FireAlarms(second.Time));
             }
         }
 
