@@ -74,19 +74,18 @@ namespace Android.Content
 
         public Permission CheckSelfPermission(string permission) => Permission.Granted;
 
-        /// <summary>Starts the app activity the intent names, on the UI queue; the other app's activity is noted as
-        /// opened; a web page opens in a browser that the person leaves at once (the app's top activity pauses
-        /// and resumes); anything else has no activity.</summary>
+        /// <summary>Starts the app activity the intent names, on the UI queue; the other app's activity (noted as
+        /// opened) or a web page in a browser comes over the app, and the person leaves it at once (the app's top
+        /// activity pauses and resumes); anything else has no activity.</summary>
         public void StartActivity(Intent intent)
         {
+            bool otherApp = intent.Package != null && intent.Package == Device.Referrer;
             if (intent.Component != null)
                 Device.Post(() => Device.Launch(intent));
-            else if (intent.Package != null && intent.Package == Device.Referrer)
-                Device.Opened.Add(intent.Package);
-            else if (intent.Action != Intent.ActionView || !(intent.Data?.ToString().StartsWith("http") ?? false))
+            else if (!otherApp && (intent.Action != Intent.ActionView || !(intent.Data?.ToString().StartsWith("http") ?? false)))
                 throw new ActivityNotFoundException();
             else
-                Device.Post(Device.Visit);
+                Device.Post(() => Device.Visit(otherApp ? intent.Package : null));
         }
 
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));

@@ -417,9 +417,12 @@ namespace StandIn
                 Close(below);
         }
 
-        // A browser comes over the app and the person comes back: the top activity pauses, then the top one resumes.
-        internal static void Visit()
+        // Another app (noted as opened) or a browser comes over the app and the person comes back: the top activity
+        // pauses, then the top one resumes.
+        internal static void Visit(string app)
         {
+            if (app != null)
+                Opened.Add(app);
             Pause(Current);
             Resume(Current);
         }

@@ -193,19 +193,32 @@ namespace AlarmClock.Tests
         [Fact]
         public void AnAlarmRingsWithItsTitleAndMediaAndStopDismissesIt()
         {
-            using (new AppSetup())
+            // without and with the companion app, which STOP opens when it is installed
+            try
             {
-                Start();
-                var alarm = AddAlarm("Sun salutation", Minute.AddHours(3));
+                foreach (var referrer in new[] { null, "com.fenvetro.dorvefenyoga" })
+                {
+                    Environment.SetEnvironmentVariable("ALARMCLOCK_REFERRER", referrer);
+                    using (new AppSetup())
+                    {
+                        Start();
+                        var alarm = AddAlarm("Sun salutation", Minute.AddHours(3));
 
-                Ring(alarm.Time);
-                Assert.Equal("Sun salutation", Text("popover_title_textview"));
-                Assert.EndsWith("plays Peaceful.mp4", Playing());
-                Assert.Equal(ViewStates.Visible, Device.Find("popover_snooze_button").Visibility);
+                        var popover = Ring(alarm.Time);
+                        Assert.Equal("Sun salutation", Text("popover_title_textview"));
+                        Assert.EndsWith("plays Peaceful.mp4", Playing());
+                        Assert.Equal(ViewStates.Visible, Device.Find("popover_snooze_button").Visibility);
 
-                Tap("popover_stop_button");
-                Assert.IsType<FirstView>(Device.Current);
-                Assert.False(Alarms.Get(alarm.Id).Enabled);
+                        Tap("popover_stop_button");
+                        Assert.IsType<FirstView>(Device.Current);
+                        Assert.False(popover.FindViewById<VideoView>(Id.alarmVideoView).IsPlaying);
+                        Assert.False(Alarms.Get(alarm.Id).Enabled);
+                    }
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ALARMCLOCK_REFERRER", null);
             }
         }
 
