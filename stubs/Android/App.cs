@@ -207,7 +207,7 @@ namespace Android.App
             : base(context)
         {
             callback = callBack;
-            Title = string.Format("{0:00}:{1:00}", hourOfDay, minute);
+            Title = string.Format("{0:00}:{1:00} {2}-hour", hourOfDay, minute, is24HourView ? 24 : 12);
         }
 
         internal void Set(TimeSpan time)
