@@ -43,7 +43,6 @@ namespace AlarmClock.Droid
 			public const int dp_okuright = 0x7f020023;
 			public const int forwardarrow_bg = 0x7f020024;
 			public const int frame_1 = 0x7f020025;
-			public const int gearsvideo = 0x7f020026;
 			public const int hamlet = 0x7f020027;
 			public const int head = 0x7f020028;
 			public const int hr00 = 0x7f020029;

@@ -307,12 +307,6 @@ namespace Android.Widget
         public void NotifyDataSetChanged() => Lists.ForEach(l => l.Refresh());
     }
 
-    public abstract class BaseAdapter<T> : BaseAdapter
-    {
-        public abstract T this[int position] { get; }
-        public override Java.Lang.Object GetItem(int position) => null;
-    }
-
     /// <summary>Holds one row per adapter item as its children, rebuilt (reusing the rows) when the data changes.</summary>
     public abstract class AbsListView : ViewGroup
     {

@@ -35,16 +35,6 @@ namespace MvvmCross.Platform
             RegisterSingleton<TInterface>(() => (TInterface)IocConstruct(typeof(TType)));
         }
 
-        public static void ConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface
-        {
-            RegisterSingleton((TInterface)IocConstruct(typeof(TType)));
-        }
-
-        public static void RegisterType<TInterface, TType>() where TInterface : class where TType : class, TInterface
-        {
-            Register(typeof(TInterface), () => IocConstruct(typeof(TType)));
-        }
-
         public static T Resolve<T>() where T : class
         {
             return (T)Resolve(typeof(T));
@@ -91,11 +81,6 @@ namespace MvvmCross.Platform
         public static void Trace(string format, params object[] args)
         {
             Debug.WriteLine(Format(format, args));
-        }
-
-        public static void Warning(string format, params object[] args)
-        {
-            Debug.WriteLine("mvx:Warning: " + Format(format, args));
         }
 
         public static void Error(string format, params object[] args)

@@ -25,9 +25,6 @@ namespace MvvmCross.Core.ViewModels
 
     public enum MvxRequestedByType
     {
-        Unknown,
-        Bootstrap,
-        UserAction,
         Other,
         AutomatedService
     }
@@ -44,7 +41,6 @@ namespace MvvmCross.Core.ViewModels
         public Type ViewModelType { get; set; }
         /// <summary>The navigation's parameter object, property by property.</summary>
         public IDictionary<string, object> ParameterValues { get; set; }
-        public MvxRequestedBy RequestedBy { get; set; }
     }
 
     public abstract class MvxPresentationHint
@@ -98,8 +94,7 @@ namespace MvvmCross.Core.ViewModels
             return Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest
             {
                 ViewModelType = typeof(TViewModel),
-                ParameterValues = values,
-                RequestedBy = requestedBy ?? new MvxRequestedBy(MvxRequestedByType.UserAction, null)
+                ParameterValues = values
             });
         }
 
@@ -235,8 +230,7 @@ namespace MvvmCross.Core.ViewModels
                 Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest
                 {
                     ViewModelType = _viewModelType,
-                    ParameterValues = new Dictionary<string, object>(),
-                    RequestedBy = new MvxRequestedBy(MvxRequestedByType.Bootstrap, null)
+                    ParameterValues = new Dictionary<string, object>()
                 });
             }
         }
