@@ -38,7 +38,6 @@ namespace Android.Views
         public int Id { get; set; }
         public ViewStates Visibility { get; set; }
         public bool Enabled { get; set; } = true;
-        public Java.Lang.Object Tag { get; set; }
         public Drawable Background { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public float Rotation { get; set; }
@@ -299,20 +298,25 @@ namespace Android.Views.Animations
     {
         internal long Duration;
         private int run;
+        private System.Threading.Timer pending;
 
         public event EventHandler<AnimationEndEventArgs> AnimationEnd;
 
         internal void Start()
         {
             int current = ++run;
-            Device.PostDelayed(Duration, () =>
+            pending = Device.PostDelayed(Duration, () =>
             {
                 if (current == run)
                     AnimationEnd?.Invoke(this, new AnimationEndEventArgs());
             });
         }
 
-        public void Cancel() => run++;
+        public void Cancel()
+        {
+            run++;
+            Device.Cancel(pending);
+        }
 
         public class AnimationEndEventArgs : EventArgs
         {
