@@ -359,7 +359,8 @@ namespace AlarmClock.Tests
                 Start();
                 File.WriteAllBytes(Path.Combine(Environment.GetEnvironmentVariable("ALARMCLOCK_DATA"), "rated.mp4"), new byte[0]);
                 var rated = new Media { Filename = "rated.mp4", Title = "Rated", IsRRated = true, IsLocal = true, MediaTypeId = 1 };
-                Mvx.Resolve<IMediaDataService>().Insert(rated);
+                var medias = Mvx.Resolve<IMediaDataService>();
+                medias.Insert(rated);
                 const string flow = "http://localhost/flow.mp4", fire = "http://localhost/fire.mp4";
                 MVVM.Session.RemoteContent = new List<RemoteContentResult>
                 {
@@ -368,7 +369,7 @@ namespace AlarmClock.Tests
                 };
                 var ratings = Mvx.Resolve<IPGRatingDataService>();
 
-                int cuckoo = Mvx.Resolve<IMediaDataService>().GetAll().First(m => m.Filename == "Cuckoo.mp3").Id;
+                int cuckoo = medias.GetAll().First(m => m.Filename == "Cuckoo.mp3").Id;
 
                 foreach (var (allowed, mediaId, remoteId, url, plays) in new[]
                 {

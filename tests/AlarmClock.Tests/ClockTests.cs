@@ -199,10 +199,10 @@ namespace AlarmClock.Tests
                 MVVM.Session.RemoteContent = new System.Collections.Generic.List<RemoteContentResult> { new RemoteContentResult { Id = 102, MobileContentUrl = flow } };
 
                 // a server item streams, and once downloaded plays its local copy
-                foreach (var (allowR, remoteId, plays) in new[] { (true, 0, "sound: Cuckoo.mp3"), (false, 0, "sound: " + media.GetDefaultMedia().Filename),
-                    (false, 102, "plays " + flow), (false, -102, "plays flow.mp4") })
+                foreach (var (allowR, remoteId, downloaded, plays) in new[] { (true, 0, false, "sound: Cuckoo.mp3"),
+                    (false, 0, false, "sound: " + media.GetDefaultMedia().Filename), (false, 102, false, "plays " + flow), (false, 102, true, "plays flow.mp4") })
                 {
-                    if (remoteId < 0)
+                    if (downloaded)
                     {
                         System.IO.File.WriteAllBytes(System.IO.Path.Combine(Environment.GetEnvironmentVariable("ALARMCLOCK_DATA"), "flow.mp4"), new byte[0]);
                         media.Insert(new Media { Filename = "flow.mp4", IsLocal = true, DownloadedId = 102, MediaTypeId = 1 });
@@ -211,7 +211,7 @@ namespace AlarmClock.Tests
                     nap.IsRandom = false;
                     nap.IsAudio = remoteId == 0;
                     nap.MediaId = remoteId == 0 ? chosen.Id : 0;
-                    nap.RemoteMediaId = Math.Abs(remoteId);
+                    nap.RemoteMediaId = remoteId;
                     nap.MobileContentUrl = flow;
                     naps.Update(nap);
                     var rating = ratings.Get();
