@@ -308,6 +308,13 @@ namespace StandIn
                 Post(action);
         }
 
+        // As Android, only the UI thread may change a view
+        internal static void Touch()
+        {
+            if (ui != null && Thread.CurrentThread != ui)
+                throw new Java.Lang.Throwable("Only the original thread that created a view hierarchy can touch its views.");
+        }
+
         internal static Timer PostDelayed(long milliseconds, Action action)
         {
             Timer timer = null;

@@ -36,9 +36,11 @@ namespace Android.Views
 
         public Context Context { get; }
         public int Id { get; set; }
-        public ViewStates Visibility { get; set; }
+        private ViewStates visibility;
+        private Drawable background;
+        public ViewStates Visibility { get => visibility; set { Device.Touch(); visibility = value; } }
         public bool Enabled { get; set; } = true;
-        public Drawable Background { get; set; }
+        public Drawable Background { get => background; set { Device.Touch(); background = value; } }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public float Rotation { get; set; }
         public float PivotX { get; set; }

@@ -28,6 +28,7 @@ namespace Android.Widget
             {
                 if (text == (value ?? ""))
                     return;
+                Device.Touch();
                 text = value ?? "";
                 Changed?.Invoke();
             }

@@ -155,6 +155,7 @@ namespace AlarmClock.Tests
                     new[] { Id.AlarmsListItemTimeText, Id.AlarmsListItemTitleText, Id.AlarmsListItemFrequencyText, Id.AlarmsListItemTypeText }
                         .Select(id => rows.GetChildAt(0).FindViewById<TextView>(id).Text));
                 Assert.Equal(ViewStates.Gone, Device.Find("txtTutorial").Visibility);
+                Assert.True(AppSetup.ShowsImage("AlarmsEditButton", "ui_Cerrar_Termino"));
 
                 Device.Tap(rows.GetChildAt(0));
                 Device.Pump();

@@ -74,6 +74,9 @@ namespace AlarmClock.Tests
             Device.Stop();
         }
 
+        /// <summary>Whether the view shows the image, once what the screen loads in the background is set.</summary>
+        public static bool ShowsImage(string id, string image) => Device.Pump(2, () => Device.Describe(Device.Find(id)).Contains("<" + image + ">"));
+
         public void Dispose()
         {
             End();

@@ -134,6 +134,7 @@ namespace AlarmClock.Tests
                 StopIntro();
                 Tap("MenuButton");
                 Tap("setWakeUpLocationButton");
+                Assert.True(AppSetup.ShowsImage("analogIndicator", "analog_layout") && AppSetup.ShowsImage("digitalIndicator", "digital_layout"));
                 Tap("layoutAnalogButton");
                 Assert.Equal("[ANALOG]", Text("layoutAnalogButton"));
                 Assert.False(Mvx.Resolve<ILayoutDataService>().Get().IsDigital);
@@ -157,6 +158,7 @@ namespace AlarmClock.Tests
                 Tap("AlarmsAddButton");
                 Tap("AddEditAlarmMediaButton");
                 Shows("mediaGridView", Resource.Id.VideoGridItemTitleText, t => t.SequenceEqual(new[] { "[ RANDOM VIDEO ]", "PEACEFUL", "MORNING FLOW", "FIRE BREATH" }));
+                Assert.True(AppSetup.ShowsImage("btnSettings", "video"));
 
                 Item("mediaGridView", 2, "Preview");
                 Assert.IsType<MediaPopupView>(Device.Current);
@@ -246,6 +248,7 @@ namespace AlarmClock.Tests
                 Tap("helpButton");
                 Assert.EndsWith("plays raw/loader2", Device.Describe(Device.Find("picture_of_gears")));
                 Assert.Equal("3.0 MB", Text("txtUsedMemory"));
+                Assert.True(AppSetup.ShowsImage("ivStart", "ScanBg") && AppSetup.ShowsImage("ivEnd", "ScanBg") && AppSetup.ShowsImage("btnClearDownloads", "backbutton"));
                 Assert.NotEmpty(Text("txtAvailableMemory"));
 
                 Device.Seek((SeekBar)Device.Find("downloadSeekbar"), 50);

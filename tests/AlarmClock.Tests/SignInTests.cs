@@ -118,6 +118,7 @@ namespace AlarmClock.Tests
                 Assert.Equal("Invalid email/password. Please check your credentials and try again.", SignIn("subscriber@example.com", "wrong-password"));
                 Assert.Equal("Your subscription has expired. Please update your subscription to unlock additional alarms.", SignIn("expired@example.com", "expired1"));
                 Assert.IsType<LoginView>(Device.Current);
+                Assert.True(AppSetup.ShowsImage("loginButton", "signin_arrow"));
                 Assert.False(SecurityContext.IsAuhenticated);
                 Assert.Equal(0, Logins);
 

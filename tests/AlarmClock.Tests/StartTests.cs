@@ -38,6 +38,7 @@ namespace AlarmClock.Tests
                 Assert.Contains(string.Concat(shown), new[] { before, now }.Select(t => t.ToString("HHmm")));
                 Assert.Equal(now.ToString("ddd dd MMM").ToUpperInvariant(), ((TextView)Device.Find("DateTextView")).Text);
                 Assert.Equal("", ((TextView)Device.Find("NextalarmTextView2")).Text);
+                Assert.True(AppSetup.ShowsImage("imgAmPm", "alarm_ampmTime_blank"));
                 Assert.Equal(AlarmClock.MVVM.Services.OperatingSystem.Android, Mvx.Resolve<IDeviceDataService>().Get().OS);
             }
         }

@@ -100,11 +100,14 @@ namespace AlarmClock.Droid.Views
                 Task.Factory.StartNew(() =>
                 {
                     Bitmap temp = BitmapFactory.DecodeResource(Resources, Resource.Drawable.ScanBg);
-                    using (var centerDrawable = new BitmapDrawable(temp))
+                    RunOnUiThread(() =>
                     {
-                        FindViewById<ImageView>(Resource.Id.ivStart).SetBackgroundDrawable(centerDrawable);
-                    }
-                    temp.Dispose();
+                        using (var centerDrawable = new BitmapDrawable(temp))
+                        {
+                            FindViewById<ImageView>(Resource.Id.ivStart).SetBackgroundDrawable(centerDrawable);
+                        }
+                        temp.Dispose();
+                    });
                 });
             }
             catch (Exception e)
@@ -116,11 +119,14 @@ namespace AlarmClock.Droid.Views
                 Task.Factory.StartNew(() =>
                 {
                     Bitmap temp = BitmapFactory.DecodeResource(Resources, Resource.Drawable.ScanBg);
-                    using (var centerDrawable = new BitmapDrawable(temp))
+                    RunOnUiThread(() =>
                     {
-                        FindViewById<ImageView>(Resource.Id.ivEnd).SetBackgroundDrawable(centerDrawable);
-                    }
-                    temp.Dispose();
+                        using (var centerDrawable = new BitmapDrawable(temp))
+                        {
+                            FindViewById<ImageView>(Resource.Id.ivEnd).SetBackgroundDrawable(centerDrawable);
+                        }
+                        temp.Dispose();
+                    });
                 });
             }
             catch (Exception e)
@@ -134,11 +140,14 @@ namespace AlarmClock.Droid.Views
                 Task.Factory.StartNew(() =>
                 {
                     Bitmap temp = BitmapFactory.DecodeResource(Resources, Resource.Drawable.backbutton);
-                    using (var backDrawable = new BitmapDrawable(temp))
+                    RunOnUiThread(() =>
                     {
-                        FindViewById<ImageView>(Resource.Id.btnClearDownloads).SetBackgroundDrawable(backDrawable);
-                    }
-                    temp.Dispose();
+                        using (var backDrawable = new BitmapDrawable(temp))
+                        {
+                            FindViewById<ImageView>(Resource.Id.btnClearDownloads).SetBackgroundDrawable(backDrawable);
+                        }
+                        temp.Dispose();
+                    });
                 });
             }
             catch (Exception e)

@@ -102,11 +102,14 @@ namespace AlarmClock.Droid.Views
                     Task.Factory.StartNew(() =>
                     {
                         var tmp = BitmapFactory.DecodeResource(Resources, Resource.Drawable.ui_Cerrar_Termino);
-                        using (var lBackDrawable = new BitmapDrawable(tmp))
+                        RunOnUiThread(() =>
                         {
-                            FindViewById<ImageButton>(Resource.Id.AlarmsEditButton).SetBackgroundDrawable(lBackDrawable);
-                        }
-                        tmp.Dispose();
+                            using (var lBackDrawable = new BitmapDrawable(tmp))
+                            {
+                                FindViewById<ImageButton>(Resource.Id.AlarmsEditButton).SetBackgroundDrawable(lBackDrawable);
+                            }
+                            tmp.Dispose();
+                        });
                     });
                 }
                 catch(Exception ) { }

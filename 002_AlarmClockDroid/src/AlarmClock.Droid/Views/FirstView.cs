@@ -280,11 +280,14 @@ namespace AlarmClock.Droid.Views
 				Task.Factory.StartNew(() =>
 				{
 					var ampmBitamp = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_ampmTime_blank);
-					using (var d = new BitmapDrawable(ampmBitamp))
+					RunOnUiThread(() =>
 					{
-						FindViewById<ImageView>(Resource.Id.imgAmPm).SetBackgroundDrawable(d);
-					}
-					ampmBitamp.Dispose();
+						using (var d = new BitmapDrawable(ampmBitamp))
+						{
+							FindViewById<ImageView>(Resource.Id.imgAmPm).SetBackgroundDrawable(d);
+						}
+						ampmBitamp.Dispose();
+					});
 				});
 				
 			}
@@ -298,11 +301,14 @@ namespace AlarmClock.Droid.Views
 				Task.Factory.StartNew(() =>
 				{
 					var nextAlarmLine = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_ampmTime_blank);
-					using (var d = new BitmapDrawable(nextAlarmLine))
+					RunOnUiThread(() =>
 					{
-						FindViewById<ImageView>(Resource.Id.imgAmPm2).SetBackgroundDrawable(d);
-					}
-					nextAlarmLine.Dispose();
+						using (var d = new BitmapDrawable(nextAlarmLine))
+						{
+							FindViewById<ImageView>(Resource.Id.imgAmPm2).SetBackgroundDrawable(d);
+						}
+						nextAlarmLine.Dispose();
+					});
 				});
 			}
 			catch (Exception ee)
@@ -329,11 +335,14 @@ namespace AlarmClock.Droid.Views
 				Task.Factory.StartNew(() =>
 				{
 					var bottomBitmap = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_bottomnav);
-					using (var d = new BitmapDrawable(bottomBitmap))
+					RunOnUiThread(() =>
 					{
-						FindViewById<RelativeLayout>(Resource.Id.IntroMovieLayout).SetBackgroundDrawable(d);
-					}
-					bottomBitmap.Dispose();
+						using (var d = new BitmapDrawable(bottomBitmap))
+						{
+							FindViewById<RelativeLayout>(Resource.Id.IntroMovieLayout).SetBackgroundDrawable(d);
+						}
+						bottomBitmap.Dispose();
+					});
 				});	
 			}
 			catch (Exception ee)
@@ -357,11 +366,14 @@ namespace AlarmClock.Droid.Views
 				Task.Factory.StartNew(() =>
 				{
 					var bottomBackgroundBitmap = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_bottom);
-					using (var d = new BitmapDrawable(bottomBackgroundBitmap))
+					RunOnUiThread(() =>
 					{
-						FindViewById<RelativeLayout>(Resource.Id.PowerNapLayout).SetBackgroundDrawable(d);
-					}
-					bottomBackgroundBitmap.Dispose();
+						using (var d = new BitmapDrawable(bottomBackgroundBitmap))
+						{
+							FindViewById<RelativeLayout>(Resource.Id.PowerNapLayout).SetBackgroundDrawable(d);
+						}
+						bottomBackgroundBitmap.Dispose();
+					});
 				});	
 			}
 			catch (Exception ee)
@@ -375,11 +387,14 @@ namespace AlarmClock.Droid.Views
 				Task.Factory.StartNew(() =>
 				{
 					var bottomForwardBitmap = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_forward);
-					using (var d = new BitmapDrawable(bottomForwardBitmap))
+					RunOnUiThread(() =>
 					{
-						FindViewById<Button>(Resource.Id.InfoButton).SetBackgroundDrawable(d);
-					}
-					bottomForwardBitmap.Dispose();
+						using (var d = new BitmapDrawable(bottomForwardBitmap))
+						{
+							FindViewById<Button>(Resource.Id.InfoButton).SetBackgroundDrawable(d);
+						}
+						bottomForwardBitmap.Dispose();
+					});
 				});	
 			}
 			catch (Exception ee)

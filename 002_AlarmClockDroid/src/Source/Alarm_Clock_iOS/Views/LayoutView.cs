@@ -85,11 +85,14 @@ namespace AlarmClock.Droid.Views
                 Task.Factory.StartNew(() =>
                 {
                     var analogHolderBG = BitmapFactory.DecodeResource(Resources, Resource.Drawable.analog_layout);
-                    using (var drawable = new BitmapDrawable(analogHolderBG))
+                    RunOnUiThread(() =>
                     {
-                        analogIndicator.SetBackgroundDrawable(drawable);
-                    }
-                    analogHolderBG.Dispose();
+                        using (var drawable = new BitmapDrawable(analogHolderBG))
+                        {
+                            analogIndicator.SetBackgroundDrawable(drawable);
+                        }
+                        analogHolderBG.Dispose();
+                    });
                 });
             }
             catch (Exception e)
@@ -102,11 +105,14 @@ namespace AlarmClock.Droid.Views
                 Task.Factory.StartNew(() =>
                 {
                     var digitalHolderBG = BitmapFactory.DecodeResource(Resources, Resource.Drawable.digital_layout);
-                    using (var drawable = new BitmapDrawable(digitalHolderBG))
+                    RunOnUiThread(() =>
                     {
-                        digitalIndicator.SetBackgroundDrawable(drawable);
-                    }
-                    digitalHolderBG.Dispose();
+                        using (var drawable = new BitmapDrawable(digitalHolderBG))
+                        {
+                            digitalIndicator.SetBackgroundDrawable(drawable);
+                        }
+                        digitalHolderBG.Dispose();
+                    });
                 });
             }
             catch (Exception e)

@@ -117,14 +117,17 @@ namespace AlarmClock.Droid.Views
                 Task.Factory.StartNew(() =>
                 {
                     Bitmap bitmap1 = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.signin_arrow);
-
-                    using (var sb = new BitmapDrawable(bitmap1))
+                    RunOnUiThread(() =>
                     {
-                        FindViewById<ImageButton>(Resource.Id.loginButton).SetBackgroundDrawable(sb);
-                        sb.Dispose();
-                    }
 
-                    bitmap1.Dispose();
+                        using (var sb = new BitmapDrawable(bitmap1))
+                        {
+                            FindViewById<ImageButton>(Resource.Id.loginButton).SetBackgroundDrawable(sb);
+                            sb.Dispose();
+                        }
+
+                        bitmap1.Dispose();
+                    });
                 });
             }
             catch (Exception ex)

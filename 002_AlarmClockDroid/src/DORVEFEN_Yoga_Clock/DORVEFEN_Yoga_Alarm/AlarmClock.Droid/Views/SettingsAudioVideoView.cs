@@ -87,11 +87,14 @@ namespace AlarmClock.Droid.Views
 				Task.Factory.StartNew(() =>
 				{
 					var headDrawable = BitmapFactory.DecodeResource(Resources, Resource.Drawable.head);
-					using (var settingsDrawable = new BitmapDrawable(headDrawable))
+					RunOnUiThread(() =>
 					{
-						FindViewById<RelativeLayout>(Resource.Id.headerLayout).SetBackgroundDrawable(settingsDrawable);
-					}
-					headDrawable.Dispose();
+						using (var settingsDrawable = new BitmapDrawable(headDrawable))
+						{
+							FindViewById<RelativeLayout>(Resource.Id.headerLayout).SetBackgroundDrawable(settingsDrawable);
+						}
+						headDrawable.Dispose();
+					});
 				});
 			}
 			catch (Exception ex)
@@ -107,11 +110,14 @@ namespace AlarmClock.Droid.Views
 				Task.Factory.StartNew(() =>
 				{
 					var videoBackgroundDrawable = BitmapFactory.DecodeResource(Resources, Resource.Drawable.video);
-					using (var videoDrawable = new BitmapDrawable(videoBackgroundDrawable))
+					RunOnUiThread(() =>
 					{
-						FindViewById<ImageButton>(Resource.Id.btnSettings).SetBackgroundDrawable(videoDrawable);
-					}
-					videoBackgroundDrawable.Dispose();
+						using (var videoDrawable = new BitmapDrawable(videoBackgroundDrawable))
+						{
+							FindViewById<ImageButton>(Resource.Id.btnSettings).SetBackgroundDrawable(videoDrawable);
+						}
+						videoBackgroundDrawable.Dispose();
+					});
 				});
 			}
 			catch (Exception ex)

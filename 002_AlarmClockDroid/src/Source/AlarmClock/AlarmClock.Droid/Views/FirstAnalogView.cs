@@ -178,9 +178,11 @@ namespace AlarmClock.Droid.Views
             try{
             Task.Factory.StartNew(() =>{
                 var otherNatureBmp = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.analogNatureBG);
-                using(var dr = new BitmapDrawable(otherNatureBmp))
-                    FindViewById<ImageView>(Resource.Id.FirstViewAnalogNatureBG).SetBackgroundDrawable(dr);
-                otherNatureBmp.Dispose();
+                RunOnUiThread(() =>{
+                    using(var dr = new BitmapDrawable(otherNatureBmp))
+                        FindViewById<ImageView>(Resource.Id.FirstViewAnalogNatureBG).SetBackgroundDrawable(dr);
+                    otherNatureBmp.Dispose();
+                });
             });
             }
             catch(Exception e){
@@ -189,10 +191,12 @@ namespace AlarmClock.Droid.Views
             try{
             Task.Factory.StartNew(() =>{
                 var powerNapBmp = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.powerNapButton);
-                using(var dr = new BitmapDrawable(powerNapBmp)) 
-                    FindViewById<ImageButton>(Resource.Id.FirstViewAnalogPowerNapButton).SetBackgroundDrawable(dr);
+                RunOnUiThread(() =>{
+                    using(var dr = new BitmapDrawable(powerNapBmp)) 
+                        FindViewById<ImageButton>(Resource.Id.FirstViewAnalogPowerNapButton).SetBackgroundDrawable(dr);
 
-                powerNapBmp.Dispose();
+                    powerNapBmp.Dispose();
+                });
             });
             }
             catch(Exception e){
@@ -202,10 +206,12 @@ namespace AlarmClock.Droid.Views
             try{
             Task.Factory.StartNew(() =>{
                 var frame1Bmp = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.powernap_frame);
-                using(var dr = new BitmapDrawable(frame1Bmp)) 
-                    FindViewById<RelativeLayout>(Resource.Id.FirstViewPowerNapLayout).SetBackgroundDrawable(dr);
+                RunOnUiThread(() =>{
+                    using(var dr = new BitmapDrawable(frame1Bmp)) 
+                        FindViewById<RelativeLayout>(Resource.Id.FirstViewPowerNapLayout).SetBackgroundDrawable(dr);
 
-                frame1Bmp.Dispose();
+                    frame1Bmp.Dispose();
+                });
             });
             }
             catch(Exception e){
@@ -219,10 +225,12 @@ namespace AlarmClock.Droid.Views
             try{
             Task.Factory.StartNew(() =>{
                 var frame2Prime = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.dial_background);
-                using(var dr = new BitmapDrawable(frame2Prime)) 
-                    FindViewById<ImageView>(Resource.Id.FirstViewAnalogDial).SetBackgroundDrawable(dr);
+                RunOnUiThread(() =>{
+                    using(var dr = new BitmapDrawable(frame2Prime)) 
+                        FindViewById<ImageView>(Resource.Id.FirstViewAnalogDial).SetBackgroundDrawable(dr);
 
-                frame2Prime.Dispose();
+                    frame2Prime.Dispose();
+                });
             });
             }
             catch(Exception e){
@@ -232,10 +240,12 @@ namespace AlarmClock.Droid.Views
             try{
             Task.Factory.StartNew(() =>{
                 var frameBmp = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.intervalbg);
-                using(var dr = new BitmapDrawable(frameBmp)) 
-                    FindViewById<ImageView>(Resource.Id.FirstViewAnalogInspireMeBG).SetBackgroundDrawable(dr);
+                RunOnUiThread(() =>{
+                    using(var dr = new BitmapDrawable(frameBmp)) 
+                        FindViewById<ImageView>(Resource.Id.FirstViewAnalogInspireMeBG).SetBackgroundDrawable(dr);
 
-                frameBmp.Dispose();
+                    frameBmp.Dispose();
+                });
             });
             }
             catch(Exception e){
@@ -262,10 +272,12 @@ namespace AlarmClock.Droid.Views
             try{
                 Task.Factory.StartNew(() =>{
                     var frame3Solid = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.powerNapBG);
-                    using(var dr = new BitmapDrawable(frame3Solid))
-                        FindViewById<RelativeLayout>(Resource.Id.FirstViewPowerNapBG).SetBackgroundDrawable(dr);
+                    RunOnUiThread(() =>{
+                        using(var dr = new BitmapDrawable(frame3Solid))
+                            FindViewById<RelativeLayout>(Resource.Id.FirstViewPowerNapBG).SetBackgroundDrawable(dr);
 
-                    frame3Solid.Dispose();
+                        frame3Solid.Dispose();
+                    });
                 });
             }
             catch(Exception e){
@@ -274,10 +286,12 @@ namespace AlarmClock.Droid.Views
             try{
                 Task.Factory.StartNew(() =>{
                     var natureIconBmp = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.analogNatureBack);
-                    using(var dr = new BitmapDrawable(natureIconBmp))
-                        FindViewById<ImageView>(Resource.Id.FirstViewAnalogNatureButton).SetBackgroundDrawable(dr);
+                    RunOnUiThread(() =>{
+                        using(var dr = new BitmapDrawable(natureIconBmp))
+                            FindViewById<ImageView>(Resource.Id.FirstViewAnalogNatureButton).SetBackgroundDrawable(dr);
 
-                    natureIconBmp.Dispose();
+                        natureIconBmp.Dispose();
+                    });
                 });
             }
             catch(Exception e){
@@ -286,10 +300,12 @@ namespace AlarmClock.Droid.Views
             try{
                 Task.Factory.StartNew(() =>{
                     var InspireMeIconBmp = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.inspireMeIcon);
-                    using(var dr = new BitmapDrawable(InspireMeIconBmp))
-                        FindViewById<Button>(Resource.Id.InspireMeInfoButton).SetBackgroundDrawable(dr);
+                    RunOnUiThread(() =>{
+                        using(var dr = new BitmapDrawable(InspireMeIconBmp))
+                            FindViewById<Button>(Resource.Id.InspireMeInfoButton).SetBackgroundDrawable(dr);
 
-                    InspireMeIconBmp.Dispose();
+                        InspireMeIconBmp.Dispose();
+                    });
                 });
             }
             catch(Exception e){
@@ -299,7 +315,7 @@ namespace AlarmClock.Droid.Views
             
             natureSoundStopTimer.Elapsed += (sender, args) => 
             {
-                NatureSoundState = 0;                
+                RunOnUiThread(() => NatureSoundState = 0);
             };
 
             var DismissButton = FindViewById<Button>(Resource.Id.FirstViewAnalogDismissButton);
