@@ -298,6 +298,30 @@ namespace AlarmClock.Tests
         }
 
         [Fact]
+        public void InspireMePlaysAgainOnEitherClockWhenEveryClipHasTheLastOnesTitle()
+        {
+            foreach (var analog in new[] { false, true })
+                using (new AppSetup())
+                {
+                    if (analog)
+                        AnalogLayout();
+                    else
+                        PastIntro();
+                    var media = Mvx.Resolve<IMediaDataService>();
+                    foreach (var clip in media.GetAll().Where(m => m.MediaTypeId == (int)MediaTypes.Motivational))
+                    {
+                        clip.Title = "Rise";
+                        media.Update(clip);
+                    }
+                    for (int i = 0; i < 2; i++)
+                    {
+                        Assert.True(System.Threading.Tasks.Task.Run(() => Tap(analog ? "FirstViewAnalogDismissButton" : "InspireMeButton")).Wait(5000));
+                        Assert.True(Device.Pump(2, () => Device.Screen().Contains("sound: ")));
+                    }
+                }
+        }
+
+        [Fact]
         public void InspireMeShowsARemoteVideoWithItsTitleAndWithNoContentSaysSoAndKeepsTheClock()
         {
             var server = new AlarmClock.Server.DorvefenServer();

@@ -141,6 +141,12 @@ namespace AlarmClock.Droid.Services
 			if (!mAttached)
 			{
 				mAttached = true;
+				//drawables disposed when detached are made again
+				if (mDial == null)
+				{
+					Initialize(mContext);
+					mChanged = mSeconds = true;
+				}
 				IntentFilter filter = new IntentFilter();
 
 				filter.AddAction(Intent.ActionTimeTick);
@@ -162,6 +168,7 @@ namespace AlarmClock.Droid.Services
 			mSecondHand.Dispose();
 			DallasHalfBody.Dispose();
 			DallasWaist.Dispose();
+			mDial = null;
 		}
 
 

@@ -1471,13 +1471,14 @@ namespace AlarmClock.Droid.Views
 			}
 			if (medias.Count > 0)
 			{
-				index = new Random().Next(medias.Count);
+				var random = new Random();
+				index = random.Next(medias.Count);
 
-				if (medias.Count > 1 && Session.PrevAlarm != null)
+				if (medias.Count > 1 && Session.PrevAlarm != null && medias.Any(m => !Session.PrevAlarm.Title.Equals(m.Title)))
 				{
 					while (Session.PrevAlarm.Title.Equals(medias[index].Title))
 					{
-						index = new Random().Next(medias.Count);
+						index = random.Next(medias.Count);
 					}
 				}
 
@@ -1609,6 +1610,8 @@ namespace AlarmClock.Droid.Views
 
 		private void NatureSound_StopTrackingTouch(object sender, System.EventArgs args)
 		{
+			if (natureSound.Progress != 0)
+				MyGlobals.natureSoundPlayer.Release();
 			switch (natureSound.Progress)
 			{
 				case 1:

@@ -35,8 +35,13 @@ namespace AlarmClock.Droid
             // Started from the DORVEFEN Yoga app: the clock offers the way back to it.
             MVVM.Session.StartedFromDORVEFENYogaApp = MyGlobals.FENVETROAppButtonVisibility =
                 Referrer?.Host == Resources.GetString(Resource.String.Package_FenveTro_Name);
+        }
 
+        // Setup has registered the app's services by now, on the first launch too.
+        protected override void TriggerFirstNavigate()
+        {
             CopyBundledMedia();
+            base.TriggerFirstNavigate();
         }
 
         // The seed media ship in the assets; the popovers play them from the files folder.

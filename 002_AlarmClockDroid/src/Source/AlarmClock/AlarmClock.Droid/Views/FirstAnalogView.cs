@@ -405,12 +405,13 @@ namespace AlarmClock.Droid.Views
 
             if(media.Count > 0)
             {
-                index = new Random().Next(media.Count);
+                var random = new Random();
+                index = random.Next(media.Count);
 
                 //avoid having the same content repeated
-                if(media.Count > 1 && Session.PrevAlarm != null)
+                if(media.Count > 1 && Session.PrevAlarm != null && media.Any(m => !Session.PrevAlarm.Title.Equals(m.Title)))
                     while(Session.PrevAlarm.Title.Equals(media[index].Title))
-                        index = new Random().Next(media.Count);
+                        index = random.Next(media.Count);
 
                 Media mediaPlayed = media[index];
                 Session.PrevAlarm = mediaPlayed;
@@ -815,6 +816,9 @@ namespace AlarmClock.Droid.Views
             get { return _natureSoundState; }
             set
             {
+                if (value != 0 && MyGlobals.natureSoundPlayer != null)
+                    MyGlobals.natureSoundPlayer.Release();
+
                 switch (value)
                 {
                     case 1:
@@ -848,7 +852,10 @@ namespace AlarmClock.Droid.Views
                         MyGlobals.natureSoundPlayer.Start();
                     }
                     else
+                    {
                         NatureSoundState = 0;
+                        return;
+                    }
                 }
                 else if (NatureSoundState != 0)
                 {
