@@ -110,14 +110,17 @@ namespace AlarmClock.MVVM.Services
 
         public void Delete(int id)
         {
-            try
+            lock (_lockObject)
             {
-                var alarm = Get(id);
-                _connection.Delete(alarm);
-            }
-            catch (System.Exception ex)
-            {
-                Mvx.Error(ex.ToString());
+                try
+                {
+                    var alarm = Get(id);
+                    _connection.Delete(alarm);
+                }
+                catch (System.Exception ex)
+                {
+                    Mvx.Error(ex.ToString());
+                }
             }
         }
 

@@ -452,8 +452,9 @@ namespace AlarmClock.MVVM.Services
                         var jsonCameFromServer = response.Content.ReadAsStringAsync().Result;
                         var converter = Mvx.Resolve<IMvxJsonConverter>();
 
+                        var remoteContent = converter.DeserializeObject<List<RemoteContentResult>>(jsonCameFromServer);
                         Session.RemoteContent.Clear();
-                        Session.RemoteContent = converter.DeserializeObject<List<RemoteContentResult>>(jsonCameFromServer);
+                        Session.RemoteContent = remoteContent;
 
                         if (Session.LowBandwidth)
                         {
@@ -543,14 +544,17 @@ namespace AlarmClock.MVVM.Services
 
         public void Delete(int id)
         {
-            try
+            lock (_lockObject)
             {
-                var media = Get(id);
-                _connection.Delete(media);
-            }
-            catch (System.Exception ex)
-            {
-                Mvx.Error(ex.ToString());
+                try
+                {
+                    var media = Get(id);
+                    _connection.Delete(media);
+                }
+                catch (System.Exception ex)
+                {
+                    Mvx.Error(ex.ToString());
+                }
             }
         }
 

@@ -14,6 +14,7 @@ namespace AlarmClock.MVVM.Support
             if (ex != null)
             {
                 var exceptionDetail = new StringBuilder();
+                exceptionDetail.AppendLine(ex.GetType().FullName + ": " + ex.Message);
                 exceptionDetail.AppendLine(ex.StackTrace);
                 if (ex.InnerException != null)
                 {
