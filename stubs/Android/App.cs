@@ -29,6 +29,7 @@ namespace Android.App
         internal int State;
         internal bool Attached, NoHistory, Finishing;
         internal View Content;
+        internal readonly List<DialogFragment> Fragments = new List<DialogFragment>();
 
         public Activity() : base(null)
         {
@@ -54,7 +55,14 @@ namespace Android.App
         public virtual void OnAttachedToWindow() { }
 
         internal void Create() => OnCreate(null);
-        internal void Start() => OnStart();
+        // As the fragment manager, the dialog fragments still shown start again with their activity
+        internal void Start()
+        {
+            OnStart();
+            Fragments.RemoveAll(f => !f.Showing);
+            new List<DialogFragment>(Fragments).ForEach(f => f.OnStart());
+        }
+
         internal void Resume() => OnResume();
         internal void Pause() => OnPause();
         internal void Stop() => OnStop();
@@ -248,9 +256,12 @@ namespace Android.App
             dialog = OnCreateDialog(null);
             dialog.View = OnCreateView(Activity.LayoutInflater, null, null) ?? dialog.View;
             dialog.Show();
+            Activity.Fragments.Add(this);
             OnStart();
             return 0;
         }
+
+        internal bool Showing => dialog?.IsShowing == true;
 
         public void Dismiss() => dialog?.Dismiss();
     }

@@ -96,6 +96,7 @@ namespace Java.Net
 
         public void Connect()
         {
+            StandIn.Device.Network();
             response = new HttpClient().GetAsync(url).Result;
             if (!response.IsSuccessStatusCode)
                 throw new Java.IO.FileNotFoundException(url);

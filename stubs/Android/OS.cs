@@ -11,6 +11,10 @@ using StandIn;
 
 namespace Android.OS
 {
+    public class NetworkOnMainThreadException : Java.Lang.Throwable
+    {
+    }
+
     public class Bundle : Java.Lang.Object
     {
     }

@@ -141,6 +141,17 @@ namespace StandIn
         /// <summary>The back key.</summary>
         public static void Back() => Act(() => Current?.OnBackPressed());
 
+        /// <summary>The person leaves the app for the home screen and comes back: the top activity pauses and stops,
+        /// then starts and resumes.</summary>
+        public static void Home() => Act(() =>
+        {
+            var top = Current;
+            Pause(top);
+            if (top != null)
+                Stop(top);
+            Resume(top);
+        });
+
         /// <summary>Answers a dialog: a button's text, an item (text or index), a time "HH:MM" for a time picker,
         /// or a value typed into its number picker or text field and confirmed with its positive button.</summary>
         public static void Answer(Dialog dialog, string answer) => Act(() =>
@@ -313,6 +324,13 @@ namespace StandIn
         {
             if (ui != null && Thread.CurrentThread != ui)
                 throw new Java.Lang.Throwable("Only the original thread that created a view hierarchy can touch its views.");
+        }
+
+        // As Android, the UI thread may not use the network
+        internal static void Network()
+        {
+            if (Thread.CurrentThread == ui)
+                throw new Android.OS.NetworkOnMainThreadException();
         }
 
         internal static Timer PostDelayed(long milliseconds, Action action)
