@@ -8,6 +8,7 @@ using AlarmClock.MVVM;
 using AlarmClock.MVVM.Services;
 using AlarmClock.MVVM.ViewModels;
 using Android.App;
+using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using MvvmCross.Platform;
@@ -25,9 +26,16 @@ namespace AlarmClock.Tests
         private sealed class Server : IDisposable
         {
             private readonly DorvefenServer _server = new DorvefenServer();
+            private readonly string _changedData;
 
-            public Server()
+            // changed: the server's data as changed for the case
+            public Server(Func<string, string> changed = null)
             {
+                if (changed != null)
+                {
+                    var data = changed(File.ReadAllText(_server.DataFile));
+                    File.WriteAllText(_server.DataFile = _changedData = Path.GetTempFileName(), data);
+                }
                 var port = new TcpListener(IPAddress.Loopback, 0);
                 port.Start();
                 var url = "http://localhost:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
@@ -40,6 +48,8 @@ namespace AlarmClock.Tests
             {
                 _server.Stop();
                 Environment.SetEnvironmentVariable("ALARMCLOCK_API_URL", null);
+                if (_changedData != null)
+                    File.Delete(_changedData);
             }
         }
 
@@ -159,6 +169,7 @@ namespace AlarmClock.Tests
                 Tap("AddEditAlarmMediaButton");
                 Shows("mediaGridView", Resource.Id.VideoGridItemTitleText, t => t.SequenceEqual(new[] { "[ RANDOM VIDEO ]", "PEACEFUL", "MORNING FLOW", "FIRE BREATH" }));
                 Assert.True(AppSetup.ShowsImage("btnSettings", "video"));
+                Assert.IsType<BitmapDrawable>(Row("mediaGridView", 2).FindViewById(Resource.Id.VideoGridItemBackground).Background);
 
                 Item("mediaGridView", 2, "Preview");
                 Assert.IsType<MediaPopupView>(Device.Current);
@@ -213,6 +224,36 @@ namespace AlarmClock.Tests
                 Tap("powerNapButton");
                 Assert.Single(Titles("mediaGridView", Resource.Id.VideoGridItemTitleText), "MORNING FLOW");
                 Assert.EndsWith("holds " + media.Filename, Device.Describe(Row("mediaGridView", 2).FindViewById(Resource.Id.VideoGridItemVideo)));
+            }
+        }
+
+        [Fact]
+        public void ADownloadLeftForTheHomeScreenAndBackIsKeptOnce()
+        {
+            using (new Server())
+            using (new AppSetup())
+            {
+                OpenPowerNapMedia(audio: false);
+                Item("mediaGridView", 2, "Download");
+                Assert.True(Device.Pump(10, () => Device.Find("DD_PercentageText") != null));
+                Device.Home();
+                Assert.True(Device.Pump(10, () => Device.Dialogs.Count == 0));
+                Device.Pump(2);
+                Assert.Single(Mvx.Resolve<IMediaDataService>().GetAll(), m => m.IsLocal && !m.FromResource);
+            }
+        }
+
+        [Fact]
+        public void ADownloadThatCannotStartClosesItsDialog()
+        {
+            using (new Server(data => data.Replace("\"ActualVideoUrl\": \"content/media/morning-flow.mp4\", ", "")))
+            using (new AppSetup())
+            {
+                OpenPowerNapMedia(audio: false);
+                Item("mediaGridView", 2, "Download");
+                Assert.True(Device.Pump(10, () => Device.Find("DD_PercentageText") != null));
+                Assert.True(Device.Pump(10, () => Device.Dialogs.Count == 0));
+                Assert.DoesNotContain(Mvx.Resolve<IMediaDataService>().GetAll(), m => m.DownloadedId == 102);
             }
         }
 

@@ -75,6 +75,7 @@ namespace AlarmClock.Droid.Services
 			//Leave space for margins
 			base.OnSizeChanged(w, h, oldw, oldh);
 			SetFontSmallEnoughToFit(w - leftPlusRightTextMargins);
+			y = (h + textPaint.TextSize) / 2;
 		}
 
 

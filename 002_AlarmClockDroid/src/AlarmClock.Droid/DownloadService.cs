@@ -97,7 +97,7 @@ namespace AlarmClock.Droid.Services
 			int receivedBytes = 0;
 			int totalBytes = 0;
 
-			var client = new WebClient();
+			using var client = new WebClient();
 
 			try
 			{
@@ -106,11 +106,11 @@ namespace AlarmClock.Droid.Services
 					File.Delete(filename);
 				}
 
-				var fileStream = File.OpenWrite(filename);
+				using var fileStream = File.OpenWrite(filename);
 				using (var stream = await client.OpenReadTaskAsync(url))
 				{
 					var buffer = new byte[BufferSize];
-					totalBytes = int.Parse(client.ResponseHeaders[HttpResponseHeader.ContentLength]);
+					int.TryParse(client.ResponseHeaders[HttpResponseHeader.ContentLength], out totalBytes);
 					while (true)
 					{
 						int bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length, cancellationToken);
@@ -141,6 +141,7 @@ namespace AlarmClock.Droid.Services
 				{
 					File.Delete(filename);
 				}
+				filename = null;
 			}
 			catch (Exception)
 			{

@@ -41,6 +41,11 @@ namespace AlarmClock.Droid.Fragments
 
         private Progress<DownloadBytesProgress> progressReporter = new Progress<DownloadBytesProgress>();
 		
+        // The system restores a shown fragment through this constructor, without its item and handler
+        public DownloadingFragment()
+        {
+        }
+
         public DownloadingFragment(AudioFileModel audioFile, int currentPosition, EventHandler AfterDownload, long fileSize)
         {
             this.url = audioFile.MobileFileName;
@@ -87,7 +92,10 @@ namespace AlarmClock.Droid.Fragments
         {
             base.OnStart();
 
-            Download();
+            if (AfterDownload == null)
+                Dismiss();
+            else if (cancellationTokenSource == null)
+                Download().ContinueWith(t => FileName = null, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public string FileName

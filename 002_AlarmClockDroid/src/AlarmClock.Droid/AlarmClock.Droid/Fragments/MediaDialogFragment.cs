@@ -14,6 +14,11 @@ namespace AlarmClock.Droid.Fragments
 
         public EventHandler<DialogClickEventArgs> Dialog_OnSelectItem;
 
+        // The system restores a shown fragment through this constructor, without its options and handler
+        public MediaDialogFragment()
+        {
+        }
+
         public MediaDialogFragment(string[] options, int positionNew, int positionOld)
         {
             this.options = options;
@@ -24,6 +29,9 @@ namespace AlarmClock.Droid.Fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+
+            if (options == null)
+                Dismiss();
         }
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)

@@ -140,11 +140,12 @@ namespace AlarmClock.Droid.Views
 			Session.DeleteSocialAccounts(this, "facebook");
 			Session.DeleteSocialAccounts(this, "twitter");
 			Session.DeleteSocialAccounts(this, "google");
+			ProgressDialog loading = null;
 			try
 			{
 				if (SecurityContext.UserName != null)
 				{
-					ProgressDialog loading = ProgressDialog.Show(this, "", "Please wait...", true, false);
+					loading = ProgressDialog.Show(this, "", "Please wait...", true, false);
 					await Task.Factory.StartNew(() =>
 					{
 						SecurityContext.LogoutIfNeeded();
@@ -187,6 +188,8 @@ namespace AlarmClock.Droid.Views
 				}
 			} catch (Exception)
 			{
+				if (loading != null)
+					loading.Dismiss();
 			}
 		}
 
@@ -253,7 +256,7 @@ namespace AlarmClock.Droid.Views
 							}
 						}
 						if (loadingProgress != null)
-							loadingProgress.Hide();
+							loadingProgress.Dismiss();
 					});
 				});
 			}

@@ -151,9 +151,12 @@ namespace AlarmClock.Droid.Services
                     Java.Net.URL url = new Java.Net.URL(imageURL);
                     Java.Net.HttpURLConnection con = (Java.Net.HttpURLConnection)url.OpenConnection();
                     con.DoInput = true;
-                    con.Connect();
 
-                    Bitmap bitmap = await BitmapFactory.DecodeStreamAsync(con.InputStream);
+                    Bitmap bitmap = await System.Threading.Tasks.Task.Run(() =>
+                    {
+                        con.Connect();
+                        return BitmapFactory.DecodeStreamAsync(con.InputStream);
+                    });
                     return bitmap;
                 }
 
