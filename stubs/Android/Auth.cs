@@ -1,5 +1,6 @@
 // Plain stand-ins for the sign-in and crash-reporting services: Xamarin.Auth (an authenticator's screen is a
-// dialog asking for the identity to sign in as; the provider's profile request answers for that account),
+// dialog asking for the identity to sign in as; the provider's profile request answers for that account, or fails
+// while the device is offline),
 // Xamarin.Social (accounts of a service) and HockeyApp.Android (crash reports go nowhere).
 using System;
 using System.Collections.Generic;
@@ -143,9 +144,11 @@ namespace Xamarin.Auth
             this.account = account;
         }
 
-        /// <summary>The provider's profile of the signed-in account: its identity as id and name.</summary>
+        /// <summary>The provider's profile of the signed-in account: its identity as id and name; offline, the request fails.</summary>
         public Task<Response> GetResponseAsync()
         {
+            if (StandIn.Device.Offline)
+                return Task.Run(new Func<Response>(() => throw new WebException("No connection", WebExceptionStatus.ConnectFailure)));
             string id = account.Username;
             object profile = url.Host.Contains("twitter")
                 ? new { id_str = id, screen_name = id, name = id }
