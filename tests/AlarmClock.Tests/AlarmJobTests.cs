@@ -159,6 +159,7 @@ namespace AlarmClock.Tests
 
                 Device.Tap(rows.GetChildAt(0));
                 Device.Pump();
+                Device.DoubleTap();
                 Assert.Equal(("EDIT ALARM", "Stretch"), (Text("AddEditAlarmSaveText"), Text("AddEditAlarmNameEditText")));
                 Device.Back();
                 Device.Pump();

@@ -105,6 +105,7 @@ namespace AlarmClock.Tests
                 Mvx.Resolve<IAlarmDataService>().Insert(new Alarm { Time = DateTime.Now.AddDays(3), Frequency = "0000000", IsSaved = true, IsAlarm = true, RemoteMediaId = 103, IsRRated = true });
                 Tap("MenuButton");
                 Assert.Equal("Version: 1.0", Text("versionButton"));
+                Assert.True(AppSetup.ShowsImage("setting_CloseButton", "back"));
 
                 ((CheckBox)Device.Find("ClockFormatSwitch")).Checked = false;
                 ((CheckBox)Device.Find("PGRatedSwitch")).Checked = false;
@@ -276,6 +277,13 @@ namespace AlarmClock.Tests
                 Tap("btnGmailLogin");
                 Answer("300003");
                 Assert.Equal("Your subscription has expired. Please update your subscription to unlock additional alarms.", Text("lblError"));
+
+                Device.Offline = true;
+                Tap("btnTwitLogin");
+                Answer("200002");
+                Assert.Equal("An unknown error occured while logging you in. Please try again later.", Text("lblError"));
+                Assert.Empty(Device.Dialogs);
+                Device.Offline = false;
 
                 Tap("btnFaceLogin");
                 Answer("100001");

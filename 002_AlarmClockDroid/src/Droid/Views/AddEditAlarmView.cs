@@ -106,7 +106,7 @@ namespace AlarmClock.Droid.Views
             AddEditAlarmTypeReminderButton.SetTypeface(typeface, TypefaceStyle.Normal);
             AddEditAlarmTypeAlarmButton = FindViewById<Button>(Resource.Id.AddEditAlarmTypeAlarmButton);
             AddEditAlarmTypeAlarmButton.SetTypeface(typeface, TypefaceStyle.Normal);
-            AddEditAlarmTypeAlarmButton.SetTextColor(blue);
+            (VM.IsAlarm ? AddEditAlarmTypeAlarmButton : AddEditAlarmTypeReminderButton).SetTextColor(blue);
 
             _messenger = Mvx.Resolve<IMvxMessenger>();
             VideoView video_videview = FindViewById<VideoView>(Resource.Id.MainBackgroundVideoView);
@@ -260,7 +260,10 @@ namespace AlarmClock.Droid.Views
         {
             InputMethodManager inputManager = (InputMethodManager)GetSystemService(Activity.InputMethodService);
 
-            inputManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
+            if (CurrentFocus != null)
+            {
+                inputManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
+            }
             return true;
         }
         private void ResponseTitleLayout(TextView textView)

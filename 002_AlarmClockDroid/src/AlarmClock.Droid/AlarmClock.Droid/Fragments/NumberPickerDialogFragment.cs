@@ -6,6 +6,7 @@ using Android.OS;
 
 
 using AlarmClock.MVVM.ViewModels;
+using MvvmCross.Droid.Views;
 
 namespace AlarmClock.Droid.Fragments
 {
@@ -16,6 +17,11 @@ namespace AlarmClock.Droid.Fragments
         private readonly int _max;
 
         private SnoozeViewModel snoozeViewModel;
+
+        // Android recreates the fragment with this constructor when it restores the activity
+        public NumberPickerDialogFragment() : this(null, null)
+        {
+        }
 
         public NumberPickerDialogFragment(Context context, SnoozeViewModel vm)
         {
@@ -32,8 +38,10 @@ namespace AlarmClock.Droid.Fragments
         /// <returns></returns>
         public override Dialog OnCreateDialog(Bundle savedState)
         {
+            Context context = _context ?? Activity;
+            snoozeViewModel = snoozeViewModel ?? (SnoozeViewModel)((MvxActivity)Activity).ViewModel;
             LayoutInflater inflater =
-                (LayoutInflater)_context.GetSystemService(Context.LayoutInflaterService);
+                (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
             View view = inflater.Inflate(Resource.Layout.DialogSnooze, null);
             NumberPicker numberPicker = view.FindViewById<NumberPicker>(Resource.Id.NumberPickerText);
             numberPicker.MaxValue = _max;
@@ -41,7 +49,7 @@ namespace AlarmClock.Droid.Fragments
             numberPicker.Value = snoozeViewModel.Minutes;
             numberPicker.DescendantFocusability = Android.Views.DescendantFocusability.BlockDescendants;
 
-            AlertDialog.Builder alert = new AlertDialog.Builder(_context);
+            AlertDialog.Builder alert = new AlertDialog.Builder(context);
             alert.SetTitle("");            
             alert.SetView(view);
             alert.SetNegativeButton(

@@ -116,7 +116,7 @@ namespace AlarmClock.Droid.Views
             if (Session.backDrawable == null)
             {
                 Session.backDrawable = new BitmapDrawable(BitmapFactory.DecodeResource(
-                    Resources, Resource.Id.setting_CloseButton));
+                    Resources, Resource.Drawable.back));
             }
 
             setting_CloseButton.SetBackgroundDrawable(Session.backDrawable);
@@ -146,8 +146,11 @@ namespace AlarmClock.Droid.Views
                 FindViewById<RelativeLayout>(Resource.Id.globalSettingDetailLayout).SetBackgroundDrawable(background);
                 background.Dispose();
             }
-            FindViewById<RelativeLayout>(Resource.Id.settingLogoutLayout).Visibility = ViewStates.Visible;
-            FindViewById<ImageView>(Resource.Id.logoutImage).Visibility = ViewStates.Visible;
+            if (!string.IsNullOrWhiteSpace(SecurityContext.UserName))
+            {
+                FindViewById<RelativeLayout>(Resource.Id.settingLogoutLayout).Visibility = ViewStates.Visible;
+                FindViewById<ImageView>(Resource.Id.logoutImage).Visibility = ViewStates.Visible;
+            }
             logoutButton.Click += LogoutButton_Click;
 
             LoadMemory();
@@ -174,6 +177,13 @@ namespace AlarmClock.Droid.Views
                         SecurityContext.Clear();
                     }).ContinueWith(task =>
                      {
+                         if (task.IsFaulted)
+                         {
+                             Mvx.Error(task.Exception.ToString());
+                             RunOnUiThread(() => Toast.MakeText(this, "\rDORVEFEN Alarm Video Clock" +
+                                 "\n\rYou could not be logged out. Please try again.", ToastLength.Long).Show());
+                             return;
+                         }
                          VM.NavigateToFirstViewCommand.Execute(null);
                      });
                 }

@@ -57,7 +57,7 @@ namespace AlarmClock.Droid.Views
             if (Session.backDrawable == null)
             {
                 Session.backDrawable = new BitmapDrawable(BitmapFactory.DecodeResource(
-                    Resources, Resource.Id.setting_CloseButton));
+                    Resources, Resource.Drawable.back));
             }
 
             setting_CloseButton.SetBackgroundDrawable(Session.backDrawable);

@@ -176,7 +176,7 @@ namespace AlarmClock.Droid.Views
                     {
                         RunOnUiThread(() =>
                         {
-                            _progress.Hide();
+                            _progress.Dismiss();
                             var result = task.Result;
                             if (result)
                             {
@@ -271,6 +271,12 @@ namespace AlarmClock.Droid.Views
                             vm.DoNavigateToAudioVideoViewCommand();
                         }
                     }
+                    catch (Exception ex)
+                    {
+                        Mvx.Error(ex.ToString());
+                        vm.ErrorText = "An unknown error occured while logging you in. Please try again later.";
+                        DismissLoading();
+                    }
                     finally
                     {
                         client.Dispose();
@@ -302,7 +308,7 @@ namespace AlarmClock.Droid.Views
         {
             if (_progress != null)
             {
-                _progress.Hide();
+                _progress.Dismiss();
             }
         }
 
@@ -334,7 +340,15 @@ namespace AlarmClock.Droid.Views
                     {
                         ShowLoading();
                     });
-                    var response = await request.GetResponseAsync();
+                    Response response = null;
+                    try
+                    {
+                        response = await request.GetResponseAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        Mvx.Error(ex.ToString());
+                    }
 
                     if (response == null || response.StatusCode != HttpStatusCode.OK)
                     {
@@ -397,7 +411,15 @@ namespace AlarmClock.Droid.Views
                     ShowLoading();
                 });
                 var request = new OAuth2Request("GET", new Uri("https://graph.facebook.com/me"), null, ee.Account);
-                var response = await request.GetResponseAsync();
+                Response response = null;
+                try
+                {
+                    response = await request.GetResponseAsync();
+                }
+                catch (Exception ex)
+                {
+                    Mvx.Error(ex.ToString());
+                }
               
                 if (response == null || response.StatusCode != HttpStatusCode.OK)
                 {

@@ -99,7 +99,9 @@ namespace AlarmClock.Droid.Views
 		{
 			gearsVideo = videoView;
 			gearsVideo.SetVideoURI(Uri.Parse("android.resource://" + PackageName + "/" + Resource.Raw.loader2));
+			gearsVideo.Prepared -= GearsVideoOnPrepared;
 			gearsVideo.Prepared += GearsVideoOnPrepared;
+			gearsVideo.Error -= GearsVideo_OnError;
 			gearsVideo.Error += GearsVideo_OnError;
 		}
 
