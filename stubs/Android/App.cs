@@ -78,6 +78,7 @@ namespace Android.App
             Device.Post(() => Device.Finished(this));
         }
 
+        public bool IsDestroyed => State == 4;
         public void RunOnUiThread(Action action) => Device.RunOnUi(action);
         public bool RequestWindowFeature(WindowFeatures featureId) => true;
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
@@ -278,7 +279,7 @@ namespace Android.App
 
     public class KeyguardManager : Java.Lang.Object
     {
-        public bool InKeyguardRestrictedInputMode() => false;
+        public bool InKeyguardRestrictedInputMode() => Device.Locked;
     }
 
     /// <summary>Keeps the posted notifications in <see cref="Device.Notifications"/>.</summary>

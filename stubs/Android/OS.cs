@@ -35,13 +35,28 @@ namespace Android.OS
 
     public class PowerManager : Java.Lang.Object
     {
-        public bool IsScreenOn => true;
+        public bool IsScreenOn => !Device.Locked;
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
 
+        /// <summary>Held from Acquire to Release; the device keeps the held ones in <see cref="Device.WakeLocks"/>.</summary>
         public class WakeLock : Java.Lang.Object
         {
-            public void Acquire() { }
-            public void Release() { }
+            public bool IsHeld { get; private set; }
+
+            public void Acquire()
+            {
+                lock (Device.WakeLocks)
+                    if (!IsHeld)
+                        Device.WakeLocks.Add(this);
+                IsHeld = true;
+            }
+
+            public void Release()
+            {
+                lock (Device.WakeLocks)
+                    Device.WakeLocks.Remove(this);
+                IsHeld = false;
+            }
         }
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for the Android device itself (not an Android API): the one UI thread's queue, the back stack of
-// activities, the alarm clock, and what the screen shows. Its public members are the control surface that
-// host/ and the tests use to start the app, pump the UI thread and act on the screen as a person would.
+// activities, the alarm clock, the lock screen, the wake locks held and what the screen shows. Its public members
+// are the control surface that host/ and the tests use to start the app, pump the UI thread and act on the screen
+// as a person would.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +35,11 @@ namespace StandIn
         internal static readonly List<Alarm> Alarms = new List<Alarm>();
         internal static readonly List<BroadcastReceiver> Receivers = new List<BroadcastReceiver>();
         internal static readonly List<MediaPlayer> Playing = new List<MediaPlayer>();
+        /// <summary>Wake locks the app holds: while one is held, the device does not sleep.</summary>
+        public static readonly List<Android.OS.PowerManager.WakeLock> WakeLocks = new List<Android.OS.PowerManager.WakeLock>();
+        /// <summary>Whether the screen is off and locked, as a person leaves the device; an activity may still show
+        /// over the lock screen.</summary>
+        public static bool Locked;
 
         /// <summary>Dialogs on the screen, the last one on top.</summary>
         public static readonly List<Dialog> Dialogs = new List<Dialog>();
@@ -282,6 +288,8 @@ namespace StandIn
             Stack.Clear();
             Receivers.Clear();
             Playing.Clear();
+            WakeLocks.Clear();
+            Locked = false;
             Dialogs.Clear();
             Toasts.Clear();
             Notifications.Clear();
