@@ -180,6 +180,15 @@ namespace AlarmClock.Tests
                 Assert.Contains("plays Peaceful.mp4", Plays("popupVideoView"));
                 Tap("powerNapStopButton");
                 Assert.IsType<FirstView>(Device.Current);
+
+                // over the lock screen too, and once closed it lets the device sleep
+                Device.Locked = true;
+                Device.Seek(bar, 1);
+                Device.FireAlarms(DateTime.Now.AddMinutes(2));
+                Assert.True(Device.Pump(5, () => Device.Current is PowerNapPopoverActivity));
+                Assert.Contains("plays Peaceful.mp4", Plays("popupVideoView"));
+                Tap("powerNapStopButton");
+                Assert.Empty(Device.WakeLocks);
             }
         }
 

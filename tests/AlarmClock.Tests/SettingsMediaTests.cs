@@ -164,6 +164,7 @@ namespace AlarmClock.Tests
                 Assert.IsType<MediaPopupView>(Device.Current);
                 Assert.EndsWith("/content/media/morning-flow.mp4", Device.Describe(Device.Find("popupVideo")));
                 Tap("txtClose");
+                Assert.Empty(Device.WakeLocks);
 
                 Item("mediaGridView", 2, "Select");
                 Shows("mediaGridView", Resource.Id.VideoGridItemTitleText, t => t[2] == "[ MORNING FLOW ]" && t[0] == "RANDOM VIDEO");

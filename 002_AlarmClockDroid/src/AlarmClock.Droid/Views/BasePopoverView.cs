@@ -45,8 +45,6 @@ namespace AlarmClock.Droid.Views
             if (isAudio)
             {
                 videoView.Completion += VideoView_Completion_OnAudio;
-                player.Completion += Player_Completion;
-                player.Prepared += VideoViewOnPrepared;
             }
             else
             {
@@ -141,6 +139,12 @@ namespace AlarmClock.Droid.Views
             {
                 logoView.Visibility = ViewStates.Visible;
                 videoView.Visibility = ViewStates.Gone;
+                if (player != null)
+                {
+                    // a created player comes prepared
+                    player.Completion += Player_Completion;
+                    VideoViewOnPrepared(player, EventArgs.Empty);
+                }
             }
             if (!isAudio)
             {
@@ -210,7 +214,7 @@ namespace AlarmClock.Droid.Views
         }
         private void PlayPauseButton_Click(object sender, EventArgs args)
         {
-            if (!videoView.IsPlaying)
+            if (!(isAudio ? player.IsPlaying : videoView.IsPlaying))
             {
                 mediaWasPlaying = true;
                 playPauseButton.SetBackgroundResource(Resource.Drawable.Popup_Pause);
@@ -243,6 +247,10 @@ namespace AlarmClock.Droid.Views
         {
             if (progressBarTouched)
             {
+                if (isAudio)
+                {
+                    player.SeekTo(progressBar.Progress);
+                }
                 videoView.SeekTo(progressBar.Progress);
             }
             FindViewById<TextView>(Resource.Id.playingMediaTime).Text = TimeSpan.FromMilliseconds(progressBar.Progress).ToString("mm\\:ss");

@@ -48,7 +48,7 @@ namespace AlarmClock.Droid.Views
             Task.Run(() =>
             {
                 bool loadVideoPreview = true;
-                while (loadVideoPreview)
+                while (loadVideoPreview && !IsDestroyed)
                 {
                     if (popupVideo.CanSeekForward())
                     {
@@ -86,6 +86,7 @@ namespace AlarmClock.Droid.Views
         }
         protected override void OnDestroy()
         {
+            wakeLock.Release();
             base.OnDestroy();
         }
     }

@@ -155,6 +155,7 @@ namespace AlarmClock.Droid.Views
             StopMedia();
 
             player.Error -= Media_OnError;
+            player.Release();
 
             networkReceiver.Stop();
             networkReceiver.ConnectionStatusChanged -= OnNetworkStatusChanged;
@@ -162,6 +163,9 @@ namespace AlarmClock.Droid.Views
             networkReceiver = null;
 
             SetVolume(false);
+
+            if (wakeLock.IsHeld)
+                wakeLock.Release();
         }
 
         #endregion
@@ -288,7 +292,7 @@ namespace AlarmClock.Droid.Views
                 VolumeControlStream = Stream.Music;
 
                 int progress = 100;
-                mediaSoundVolume = (float)(1 - (Math.Log(progress - 100) / Math.Log(progress)));
+                mediaSoundVolume = (float)(1 - (Math.Log(101 - progress) / Math.Log(101)));
 
                 audioManager = GetSystemService(Context.AudioService) as AudioManager;
                 systemOldVolLevel = audioManager.GetStreamVolume(Stream.Music);

@@ -365,7 +365,7 @@ namespace AlarmClock.Droid.Views
 		{
 			base.OnPause ();
 
-			if (PriorityCheck () && isScreenOn && !isScreenLocked) {
+			if (isScreenOn && !isScreenLocked && PriorityCheck ()) {
 				Finish ();
 				return;
 			}
@@ -379,7 +379,7 @@ namespace AlarmClock.Droid.Views
 			UnloadMemory ();
 			StopMedia ();
 
-			if (MyGlobals.popoverState == PopoverState.InUseFromInformation) {
+			if (MyGlobals.popoverState == PopoverState.InUseFromInformation && MyGlobals.popover == this) {
 				MyGlobals.popover = null;
 				MyGlobals.popoverState = PopoverState.NotWorking;
 			}
@@ -511,7 +511,7 @@ namespace AlarmClock.Droid.Views
 		{
 			base.OnPause ();
 
-			if (PriorityCheck () && isScreenOn && !isScreenLocked) {
+			if (isScreenOn && !isScreenLocked && PriorityCheck ()) {
 				Finish ();
 				return;
 			}
@@ -525,7 +525,7 @@ namespace AlarmClock.Droid.Views
 			UnloadMemory ();
 			StopMedia ();
 
-			if (MyGlobals.popoverState == PopoverState.InUseFromInspireMe) {
+			if (MyGlobals.popoverState == PopoverState.InUseFromInspireMe && MyGlobals.popover == this) {
 				MyGlobals.popover = null;
 				MyGlobals.popoverState = PopoverState.NotWorking;
 			}

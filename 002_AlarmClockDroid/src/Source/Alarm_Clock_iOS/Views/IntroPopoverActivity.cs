@@ -57,7 +57,7 @@ namespace AlarmClock.Droid.Views
                 introData.IsPlayed = false;
             }
 
-            if (introData.IsPlayed == false)
+            if (introData.IsPlayed == false && PriorityCheck())
             {
                 introData.IsPlayed = true;
                 if (introService.Count == 0)
@@ -71,7 +71,6 @@ namespace AlarmClock.Droid.Views
 
              
 
-                PriorityCheck();
                 var txtTitle = FindViewById<TextView>(Resource.Id.popoverTitleTextView);
                 txtTitle.SetTypeface(TypefaceAsh(this), TypefaceStyle.Normal);
                 txtTitle.Text = "INTRO";
@@ -116,7 +115,7 @@ namespace AlarmClock.Droid.Views
         {
             UnloadMemory();
             StopMedia();
-            if (MyGlobals.popoverState == PopoverState.InUseFromIntro)
+            if (MyGlobals.popoverState == PopoverState.InUseFromIntro && MyGlobals.popover == this)
             {
                 MyGlobals.popover = null;
                 MyGlobals.popoverState = PopoverState.NotWorking;
@@ -138,6 +137,7 @@ namespace AlarmClock.Droid.Views
                 case PopoverState.InUseFromSnooze:
                     Finish();
                     // These popovers have priority
+                    result = false;
                     break;
                 case PopoverState.InUseFromInformation:
                 case PopoverState.InUseFromInspireMe:
