@@ -36,12 +36,29 @@ namespace Android.OS
     public class PowerManager : Java.Lang.Object
     {
         public bool IsScreenOn => true;
-        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
+        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock { Tag = tag };
 
+        /// <summary>Counts its acquires and releases; while held, the device lists it on the screen.</summary>
         public class WakeLock : Java.Lang.Object
         {
-            public void Acquire() { }
-            public void Release() { }
+            internal string Tag;
+            private int count;
+
+            public bool IsHeld => count > 0;
+
+            public void Acquire()
+            {
+                lock (Device.WakeLocks)
+                    if (count++ == 0)
+                        Device.WakeLocks.Add(this);
+            }
+
+            public void Release()
+            {
+                lock (Device.WakeLocks)
+                    if (count > 0 && --count == 0)
+                        Device.WakeLocks.Remove(this);
+            }
         }
     }
 

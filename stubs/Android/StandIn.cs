@@ -34,6 +34,7 @@ namespace StandIn
         internal static readonly List<Alarm> Alarms = new List<Alarm>();
         internal static readonly List<BroadcastReceiver> Receivers = new List<BroadcastReceiver>();
         internal static readonly List<MediaPlayer> Playing = new List<MediaPlayer>();
+        internal static readonly List<Android.OS.PowerManager.WakeLock> WakeLocks = new List<Android.OS.PowerManager.WakeLock>();
 
         /// <summary>Dialogs on the screen, the last one on top.</summary>
         public static readonly List<Dialog> Dialogs = new List<Dialog>();
@@ -184,7 +185,7 @@ namespace StandIn
         }
 
         /// <summary>What the screen shows: the current activity (and its brightness when set), its visible views
-        /// that have an id, the sounds playing, then dialogs, toasts, notifications and the other apps opened.</summary>
+        /// that have an id, the sounds playing, the wake locks held, then dialogs, toasts, notifications and the other apps opened.</summary>
         public static string Screen()
         {
             var s = new StringBuilder("== " + (Current?.GetType().Name ?? "(app closed)") + " ==\n");
@@ -195,6 +196,8 @@ namespace StandIn
             lock (Playing)
                 foreach (var p in Playing.Where(p => p.View == null))
                     s.Append("sound: ").Append(Source(p.Source)).Append('\n');
+            lock (WakeLocks)
+                WakeLocks.ForEach(w => s.Append("wake lock: ").Append(w.Tag).Append('\n'));
             List<Dialog> dialogs;
             lock (Dialogs)
                 dialogs = Dialogs.ToList();
@@ -282,6 +285,8 @@ namespace StandIn
             Stack.Clear();
             Receivers.Clear();
             Playing.Clear();
+            lock (WakeLocks)
+                WakeLocks.Clear();
             Dialogs.Clear();
             Toasts.Clear();
             Notifications.Clear();
