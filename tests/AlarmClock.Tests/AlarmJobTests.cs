@@ -394,6 +394,105 @@ namespace AlarmClock.Tests
         }
 
         [Fact]
+        public void AServerItemRingsWhenTheServerAnswersOnlyOnceTheAlarmRings()
+        {
+            var server = new AlarmClock.Server.DorvefenServer();
+            string url = "http://localhost:" + ClockTests.FreePort() + "/";
+            Environment.SetEnvironmentVariable("ALARMCLOCK_API_URL", url);
+            try
+            {
+                using (new AppSetup())
+                {
+                    Start();
+                    server.Start(url);
+                    var alarm = new Alarm { Title = "Flow", Time = Minute.AddHours(1), Frequency = "0000000", Enabled = true, IsSaved = true, IsAlarm = true,
+                        RemoteMediaId = 102, MobileContentUrl = url + "content/media/morning-flow.mp4" };
+                    Alarms.Insert(alarm);
+                    new AlarmReceiver().SetAlarm(Device.Current, alarm.Id, alarm.Time);
+
+                    Ring(alarm.Time);
+                    Assert.EndsWith("plays " + alarm.MobileContentUrl, Playing());
+                }
+            }
+            finally
+            {
+                server.Stop();
+                Environment.SetEnvironmentVariable("ALARMCLOCK_API_URL", null);
+            }
+        }
+
+        [Fact]
+        public void ARandomAudioAlarmWithNoAudioToPickSaysSoAndKeepsItsPopover()
+        {
+            using (new AppSetup())
+            {
+                Start();
+                var medias = Mvx.Resolve<IMediaDataService>();
+                foreach (var audio in medias.GetAll().Where(m => m.IsAudio && !m.IsDefaultContent))
+                    medias.Delete(audio);
+                var alarm = new Alarm { Title = "Chime", Time = Minute.AddHours(1), Frequency = "0000000", Enabled = true, IsSaved = true, IsAlarm = true,
+                    IsRandom = true, IsAudio = true };
+                Alarms.Insert(alarm);
+                new AlarmReceiver().SetAlarm(Device.Current, alarm.Id, alarm.Time);
+
+                Assert.Equal(1, Device.FireAlarms(alarm.Time));
+                Assert.True(Device.Pump(5, () => Device.Current is AlarmPopoverActivity));
+                Assert.Contains("There is no audio content!", Device.Toasts);
+                Assert.Equal("Chime", Text("popover_title_textview"));
+            }
+        }
+
+        [Fact]
+        public void ASecondSnoozeWithOnlyCopiesOfTheFirstSnoozeClipPlaysOneOfThem()
+        {
+            using (new AppSetup())
+            {
+                Start();
+                var alarm = AddAlarm("Rise", Minute.AddHours(1));
+                // the server's copy of the bundled snooze clip
+                MVVM.Session.RemoteContent = new List<RemoteContentResult>
+                {
+                    new RemoteContentResult { Id = 301, Title = "Laughing", MediaTypeId = 3, MobileContentUrl = "http://localhost/laughing.mp4" }
+                };
+
+                Ring(alarm.Time);
+                Tap("popover_snooze_button");
+                Assert.True(Device.Pump(10, () => Device.Find("popover_snooze_button").Visibility == ViewStates.Visible));
+                // the second tap comes back
+                Assert.True(System.Threading.Tasks.Task.Run(() => Tap("popover_snooze_button")).Wait(5000));
+                Assert.True(Device.Pump(5, () => Playing().EndsWith("plays raw/Raw_AlarmSnooze_DisableSound") || Playing().EndsWith("plays http://localhost/laughing.mp4")));
+            }
+        }
+
+        [Fact]
+        public void TheSnoozeOfADeletedAlarmOpensNoPopoverAndHoldsNoWakeLock()
+        {
+            using (new AppSetup())
+            {
+                Start();
+                var snoozes = Mvx.Resolve<ISnoozeDataService>();
+                var snooze = snoozes.Get();
+                snooze.IsEnabled = true;
+                snoozes.Update(snooze);
+                var alarm = AddAlarm("Rise", Minute.AddHours(1));
+
+                Ring(alarm.Time);
+                Assert.Contains("wake lock: NotificationReceiver", Device.Screen());
+                var pressed = new CurrentTimeZone().Now();
+                Tap("popover_snooze_button");
+                Device.Pump(0.5);
+                OpenAlarms();
+                Tap("AlarmsEditButton");
+                Tap("AlarmsListItemDeleteButton");
+
+                Assert.Equal(1, Device.FireAlarms(pressed.AddMinutes(snooze.Minutes + 0.1)));
+                Device.Pump(0.5);
+                Assert.IsType<AlarmsView>(Device.Current);
+                Assert.DoesNotContain("wake lock", Device.Screen());
+            }
+        }
+
+        [Fact]
         public void CancellingTheEditOfASavedAlarmLeavesItAsItWasRemoteMediaIncluded()
         {
             using (new CoreSetup())

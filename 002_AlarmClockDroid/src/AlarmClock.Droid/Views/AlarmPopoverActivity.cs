@@ -230,6 +230,12 @@ namespace AlarmClock.Droid.Views
             if (player != null)
             {
                 player.Error -= Media_OnError;
+                player.Release();
+            }
+
+            if (wakeLock != null && wakeLock.IsHeld)
+            {
+                wakeLock.Release();
             }
 
             if (networkReceiver != null)
@@ -463,7 +469,7 @@ namespace AlarmClock.Droid.Views
 
                 // Set software sound maximum volume but not to let it distortion
                 int maxValue = 100;
-                int x = 100;
+                int x = 99;
                 mediaSoundVolume = 1 - (float)(Math.Log(maxValue - x) / Math.Log(maxValue));
 
                 // Save and modify the system default intensity according to the percentage
@@ -576,7 +582,7 @@ namespace AlarmClock.Droid.Views
                         GetRemoteMediasAsync();
                         if (!getRemoteMediasTask.IsCompleted)
                         {
-                            Task.Delay(5000);
+                            getRemoteMediasTask.Wait(5000);
                         }
                     }
                     List<RemoteContentResult> remoteSnoozeMedias = AlarmClock.MVVM.Session.RemoteContent.Where(s => s.MediaTypeId == Convert.ToInt16(MediaTypes.Snooze)).ToList();
@@ -609,7 +615,7 @@ namespace AlarmClock.Droid.Views
                     {
                         int chosenIndex = new Random().Next(snoozeMedias.Count);
 
-                        if (prevSnooze != null && snoozeMedias.Count > 1)
+                        if (prevSnooze != null && snoozeMedias.Any(s => !s.Title.Equals(prevSnooze.Title)))
                         {
                             while (snoozeMedias[chosenIndex].Title.Equals(prevSnooze.Title))
                                 chosenIndex = new Random().Next(snoozeMedias.Count);
@@ -677,7 +683,7 @@ namespace AlarmClock.Droid.Views
                 {
                     // Prevent background sounds repeat!
                     int mediaIdendx = new Random().Next(medias.Count);
-                    if (medias.Count > 1 && Session.PrevAlarm != null)
+                    if (Session.PrevAlarm != null && medias.Any(a => !a.Title.Equals(Session.PrevAlarm.Title)))
                         while (Session.PrevAlarm.Title.Equals(medias[mediaIdendx].Title))
                             mediaIdendx = new Random().Next(medias.Count);
 
@@ -696,7 +702,7 @@ namespace AlarmClock.Droid.Views
                     GetRemoteMediasAsync();
                     if (!getRemoteMediasTask.IsCompleted)
                     {
-                        Task.Delay(5000);
+                        getRemoteMediasTask.Wait(5000);
                     }
                 }
                 List<RemoteContentResult> remoteMedias = AlarmClock.MVVM.Session.RemoteContent.Where(r => r.IsAudio == currentAlarm.IsAudio).ToList();
@@ -735,7 +741,7 @@ namespace AlarmClock.Droid.Views
                 {
                     int mediaIdendx = new Random().Next(medias.Count);
 
-                    if (Session.PrevAlarm != null && medias.Count > 1 && Session.PrevAlarm != null)
+                    if (Session.PrevAlarm != null && medias.Any(a => !a.Title.Equals(Session.PrevAlarm.Title)))
                         while (Session.PrevAlarm.Title.Equals(medias[mediaIdendx].Title))
                             mediaIdendx = new Random().Next(medias.Count);
 
@@ -765,7 +771,7 @@ namespace AlarmClock.Droid.Views
                 if (Session.PrevAlarm == null || isFirstTime)
                     SetRandomMedia();
                 else
-                    chosenMedia = Session.PrevAlarm;
+                    chosenMedia = (Session.PrevAlarm.IsLocal || MyGlobals.networkState == NetworkInfo.State.Connected) ? Session.PrevAlarm : defaultMedia;
                 isFirstTime = false;
             }
             else if (currentAlarm.Media != null)
@@ -779,7 +785,7 @@ namespace AlarmClock.Droid.Views
                     GetRemoteMediasAsync();
                     if (!getRemoteMediasTask.IsCompleted)
                     {
-                        Task.Delay(5000);
+                        getRemoteMediasTask.Wait(5000);
                     }
                 }
 
@@ -802,7 +808,7 @@ namespace AlarmClock.Droid.Views
                 chosenMedia = defaultMedia;
             }
 
-            timeElapsedMessage = chosenMedia.IsLocal ? "Something went wrong!\r\nAlarm is closing..." : "Internet connection is too weak.\r\nSwitching the default alarm content.";
+            timeElapsedMessage = chosenMedia != null && chosenMedia.IsLocal ? "Something went wrong!\r\nAlarm is closing..." : "Internet connection is too weak.\r\nSwitching the default alarm content.";
         }
 
         void PrepareMedia()

@@ -71,6 +71,7 @@ namespace AlarmClock.Droid.Services
 
                     this.mMediaPlayer.Looping = false;
                     this.mMediaPlayer.Prepared += mMediaPlayer_Prepared;
+                    this.mMediaPlayer.Completion += mMediaPlayer_Completion;
                 }
                 else
                 {
@@ -101,6 +102,11 @@ namespace AlarmClock.Droid.Services
         {
             mMediaPlayer.SeekTo(0);
             mMediaPlayer.Start();
+        }
+
+        void mMediaPlayer_Completion(object sender, EventArgs e)
+        {
+            mMediaPlayer.Release();
         }
 
         #endregion
@@ -156,6 +162,7 @@ namespace AlarmClock.Droid.Services
                 if (this.mMediaPlayer != null)
                 {
                     this.mMediaPlayer.Prepared -= mMediaPlayer_Prepared;
+                    this.mMediaPlayer.Completion -= mMediaPlayer_Completion;
                 }
             }
 

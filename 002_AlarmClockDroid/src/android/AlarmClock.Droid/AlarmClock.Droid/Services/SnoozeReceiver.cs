@@ -66,7 +66,10 @@ namespace AlarmClock.Droid.Services
             DateTime unixStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             long alarmMs = (long)(alertTime.ToUniversalTime() - unixStart).TotalMilliseconds;
 
-            alarmManager.Set(AlarmType.RtcWakeup, alarmMs, pendingIntent);
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
+                alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, alarmMs, pendingIntent);
+            else
+                alarmManager.SetExact(AlarmType.RtcWakeup, alarmMs, pendingIntent);
         }
 
         public void CancelSnooze(Context context, int AlarmId)
