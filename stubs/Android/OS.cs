@@ -40,26 +40,28 @@ namespace Android.OS
     public class PowerManager : Java.Lang.Object
     {
         public bool IsScreenOn => !Device.Locked;
-        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
+        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock { Tag = tag };
 
-        /// <summary>Held from Acquire to Release; the device keeps the held ones in <see cref="Device.WakeLocks"/>.</summary>
+        /// <summary>Counts its acquires and releases; the device keeps the held ones in <see cref="Device.WakeLocks"/> and lists them on the screen.</summary>
         public class WakeLock : Java.Lang.Object
         {
-            public bool IsHeld { get; private set; }
+            internal string Tag;
+            private int count;
+
+            public bool IsHeld => count > 0;
 
             public void Acquire()
             {
                 lock (Device.WakeLocks)
-                    if (!IsHeld)
+                    if (count++ == 0)
                         Device.WakeLocks.Add(this);
-                IsHeld = true;
             }
 
             public void Release()
             {
                 lock (Device.WakeLocks)
-                    Device.WakeLocks.Remove(this);
-                IsHeld = false;
+                    if (count > 0 && --count == 0)
+                        Device.WakeLocks.Remove(this);
             }
         }
     }

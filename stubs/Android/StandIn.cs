@@ -203,7 +203,7 @@ namespace StandIn
         }
 
         /// <summary>What the screen shows: the current activity (and its brightness when set), its visible views
-        /// that have an id, the sounds playing, then dialogs, toasts, notifications and the other apps opened.</summary>
+        /// that have an id, the sounds playing, the wake locks held, then dialogs, toasts, notifications and the other apps opened.</summary>
         public static string Screen()
         {
             var s = new StringBuilder("== " + (Current?.GetType().Name ?? "(app closed)") + " ==\n");
@@ -214,6 +214,8 @@ namespace StandIn
             lock (Playing)
                 foreach (var p in Playing.Where(p => p.View == null))
                     s.Append("sound: ").Append(Source(p.Source)).Append('\n');
+            lock (WakeLocks)
+                WakeLocks.ForEach(w => s.Append("wake lock: ").Append(w.Tag).Append('\n'));
             List<Dialog> dialogs;
             lock (Dialogs)
                 dialogs = Dialogs.ToList();
@@ -301,7 +303,8 @@ namespace StandIn
             Stack.Clear();
             Receivers.Clear();
             Playing.Clear();
-            WakeLocks.Clear();
+            lock (WakeLocks)
+                WakeLocks.Clear();
             Locked = false;
             Dialogs.Clear();
             Toasts.Clear();
