@@ -233,7 +233,7 @@ namespace Android.Net
     {
         internal NetworkInfo() { }
 
-        public bool IsConnected => true;
+        public bool IsConnected => !Device.Offline;
         public bool IsAvailable => true;
         public State GetState() => State.Connected;
 

@@ -52,7 +52,7 @@ namespace StandIn
         /// <summary>The package of the app that started this one (the setting ALARMCLOCK_REFERRER; none: the home
         /// screen); it is the one other app on the device.</summary>
         internal static string Referrer;
-        /// <summary>Whether the device has lost its connection: the sign-in providers' requests fail, as they do without one.</summary>
+        /// <summary>Whether the device has lost its connection: the network reports none and the sign-in providers' requests fail.</summary>
         public static bool Offline;
 
         /// <summary>Resets the device, starts the launcher activity in a new process and pumps the UI queue.</summary>
