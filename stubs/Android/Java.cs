@@ -85,7 +85,7 @@ namespace Java.Net
     public class URLConnection : Java.Lang.Object
     {
         private readonly string url;
-        private HttpResponseMessage response;
+        private protected HttpResponseMessage response;
 
         internal URLConnection(string url)
         {
@@ -110,6 +110,8 @@ namespace Java.Net
         internal HttpURLConnection(string url) : base(url)
         {
         }
+
+        public void Disconnect() => response?.Dispose();
     }
 }
 

@@ -99,7 +99,7 @@ namespace AlarmClock.Droid.Views
                     newWidth = (int)((float)(player.VideoWidth * videoView.Height) / player.VideoHeight);
                 }
             }
-            else
+            else if (audioWidth > 0)
             {
                 newHeight = (int)((float)(videoView.Width * audioHeight) / audioWidth);
                 if (newHeight > videoView.Height)

@@ -67,10 +67,10 @@ namespace AlarmClock.Droid.Services
                      (AudioManager)context.GetSystemService(Context.AudioService);
 
                     this.mMediaPlayer.SetAudioStreamType(Stream.Alarm);
+                    this.mMediaPlayer.Prepared += mMediaPlayer_Prepared;
                     mMediaPlayer.Prepare();
 
                     this.mMediaPlayer.Looping = false;
-                    this.mMediaPlayer.Prepared += mMediaPlayer_Prepared;
                     this.mMediaPlayer.Completion += mMediaPlayer_Completion;
                 }
                 else

@@ -16,6 +16,7 @@ namespace AlarmClock.Droid.Services
         private bool IsPowerNap;
         private Typeface TypefaceAsh;
         private string FilesDirectory;
+        private VideoFileModel current;
 
         public VideoGridItemHolder(View view, bool isPowerNap, Typeface typefaceAsh, int position, string filesDirectory)
         {
@@ -47,6 +48,7 @@ namespace AlarmClock.Droid.Services
 
         public async void UpdateAsync(VideoFileModel videoFileModel, int position, Bitmap memoryBitmap = null)
         {
+            current = videoFileModel;
             if (!videoFileModel.IsRandom)
             {
                 if (!videoFileModel.IsLocal && !string.IsNullOrWhiteSpace(videoFileModel.ThumbnailUrl))
@@ -66,7 +68,7 @@ namespace AlarmClock.Droid.Services
                     {
                         using (Bitmap bitmap = await GetBitmapAsyncFromURL(videoFileModel.ThumbnailUrl))
                         {
-                            if (bitmap != null)
+                            if (bitmap != null && current == videoFileModel)
                             {
                                 using (BitmapDrawable bitmapDrawable2 = new BitmapDrawable(bitmap))
                                 {
@@ -93,13 +95,8 @@ namespace AlarmClock.Droid.Services
                     VideoGridItemVideo.SetZOrderMediaOverlay(true);
                     
                     VideoGridItemVideo.SetVideoURI(videoURI);
-                    VideoGridItemVideo.Prepared += delegate
-                    {
-                        VideoGridItemVideo.SeekTo(1);
-                        VideoGridItemVideo.BringToFront();
-                        VideoGridItemVideo.SetZOrderMediaOverlay(true);
-                        VideoGridItemImage.BringToFront();
-                    };
+                    VideoGridItemVideo.Prepared -= VideoGridItemVideo_Prepared;
+                    VideoGridItemVideo.Prepared += VideoGridItemVideo_Prepared;
                 }
             }
             else
@@ -142,6 +139,14 @@ namespace AlarmClock.Droid.Services
             }
         }
 
+        private void VideoGridItemVideo_Prepared(object sender, EventArgs e)
+        {
+            VideoGridItemVideo.SeekTo(1);
+            VideoGridItemVideo.BringToFront();
+            VideoGridItemVideo.SetZOrderMediaOverlay(true);
+            VideoGridItemImage.BringToFront();
+        }
+
         private async System.Threading.Tasks.Task<Bitmap> GetBitmapAsyncFromURL(string imageURL)
         {
             try
@@ -152,10 +157,18 @@ namespace AlarmClock.Droid.Services
                     Java.Net.HttpURLConnection con = (Java.Net.HttpURLConnection)url.OpenConnection();
                     con.DoInput = true;
 
-                    Bitmap bitmap = await System.Threading.Tasks.Task.Run(() =>
+                    Bitmap bitmap = await System.Threading.Tasks.Task.Run(async () =>
                     {
-                        con.Connect();
-                        return BitmapFactory.DecodeStreamAsync(con.InputStream);
+                        try
+                        {
+                            con.Connect();
+                            using (var stream = con.InputStream)
+                                return await BitmapFactory.DecodeStreamAsync(stream);
+                        }
+                        finally
+                        {
+                            con.Disconnect();
+                        }
                     });
                     return bitmap;
                 }
