@@ -311,8 +311,9 @@ namespace AlarmClock.MVVM.ViewModels
 
                 DoNavigateToFirstView();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Mvx.Error(ex.ToString());
             }
         }
 

@@ -350,7 +350,7 @@ namespace AlarmClock.MVVM
 								{
 									FileName = null, IsLocal = false, IsRContent = m.IsRRated, IsRandom = false, Title = m.Title, MediaId = 0,
 									Category = m.Category, RemoteMediaId = m.Id, MobileFileName = m.MobileContentUrl,
-									IsSelected = IsAlarm ? alarmFromDb.RemoteMediaId == m.Id : powerNapFromDb.RemoteMediaId == m.Id
+									IsSelected = IsAlarm ? alarmFromDb.RemoteMediaId == m.Id : powerNapFromDb.RemoteMediaId == m.Id, IsForEveryone = m.UserTypeName.Equals("Everyone") ? true : false
 								})).ToList();
 						}
 

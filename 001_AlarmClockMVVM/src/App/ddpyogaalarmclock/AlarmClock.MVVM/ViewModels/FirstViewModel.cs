@@ -562,6 +562,7 @@ namespace AlarmClock.MVVM.ViewModels
                 {
                     if (task.Exception != null)
                     {
+                        PublishLocationInfoMessage(new LocationInfoMessage(this) { Message = "Could not update the location information.", Finished = true, HasError = true, Started = false});
                         return;
                     }
 
@@ -569,6 +570,7 @@ namespace AlarmClock.MVVM.ViewModels
 
                     if (address == null || address.Length == 0)
                     {
+                        PublishLocationInfoMessage(new LocationInfoMessage(this) { Message = "Could not update the location information.", Finished = true, HasError = true, Started = false});
                         return;
                     }
 
