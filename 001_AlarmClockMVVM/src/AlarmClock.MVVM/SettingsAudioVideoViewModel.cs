@@ -180,7 +180,7 @@ namespace AlarmClock.MVVM
 				isAllowed = pgRatingFromDb.AllowRContent; 
 			}
 			//1 for alarm, 2 for powernap
-			int mediaType = alarmFromDb.Id != 0 ? (alarmFromDb.IsAlarm ? 1 : 2) : 1;
+			int mediaType = alarmFromDb.Id != 0 ? (alarmFromDb.IsAlarm ? (int)MediaTypes.Alarm : (int)MediaTypes.Reminder) : (int)MediaTypes.Alarm;
 			List<Media> aList = _mediaDataService.GetAll().Where(m => m.IsAudio && m.MediaTypeId == mediaType && !m.IsDefaultContent).ToList();
 			List<AudioFileModel> audio = aList
 				.Where(m => !m.IsRRated)
@@ -239,7 +239,7 @@ namespace AlarmClock.MVVM
 				isAllowed = pgRatingFromDb.AllowRContent; 
 			}
 			//1 for alarm, 2 for powernap
-			int mediaType = alarmFromDb.Id != 0 ? (alarmFromDb.IsAlarm ? 1 : 2) : 1;
+			int mediaType = alarmFromDb.Id != 0 ? (alarmFromDb.IsAlarm ? (int)MediaTypes.Alarm : (int)MediaTypes.Reminder) : (int)MediaTypes.Alarm;
 			List<Media> vList = _mediaDataService.GetAll().Where(m => !m.IsAudio && m.MediaTypeId == mediaType && !m.IsDefaultContent).ToList();
 			List<VideoFileModel> video = vList
 				.Where(m => !m.IsRRated)
@@ -332,7 +332,7 @@ namespace AlarmClock.MVVM
                             isAllowed = pgRatingFromDb.AllowRContent;
                         }
 						//1 for alarm, 2 for powernap
-						int mediaType = alarmFromDb.Id != 0 ? (alarmFromDb.IsAlarm ? 1 : 2) : 1;
+						int mediaType = alarmFromDb.Id != 0 ? (alarmFromDb.IsAlarm ? (int)MediaTypes.Alarm : (int)MediaTypes.Reminder) : (int)MediaTypes.Alarm;
 						List<RemoteContentResult> mList = remoteAudioFiles.Where(c => c.MediaTypeId == mediaType).ToList();
 						List<AudioFileModel> remoteAudio =  mList
 							.Where(m => !m.IsRRated)
@@ -385,7 +385,7 @@ namespace AlarmClock.MVVM
                             isAllowed = pgRatingFromDb.AllowRContent;
                         }
 						//1 for alarm, 2 for powernap
-						int mediaType = alarmFromDb.Id != 0 ? (alarmFromDb.IsAlarm ? 1 : 2) : 1;
+						int mediaType = alarmFromDb.Id != 0 ? (alarmFromDb.IsAlarm ? (int)MediaTypes.Alarm : (int)MediaTypes.Reminder) : (int)MediaTypes.Alarm;
 						List<RemoteContentResult> mList = remoteVideoFiles.Where(c => c.MediaTypeId == mediaType).ToList();
 
 						if (Session.LowBandwidth)

@@ -108,10 +108,10 @@ namespace AlarmClock.MVVM.ViewModels
             }
 
             var mediaType = alarmFromDb.Id == 0
-                ? 1
+                ? (int)MediaTypes.Alarm
                 : alarmFromDb.IsAlarm
-                    ? 1
-                    : 2;
+                    ? (int)MediaTypes.Alarm
+                    : (int)MediaTypes.Reminder;
 
             var mediaFromDb = _mediaDataService.GetAll().Where(m => !m.IsAudio && m.MediaTypeId == mediaType && !m.IsDefaultContent && m.FromResource).ToList();
 
