@@ -303,13 +303,11 @@ namespace AlarmClock.MVVM
                             Mvx.Resolve<IMvxMessenger>().Publish<UserLoggedOutMessage>(new UserLoggedOutMessage(this));
                         }
                     
-                        Task<string> resultFail = responseMessage.Content.ReadAsStringAsync();
-                        string strResultFail = resultFail.Result;                        
+                        string strResultFail = responseMessage.Content.ReadAsStringAsync().Result;                        
                         return;
                     }
                     
-                    Task<string> result = responseMessage.Content.ReadAsStringAsync();
-                    string strResult = result.Result;
+                    string strResult = responseMessage.Content.ReadAsStringAsync().Result;
 
                     List<RemoteContentResult> remoteContents = _jsonConverter.DeserializeObject<List<RemoteContentResult>>(strResult);
                     
