@@ -163,8 +163,7 @@ namespace AlarmClock.MVVM.ViewModels
 
             foreach (var am in allMedia)
             {
-                var tempTitle = am.Title;
-                tempTitle = am.Title.ToUpperInvariant();
+                var tempTitle = am.Title.ToUpperInvariant();
                 tempTitle = am.IsSelected ? "[ " + tempTitle + " ]" : tempTitle;
                 am.Title = tempTitle;
                 videoFiles.Add(am);
