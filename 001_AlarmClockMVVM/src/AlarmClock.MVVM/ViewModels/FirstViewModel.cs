@@ -578,9 +578,9 @@ namespace AlarmClock.MVVM.ViewModels
 
                     PublishLocationInfoMessage(new LocationInfoMessage(this) { Message = null, Finished = true, HasError = false, Started = false});
 
-                    this.InvokeOnMainThread((Action)(() => {
+                    this.InvokeOnMainThread(() => {
                         City = myAddress.Locality.ToLower().ToUpper();
-                    }));
+                    });
                 });
             }
             catch (Exception e)
