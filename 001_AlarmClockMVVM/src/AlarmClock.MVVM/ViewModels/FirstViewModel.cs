@@ -557,8 +557,8 @@ namespace AlarmClock.MVVM.ViewModels
         {
             try
             {
-                var resolveGeocoder = Mvx.Resolve<MvxPlugins.Geocoder.IGeocoder>();
-                resolveGeocoder.GetAddressesAsync(location.Coordinates.Latitude, location.Coordinates.Longitude).ContinueWith((task) =>
+                var geocoder = Mvx.Resolve<MvxPlugins.Geocoder.IGeocoder>();
+                geocoder.GetAddressesAsync(location.Coordinates.Latitude, location.Coordinates.Longitude).ContinueWith((task) =>
                 {
                     if (task.Exception != null)
                     {
