@@ -115,9 +115,9 @@ namespace AlarmClock.MVVM
                 ShowViewModel<AddEditAlarmViewModel>(new { id = _id }, null, new MvxRequestedBy(MvxRequestedByType.Other, "AddEditAlarmViewModel"));
             }
 
-            Device Device = Mvx.Resolve<IDeviceDataService>().Get();
+            Device device = Mvx.Resolve<IDeviceDataService>().Get();
             // Android behavior
-            if (Device.Id != 0 && Device.OS == OperatingSystem.Android)
+            if (device.Id != 0 && device.OS == OperatingSystem.Android)
             {
                 this.Close(this);
             }
@@ -136,9 +136,9 @@ namespace AlarmClock.MVVM
         {
             ShowViewModel<LoginViewModel>(new { requestingViewModelType = _requestingViewModel, id = _id }, null, new MvxRequestedBy(MvxRequestedByType.Other, "SettingsAudioVideoViewModel"));
             
-            Device Device = Mvx.Resolve<IDeviceDataService>().Get();
+            Device device = Mvx.Resolve<IDeviceDataService>().Get();
             // Android behavior
-            if (Device.Id != 0 && Device.OS == OperatingSystem.Android)
+            if (device.Id != 0 && device.OS == OperatingSystem.Android)
             {
                 this.Close(this);
             }
