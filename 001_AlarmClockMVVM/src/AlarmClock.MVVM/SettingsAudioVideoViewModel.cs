@@ -200,12 +200,12 @@ namespace AlarmClock.MVVM
 					})).ToList();
 			}
             
-            bool poweredSelected = IsAlarm ? (alarmFromDb.IsRandom && alarmFromDb.IsAudio) : (powerNapFromDb.IsRandom && powerNapFromDb.IsAudio);
+            bool randomSelected = IsAlarm ? (alarmFromDb.IsRandom && alarmFromDb.IsAudio) : (powerNapFromDb.IsRandom && powerNapFromDb.IsAudio);
             audioFileData.Add(new AudioFileModel
             {
-                IsLocal = false, IsSelected = poweredSelected, FileName = string.Empty, IsRandom = true, IsRContent = false,
+                IsLocal = false, IsSelected = randomSelected, FileName = string.Empty, IsRandom = true, IsRContent = false,
 				Category = string.Empty ,MediaId=0, RemoteMediaId = 0, MobileFileName = null,
-                Title = poweredSelected ? "[ RANDOM AUDIO ]" : "RANDOM AUDIO", DownloadedId = 0
+                Title = randomSelected ? "[ RANDOM AUDIO ]" : "RANDOM AUDIO", DownloadedId = 0
             });
 
             audio = audio.OrderByDescending(a => a.Title).ToList();
@@ -261,12 +261,12 @@ namespace AlarmClock.MVVM
 					})).ToList();
 			}
             
-            bool poweredSelected = IsAlarm ? (alarmFromDb.IsRandom && !alarmFromDb.IsAudio) : (powerNapFromDb.IsRandom && !powerNapFromDb.IsAudio);
+            bool randomSelected = IsAlarm ? (alarmFromDb.IsRandom && !alarmFromDb.IsAudio) : (powerNapFromDb.IsRandom && !powerNapFromDb.IsAudio);
             videoFileData.Add(new VideoFileModel
             {
-                IsLocal = false, IsSelected = poweredSelected, FileName = string.Empty, IsRandom = true, IsRContent = false,
+                IsLocal = false, IsSelected = randomSelected, FileName = string.Empty, IsRandom = true, IsRContent = false,
 				Category = string.Empty,MediaId=0, RemoteMediaId = 0,MobileFileName = null, ThumbnailUrl = null,
-                Title = poweredSelected ? "[ RANDOM VIDEO ]" : "RANDOM VIDEO", DownloadedId = 0
+                Title = randomSelected ? "[ RANDOM VIDEO ]" : "RANDOM VIDEO", DownloadedId = 0
             });
 
             video = video.OrderByDescending(a => a.Title).ToList();
