@@ -123,8 +123,8 @@ namespace AlarmClock.MVVM.ViewModels
             Session.ShouldReverseTransition = true;
             ShowViewModel<SettingsViewModel>();
             
-            var devices = Mvx.Resolve<IDeviceDataService>();
-            var phone = devices.Get();
+            var deviceDataService = Mvx.Resolve<IDeviceDataService>();
+            var phone = deviceDataService.Get();
 
             if (phone.Id != 0 && phone.OS == OperatingSystem.Android)
             {
@@ -143,8 +143,8 @@ namespace AlarmClock.MVVM.ViewModels
                 ShowViewModel<AddEditAlarmViewModel>(new { id = alarm.Id });
             }
 
-            var devices = Mvx.Resolve<IDeviceDataService>();
-            var phone = devices.Get();
+            var deviceDataService = Mvx.Resolve<IDeviceDataService>();
+            var phone = deviceDataService.Get();
 
             if (phone.Id != 0 && phone.OS == OperatingSystem.Android)
             {
