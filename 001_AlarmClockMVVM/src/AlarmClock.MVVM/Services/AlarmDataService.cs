@@ -145,9 +145,9 @@ namespace AlarmClock.MVVM.Services
             {
                 try
                 {
-                    var _alarms = _connection.Table<Alarm>().ToList();
-                    var unsvedAlarms = _alarms.Where(a => a.IsSaved == false).ToList();
-                    foreach (var unsaved in unsvedAlarms)
+                    var alarms = _connection.Table<Alarm>().ToList();
+                    var unsavedAlarms = alarms.Where(a => a.IsSaved == false).ToList();
+                    foreach (var unsaved in unsavedAlarms)
                     {
                         Delete(unsaved);
                     }
