@@ -6,9 +6,9 @@ namespace AlarmClock.MVVM.Services
 
         ClockFormat Get();
 
-        void Insert(ClockFormat pgRating);
+        void Insert(ClockFormat clockFormat);
 
-        void Update(ClockFormat pgRating);
+        void Update(ClockFormat clockFormat);
 
         void Clear();
     }
