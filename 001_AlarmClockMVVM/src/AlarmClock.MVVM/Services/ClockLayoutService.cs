@@ -129,13 +129,13 @@ namespace AlarmClock.MVVM.Services
             }
         }
 
-        public void Insert(BandwidthFormat clockFormat)
+        public void Insert(BandwidthFormat lowBandwidth)
         {
             lock (_lockObject)
             {
                 try
                 {
-                    _connection.Insert(clockFormat);
+                    _connection.Insert(lowBandwidth);
                 }
                 catch (System.Exception ex)
                 {
@@ -144,13 +144,13 @@ namespace AlarmClock.MVVM.Services
             }
         }
 
-        public void Update(BandwidthFormat clockFormat)
+        public void Update(BandwidthFormat lowBandwidth)
         {
             lock (_lockObject)
             {
                 try
                 {
-                    _connection.Update(clockFormat);
+                    _connection.Update(lowBandwidth);
                 }
                 catch (System.Exception ex)
                 {
