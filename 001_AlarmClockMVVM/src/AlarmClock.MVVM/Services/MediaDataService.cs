@@ -56,7 +56,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 1,
+                MediaTypeId = (int)MediaTypes.Alarm,
                 Title = "Alert",
                 IsForEveryone = true
             });
@@ -70,7 +70,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 1,
+                MediaTypeId = (int)MediaTypes.Alarm,
                 Title = "Wind Chime",
                 IsForEveryone = true
             });
@@ -84,7 +84,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 1,
+                MediaTypeId = (int)MediaTypes.Alarm,
                 Title = "Cuckoo",
                 IsForEveryone = true
             });
@@ -98,7 +98,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 1,
+                MediaTypeId = (int)MediaTypes.Alarm,
                 Title = "Grandfather Clock",
                 IsForEveryone = true
             });
@@ -112,7 +112,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 1,
+                MediaTypeId = (int)MediaTypes.Alarm,
                 Title = "Peaceful",
                 IsForEveryone = true
             });
@@ -126,7 +126,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 2,
+                MediaTypeId = (int)MediaTypes.Reminder,
                 Title = "Alert",
                 IsForEveryone = true
             });
@@ -140,7 +140,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 2,
+                MediaTypeId = (int)MediaTypes.Reminder,
                 Title = "Wind Chime",
                 IsForEveryone = true
             });
@@ -154,7 +154,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 2,
+                MediaTypeId = (int)MediaTypes.Reminder,
                 Title = "Cuckoo",
                 IsForEveryone = true
             });
@@ -168,7 +168,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 2,
+                MediaTypeId = (int)MediaTypes.Reminder,
                 Title = "Grandfather Clock",
                 IsForEveryone = true
             });
@@ -182,7 +182,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 2,
+                MediaTypeId = (int)MediaTypes.Reminder,
                 Title = "Peaceful",
                 IsForEveryone = true
             });
@@ -196,7 +196,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 3,
+                MediaTypeId = (int)MediaTypes.Snooze,
                 Title = "Laughing",
                 IsForEveryone = true
             });
@@ -210,7 +210,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 4,
+                MediaTypeId = (int)MediaTypes.Motivational,
                 Title = "Have a Dream",
                 IsForEveryone = true
             });
@@ -224,7 +224,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 4,
+                MediaTypeId = (int)MediaTypes.Motivational,
                 Title = "Stick with the Problem",
                 IsForEveryone = true
             });
@@ -238,7 +238,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 4,
+                MediaTypeId = (int)MediaTypes.Motivational,
                 Title = "The Dream Is Free",
                 IsForEveryone = true
             });
@@ -252,7 +252,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = false,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 4,
+                MediaTypeId = (int)MediaTypes.Motivational,
                 Title = "The Story",
                 IsForEveryone = true
             });
@@ -266,7 +266,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = true,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 1,
+                MediaTypeId = (int)MediaTypes.Alarm,
                 Title = "Alert",
                 IsForEveryone = true
             });
@@ -280,7 +280,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = true,
                 IsLocal = true,
                 IsRRated = true,
-                MediaTypeId = 1,
+                MediaTypeId = (int)MediaTypes.Alarm,
                 Title = "Peaceful",
                 IsForEveryone = true
             });
@@ -294,7 +294,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = true,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 2,
+                MediaTypeId = (int)MediaTypes.Reminder,
                 Title = "Alert",
                 IsForEveryone = true
             });
@@ -308,7 +308,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = true,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 2,
+                MediaTypeId = (int)MediaTypes.Reminder,
                 Title = "Peaceful",
                 IsForEveryone = true
             });
@@ -322,7 +322,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = true,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 3,
+                MediaTypeId = (int)MediaTypes.Snooze,
                 Title = "Laughing",
                 IsForEveryone = true
             });
@@ -336,7 +336,7 @@ namespace AlarmClock.MVVM.Services
                 IsDefaultContent = true,
                 IsLocal = true,
                 IsRRated = false,
-                MediaTypeId = 4,
+                MediaTypeId = (int)MediaTypes.Motivational,
                 Title = "Have a Dream",
                 IsForEveryone = true
             });
