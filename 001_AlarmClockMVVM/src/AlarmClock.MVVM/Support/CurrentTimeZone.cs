@@ -10,8 +10,7 @@ namespace AlarmClock.MVVM.Support {
             var zone = NodaTime.DateTimeZoneProviders.Tzdb.GetSystemDefault();
             // Project the instant onto that time zone.
             var zoneNow = now.InZone(zone);
-            var zoneNowDate = zoneNow.ToDateTimeUnspecified();
-            return zoneNowDate;
+            return zoneNow.ToDateTimeUnspecified();
         } 
     }
 }
