@@ -116,7 +116,7 @@ namespace AlarmClock.Droid.Views
             alarmTime = VM.Time;
 
             // Media type id used when the alarm type is created
-            MyGlobals.MediaTypeId = VM.IsAlarm ? 1 : 2;
+            MyGlobals.MediaTypeId = VM.IsAlarm ? (int)MediaTypes.Alarm : (int)MediaTypes.Reminder;
 
             #region designs
             if (Session.arrowDrawable == null)
@@ -329,7 +329,7 @@ namespace AlarmClock.Droid.Views
         private void AddEditAlarmTypeReminderButton_Click(object sender, EventArgs args)
         {
             // Add Mediatype for add alarm
-            MyGlobals.MediaTypeId = 2;
+            MyGlobals.MediaTypeId = (int)MediaTypes.Reminder;
             MyGlobals.selectedAudioAlarmIndex = -1;
             MyGlobals.selectedVideoAlarmIndex = 0;
 
@@ -343,7 +343,7 @@ namespace AlarmClock.Droid.Views
 
         private void AddEditAlarmTypeAlarmButton_Click(object sender, EventArgs args)
         {
-            MyGlobals.MediaTypeId = 1;
+            MyGlobals.MediaTypeId = (int)MediaTypes.Alarm;
             MyGlobals.selectedAudioAlarmIndex = -1;
             MyGlobals.selectedVideoAlarmIndex = 0;
             AddEditAlarmTypeAlarmButton.SetTextColor(blue);

@@ -469,10 +469,10 @@ namespace AlarmClock.Droid.Views
 				LoadingVisibility (ViewStates.Visible, ViewStates.Visible);
 
 				var mediaService = MvvmCross.Platform.Mvx.Resolve<MVVM.Services.IMediaDataService> ();
-				var medias = mediaService.GetAll ().Where (m => !m.IsDefaultContent && m.FromResource && m.MediaTypeId == 4).ToList();
+				var medias = mediaService.GetAll ().Where (m => !m.IsDefaultContent && m.FromResource && m.MediaTypeId == (int)MVVM.Services.MediaTypes.Motivational).ToList();
 
 				if (MVVM.Session.RemoteContentReady == true) {
-					medias.AddRange (MVVM.Session.RemoteContent.Where (rm => rm.MediaTypeId == 4)
+					medias.AddRange (MVVM.Session.RemoteContent.Where (rm => rm.MediaTypeId == (int)MVVM.Services.MediaTypes.Motivational)
 						.Select (rm => new MVVM.Services.Media { 
 						Id = rm.Id, 
 						Filename = rm.MobileContentUrl, 

@@ -352,7 +352,7 @@ namespace AlarmClock.Droid.Views
 
         private void PowerNap_Click(object sender, EventArgs args)
         {
-            Services.MyGlobals.MediaTypeId = 1;
+            Services.MyGlobals.MediaTypeId = (int)MediaTypes.Alarm;
         }
 
         #endregion
