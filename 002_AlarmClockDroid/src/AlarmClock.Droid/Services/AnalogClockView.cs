@@ -129,7 +129,7 @@ namespace AlarmClock.Droid.Services
 			availableHeight = availableWidth;
 
 			//densityRatio
-			densityRatio = (float)MyGlobals.density / (float)MyGlobals.baseDensity;
+			densityRatio = MyGlobals.density / MyGlobals.baseDensity;
 		}
 
 

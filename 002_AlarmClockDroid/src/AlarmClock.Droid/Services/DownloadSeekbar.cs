@@ -20,7 +20,7 @@ namespace AlarmClock.Droid.Services
 
 		private float baseWidthRatio = (float)MyGlobals.screenWidth / (float)MyGlobals.baseScreenWidth;
 		private float baseHeightRatio = (float)MyGlobals.screenHeight / (float)MyGlobals.baseScreenHeight;
-		private float densityRatio = (float)MyGlobals.density / MyGlobals.baseDensity;
+		private float densityRatio = MyGlobals.density / MyGlobals.baseDensity;
 		static float rightSpace = 0;
 		static float leftSpace = 0;
 		protected static string overlayText;

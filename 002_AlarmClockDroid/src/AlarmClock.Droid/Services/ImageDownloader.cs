@@ -30,7 +30,7 @@ namespace AlarmClock.Droid.Services
 		public ImageDownloaderTask(ImageView imageView)
 		{
 			imageViewReference = new WeakReference(imageView);
-			float densityRatio = (float)MyGlobals.density / (float)MyGlobals.baseDensity;
+			float densityRatio = MyGlobals.density / MyGlobals.baseDensity;
 			float baseWidthRatio = (float)MyGlobals.screenWidth / (float)MyGlobals.baseScreenWidth;
 			float baseHeightRatio = (float)MyGlobals.screenHeight / (float)MyGlobals.baseScreenHeight;
 			width = (int)(95.85f * baseWidthRatio * densityRatio);

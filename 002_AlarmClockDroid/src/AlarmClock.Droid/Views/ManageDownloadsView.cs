@@ -64,7 +64,7 @@ namespace AlarmClock.Droid.Views
             }
             float x = (float)MyGlobals.screenWidth / MyGlobals.baseScreenWidth;
             float y = (float)MyGlobals.screenHeight / MyGlobals.baseScreenHeight;
-            float z = (float)MyGlobals.density / MyGlobals.baseDensity;
+            float z = MyGlobals.density / MyGlobals.baseDensity;
             float bh = (y < x) ? y : x;
             using (RelativeLayout.LayoutParams param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent))
             {
