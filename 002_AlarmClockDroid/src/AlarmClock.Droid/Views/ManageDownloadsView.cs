@@ -62,22 +62,22 @@ namespace AlarmClock.Droid.Views
                 VideoView picture_of_gears = FindViewById<VideoView>(Resource.Id.picture_of_gears);
                 StartGears(picture_of_gears);
             }
-            float x = (float)MyGlobals.screenWidth / MyGlobals.baseScreenWidth;
-            float y = (float)MyGlobals.screenHeight / MyGlobals.baseScreenHeight;
-            float z = MyGlobals.density / MyGlobals.baseDensity;
-            float bh = (y < x) ? y : x;
+            float baseWidthRatio = (float)MyGlobals.screenWidth / MyGlobals.baseScreenWidth;
+            float baseHeightRatio = (float)MyGlobals.screenHeight / MyGlobals.baseScreenHeight;
+            float densityRatio = MyGlobals.density / MyGlobals.baseDensity;
+            float commonRatio = (baseHeightRatio < baseWidthRatio) ? baseHeightRatio : baseWidthRatio;
             using (RelativeLayout.LayoutParams param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent))
             {
-                int marginInPx = (int)(37 * x);
-                int marginInPxBottom = (int)(37 * x);
-                param.LeftMargin = -marginInPxBottom;
+                int marginInPx = (int)(37 * baseWidthRatio);
+                int marginInPxLeft = (int)(37 * baseWidthRatio);
+                param.LeftMargin = -marginInPxLeft;
                 param.RightMargin = -marginInPx;
 
                 downloadSeekbar = FindViewById<DownloadSeekbar>(Resource.Id.downloadSeekbar);
                 if ((((int)Resources.Configuration.ScreenLayout & (int)ScreenLayout.SizeMask) == (int)ScreenLayout.SizeNormal) || (((int)Resources.Configuration.ScreenLayout & (int)ScreenLayout.SizeMask) == (int)ScreenLayout.SizeSmall))
                 {
-                    param.TopMargin = (int)(y * 15);
-                    param.BottomMargin = (int)(y * 50);
+                    param.TopMargin = (int)(baseHeightRatio * 15);
+                    param.BottomMargin = (int)(baseHeightRatio * 50);
                 }
                 downloadSeekbar.Max = 1000;
                 downloadSeekbar.Progress = 0;
@@ -133,8 +133,8 @@ namespace AlarmClock.Droid.Views
             {
                 string we = e.Message;
             }
-            FindViewById<TextView>(Resource.Id.txtUsedMemory).SetTextSize(ComplexUnitType.Px, bh * 19.96875f);
-            FindViewById<TextView>(Resource.Id.txtAvailableMemory).SetTextSize(ComplexUnitType.Px, bh * 19.96875f);
+            FindViewById<TextView>(Resource.Id.txtUsedMemory).SetTextSize(ComplexUnitType.Px, commonRatio * 19.96875f);
+            FindViewById<TextView>(Resource.Id.txtAvailableMemory).SetTextSize(ComplexUnitType.Px, commonRatio * 19.96875f);
             try
             {
                 Task.Factory.StartNew(() =>
