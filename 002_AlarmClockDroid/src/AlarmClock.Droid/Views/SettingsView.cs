@@ -31,10 +31,10 @@ namespace AlarmClock.Droid.Views
     {
         #region fields
 
-        private MvxSubscriptionToken token;
+        private MvxSubscriptionToken rContentToken;
         private IMvxMessenger messenger;
         private Button logoutButton;
-        private MvxSubscriptionToken _token;
+        private MvxSubscriptionToken logoutToken;
 
         #endregion
 
@@ -105,7 +105,7 @@ namespace AlarmClock.Droid.Views
             StartGears(_backGroundVideo);
 
             messenger = Mvx.Resolve<IMvxMessenger>();
-            _token = messenger.SubscribeOnMainThread<UserLoggedOutMessage>(OnLogout);
+            logoutToken = messenger.SubscribeOnMainThread<UserLoggedOutMessage>(OnLogout);
 
             using (var background = new BitmapDrawable(Session.SettingsMenuBg))
             {
@@ -232,7 +232,7 @@ namespace AlarmClock.Droid.Views
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            messenger.Unsubscribe<UserLoggedOutMessage>(_token);
+            messenger.Unsubscribe<UserLoggedOutMessage>(logoutToken);
             using (var d = FindViewById<RelativeLayout>(Resource.Id.globalSettingDetailLayout).Background)
                 d.Dispose();
             FindViewById<RelativeLayout>(Resource.Id.globalSettingDetailLayout).Background = null;
@@ -282,7 +282,7 @@ namespace AlarmClock.Droid.Views
             powerNapButton.Click += PowerNap_Click;
 
             // setting the messenger for R Content Alarms        
-            token = messenger.SubscribeOnMainThread<HasRContentMessage>(OnRContentMessage);
+            rContentToken = messenger.SubscribeOnMainThread<HasRContentMessage>(OnRContentMessage);
         }
 
         private void UnLoadMemory()
@@ -296,7 +296,7 @@ namespace AlarmClock.Droid.Views
             LowBandwidthSwitch.CheckedChange -= LowBandwidthSwitch_OnChecked;
 
             // setting the messenger for R Content Alarms removal
-            messenger.Unsubscribe<HasRContentMessage>(token);
+            messenger.Unsubscribe<HasRContentMessage>(rContentToken);
         }
 
         private void SetLowBandwidth(bool IsLowBandwidth)
@@ -340,8 +340,8 @@ namespace AlarmClock.Droid.Views
 
         private void PgRatedSwitch_OnChecked(object sender, System.EventArgs args)
         {
-            var clockFormatCheckBox = (CheckBox)sender;
-            VM.AllowRContent = clockFormatCheckBox.Checked;
+            var pgRatedCheckBox = (CheckBox)sender;
+            VM.AllowRContent = pgRatedCheckBox.Checked;
         }
 
         private void LowBandwidthSwitch_OnChecked(object sender, CompoundButton.CheckedChangeEventArgs e)
