@@ -109,9 +109,9 @@ namespace AlarmClock.Droid.Views
             (VM.IsAlarm ? AddEditAlarmTypeAlarmButton : AddEditAlarmTypeReminderButton).SetTextColor(blue);
 
             _messenger = Mvx.Resolve<IMvxMessenger>();
-            VideoView video_videview = FindViewById<VideoView>(Resource.Id.MainBackgroundVideoView);
+            VideoView backgroundVideo = FindViewById<VideoView>(Resource.Id.MainBackgroundVideoView);
 
-            StartGears(video_videview);
+            StartGears(backgroundVideo);
 
             alarmTime = VM.Time;
 

@@ -49,8 +49,8 @@ namespace AlarmClock.Droid.Views
             title.SetTypeface(TypefaceAsh(this), TypefaceStyle.Normal);
             layoutAnalogButton.SetTypeface(TypefaceAsh(this), TypefaceStyle.Normal);
             layoutDigitalButton.SetTypeface(TypefaceAsh(this), TypefaceStyle.Normal);
-            VideoView loginBackgroundView = FindViewById<VideoView>(Resource.Id.layoutViewBackgroundVideo);
-            StartGears(loginBackgroundView);
+            VideoView backgroundVideo = FindViewById<VideoView>(Resource.Id.layoutViewBackgroundVideo);
+            StartGears(backgroundVideo);
 
             layoutAnalogButton.Click += SetAnalogLayoutBackground;
             layoutDigitalButton.Click += SetDigitalLayoutBackGround;

@@ -66,10 +66,10 @@ namespace AlarmClock.Droid.Views
             btnTwitLogin.Click += btnExtLogin_Click;
             btnGmailLogin.Click += btnExtLogin_Click;
 
-            using (var ashTypeFace = Typeface.CreateFromAsset(Assets, "DINCond-Medium.otf"))
+            using (var dinTypeface = Typeface.CreateFromAsset(Assets, "DINCond-Medium.otf"))
             {
-                FindViewById<EditText>(Resource.Id.txtUsername).SetTypeface(ashTypeFace, TypefaceStyle.Normal);
-                FindViewById<EditText>(Resource.Id.txtPassword).SetTypeface(ashTypeFace, TypefaceStyle.Normal);
+                FindViewById<EditText>(Resource.Id.txtUsername).SetTypeface(dinTypeface, TypefaceStyle.Normal);
+                FindViewById<EditText>(Resource.Id.txtPassword).SetTypeface(dinTypeface, TypefaceStyle.Normal);
             }
 
 
@@ -98,7 +98,7 @@ namespace AlarmClock.Droid.Views
             }
 
             // back button
-            using (var redIndicator= FindViewById<ImageButton>(Resource.Id.backButton))
+            using (var backButton= FindViewById<ImageButton>(Resource.Id.backButton))
             {
                 if (Session.backDrawable == null)
                 {
