@@ -242,7 +242,7 @@ namespace AlarmClock.Droid.Views
             if (imgHowItWorks != null)
             {
                 imgHowItWorks.SetImageDrawable(null);
-                imgHowItWorks.Click -= İmgHowItWorks_Click;
+                imgHowItWorks.Click -= ImgHowItWorks_Click;
                 imgHowItWorks.Dispose();
                 imgHowItWorks = null;
             }
@@ -370,11 +370,11 @@ namespace AlarmClock.Droid.Views
         {
             imgHowItWorks = FindViewById<ImageView>(Resource.Id.loadedImage);
             imgHowItWorks.SetBackgroundResource(Resource.Drawable.yuklenecek);
-            imgHowItWorks.Click -= İmgHowItWorks_Click;
-            imgHowItWorks.Click += İmgHowItWorks_Click;
+            imgHowItWorks.Click -= ImgHowItWorks_Click;
+            imgHowItWorks.Click += ImgHowItWorks_Click;
         }
 
-        private void İmgHowItWorks_Click(object sender, EventArgs e)
+        private void ImgHowItWorks_Click(object sender, EventArgs e)
         {
             SetDateOfAlarm();
             AlarmReceiver _alarmReceiver = new AlarmReceiver();
