@@ -116,8 +116,7 @@ namespace AlarmClock.Droid.Services
 				scale *= 2;
 			o.InSampleSize = scale;
 			o.InJustDecodeBounds = false;
-			var bm2 = BitmapFactory.DecodeResource(Resources, drawableId, o);
-			return bm2;
+			return BitmapFactory.DecodeResource(Resources, drawableId, o);
 		}
 
 
@@ -254,9 +253,9 @@ namespace AlarmClock.Droid.Services
 			canvas.Restore();
 
 			canvas.Save();
-			Drawable tempDial = DallasWaist;
-			tempDial.SetBounds((90 * availableWidth / 370), (100 * availableHeight / 370), (275 * availableWidth / 370), (230 * availableHeight / 370));
-			tempDial.Draw(canvas);
+			Drawable waist = DallasWaist;
+			waist.SetBounds((90 * availableWidth / 370), (100 * availableHeight / 370), (275 * availableWidth / 370), (230 * availableHeight / 370));
+			waist.Draw(canvas);
 			canvas.Restore();
 
 			canvas.Save();
@@ -283,9 +282,9 @@ namespace AlarmClock.Droid.Services
 			canvas.Restore();
 
 			canvas.Save();
-			Drawable tempDial2 = DallasHalfBody;
-			tempDial2.SetBounds((-63 * availableWidth) / 200, (-158 * availableHeight) / 200, (333 * availableWidth / 200), (189 * availableHeight / 370));
-			tempDial2.Draw(canvas);
+			Drawable halfBody = DallasHalfBody;
+			halfBody.SetBounds((-63 * availableWidth) / 200, (-158 * availableHeight) / 200, (333 * availableWidth / 200), (189 * availableHeight / 370));
+			halfBody.Draw(canvas);
 			canvas.Restore();
 
 			if (scaled)
