@@ -172,9 +172,7 @@ namespace AlarmClock.Droid.Fragments
         {
             cancellationTokenSource = new CancellationTokenSource();
 
-            string fileName = await DownloadService.DownloadAsync(Activity.FilesDir.AbsolutePath, progressReporter, url, cancellationTokenSource.Token).ConfigureAwait(false);
-            
-            FileName = fileName;
+            FileName = await DownloadService.DownloadAsync(Activity.FilesDir.AbsolutePath, progressReporter, url, cancellationTokenSource.Token).ConfigureAwait(false);
         }
     }
 }

@@ -48,7 +48,7 @@ namespace AlarmClock.Droid.Services
 				}
 				else
 				{
-					var task = Task.Factory.StartNew(
+					Task.Factory.StartNew(
 						() =>
 						{
 							Log.Debug("Wakeup Alarm Clock", new CurrentTimeZone().Now().ToLongTimeString());

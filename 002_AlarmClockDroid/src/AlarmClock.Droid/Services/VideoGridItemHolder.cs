@@ -157,7 +157,7 @@ namespace AlarmClock.Droid.Services
                     Java.Net.HttpURLConnection con = (Java.Net.HttpURLConnection)url.OpenConnection();
                     con.DoInput = true;
 
-                    Bitmap bitmap = await System.Threading.Tasks.Task.Run(async () =>
+                    return await System.Threading.Tasks.Task.Run(async () =>
                     {
                         try
                         {
@@ -170,7 +170,6 @@ namespace AlarmClock.Droid.Services
                             con.Disconnect();
                         }
                     });
-                    return bitmap;
                 }
 
                 return null;

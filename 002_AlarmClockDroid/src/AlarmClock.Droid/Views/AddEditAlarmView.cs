@@ -153,7 +153,7 @@ namespace AlarmClock.Droid.Views
 
             if (hasFocus)
             {
-                var tempo = Task.Delay(1000).ContinueWith((task) =>
+                Task.Delay(1000).ContinueWith((task) =>
                 {
                     RunOnUiThread(() =>
                     {

@@ -156,8 +156,7 @@ namespace AlarmClock.Droid.Views
             }
 
             StatFs stat = new StatFs(Application.Context.FilesDir.AbsolutePath); 
-            long bytesAvailable = (long)stat.AvailableBlocks * stat.BlockSize; 
-            availableSpace = bytesAvailable;
+            availableSpace = (long)stat.AvailableBlocks * stat.BlockSize; 
             downloadSeekbar.Max = (int)(availableSpace / 100000L);
 
             List<Media> downloadedContent = _downloadedContentService.GetAll().Where(d => d.IsLocal && !d.FromResource).ToList();
