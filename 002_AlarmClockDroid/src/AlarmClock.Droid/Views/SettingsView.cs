@@ -40,7 +40,7 @@ namespace AlarmClock.Droid.Views
 
         #region public properties
 
-        new private SettingsViewModel VM
+        private SettingsViewModel VM
         {
             get { return (ViewModel as SettingsViewModel); }
         }
