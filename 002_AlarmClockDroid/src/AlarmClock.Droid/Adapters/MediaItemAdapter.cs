@@ -85,7 +85,7 @@ namespace AlarmClock.Droid.Adapters
             return Android.Net.Uri.Parse(file.IsLocal ? Path.Combine(context.FilesDir.AbsolutePath, file.FileName) : file.MobileFileName);
         }
 
-        protected static string Untitled(string title)
+        protected static string WithoutBrackets(string title)
         {
             return title.Trim('[', ']', ' ');
         }
@@ -118,11 +118,11 @@ namespace AlarmClock.Droid.Adapters
             foreach (IMediaFileModel other in viewModel.AudioFiles.Cast<IMediaFileModel>().Concat(viewModel.VideoFiles).Where(f => f.IsSelected))
             {
                 other.IsSelected = false;
-                other.Title = Untitled(other.Title);
+                other.Title = WithoutBrackets(other.Title);
             }
 
             T file = items[position];
-            string title = Untitled(file.Title);
+            string title = WithoutBrackets(file.Title);
             file.IsSelected = true;
             file.Title = "[ " + title + " ]";
 
@@ -184,7 +184,7 @@ namespace AlarmClock.Droid.Adapters
                     var file = (T)downloaded[1];
                     var media = new Media
                     {
-                        Filename = Path.GetFileName(fileName), Title = Untitled(file.Title), IsLocal = true, FromResource = false,
+                        Filename = Path.GetFileName(fileName), Title = WithoutBrackets(file.Title), IsLocal = true, FromResource = false,
                         IsAudio = isAudio, MediaTypeId = MyGlobals.MediaTypeId, Category = file.Category, IsRRated = file.IsRContent,
                         IsForEveryone = file.IsForEveryone, DownloadedId = file.RemoteMediaId, Size = (long)downloaded[4]
                     };
