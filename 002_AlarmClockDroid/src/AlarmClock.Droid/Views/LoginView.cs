@@ -161,7 +161,7 @@ namespace AlarmClock.Droid.Views
             var inputMethodManager = (InputMethodManager)GetSystemService(Context.InputMethodService);
             if (CurrentFocus != null)
             {
-                inputMethodManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, 0);
+                inputMethodManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
             }
             return true;
         }
