@@ -109,14 +109,14 @@ namespace AlarmClock.Droid.Views
             (VM.IsAlarm ? AddEditAlarmTypeAlarmButton : AddEditAlarmTypeReminderButton).SetTextColor(blue);
 
             _messenger = Mvx.Resolve<IMvxMessenger>();
-            VideoView video_videview = FindViewById<VideoView>(Resource.Id.MainBackgroundVideoView);
+            VideoView backgroundVideo = FindViewById<VideoView>(Resource.Id.MainBackgroundVideoView);
 
-            StartGears(video_videview);
+            StartGears(backgroundVideo);
 
             alarmTime = VM.Time;
 
             // Media type id used when the alarm type is created
-            MyGlobals.MediaTypeId = VM.IsAlarm ? 1 : 2;
+            MyGlobals.MediaTypeId = VM.IsAlarm ? (int)MediaTypes.Alarm : (int)MediaTypes.Reminder;
 
             #region designs
             if (Session.arrowDrawable == null)
@@ -153,7 +153,7 @@ namespace AlarmClock.Droid.Views
 
             if (hasFocus)
             {
-                var tempo = Task.Delay(1000).ContinueWith((task) =>
+                Task.Delay(1000).ContinueWith((task) =>
                 {
                     RunOnUiThread(() =>
                     {
@@ -242,7 +242,7 @@ namespace AlarmClock.Droid.Views
             if (imgHowItWorks != null)
             {
                 imgHowItWorks.SetImageDrawable(null);
-                imgHowItWorks.Click -= İmgHowItWorks_Click;
+                imgHowItWorks.Click -= ImgHowItWorks_Click;
                 imgHowItWorks.Dispose();
                 imgHowItWorks = null;
             }
@@ -329,7 +329,7 @@ namespace AlarmClock.Droid.Views
         private void AddEditAlarmTypeReminderButton_Click(object sender, EventArgs args)
         {
             // Add Mediatype for add alarm
-            MyGlobals.MediaTypeId = 2;
+            MyGlobals.MediaTypeId = (int)MediaTypes.Reminder;
             MyGlobals.selectedAudioAlarmIndex = -1;
             MyGlobals.selectedVideoAlarmIndex = 0;
 
@@ -343,7 +343,7 @@ namespace AlarmClock.Droid.Views
 
         private void AddEditAlarmTypeAlarmButton_Click(object sender, EventArgs args)
         {
-            MyGlobals.MediaTypeId = 1;
+            MyGlobals.MediaTypeId = (int)MediaTypes.Alarm;
             MyGlobals.selectedAudioAlarmIndex = -1;
             MyGlobals.selectedVideoAlarmIndex = 0;
             AddEditAlarmTypeAlarmButton.SetTextColor(blue);
@@ -370,11 +370,11 @@ namespace AlarmClock.Droid.Views
         {
             imgHowItWorks = FindViewById<ImageView>(Resource.Id.loadedImage);
             imgHowItWorks.SetBackgroundResource(Resource.Drawable.yuklenecek);
-            imgHowItWorks.Click -= İmgHowItWorks_Click;
-            imgHowItWorks.Click += İmgHowItWorks_Click;
+            imgHowItWorks.Click -= ImgHowItWorks_Click;
+            imgHowItWorks.Click += ImgHowItWorks_Click;
         }
 
-        private void İmgHowItWorks_Click(object sender, EventArgs e)
+        private void ImgHowItWorks_Click(object sender, EventArgs e)
         {
             SetDateOfAlarm();
             AlarmReceiver _alarmReceiver = new AlarmReceiver();
