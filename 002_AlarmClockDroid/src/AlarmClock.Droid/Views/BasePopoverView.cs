@@ -86,8 +86,8 @@ namespace AlarmClock.Droid.Views
         }
         private void SetVideoAspectRatio()
         {
-            float baseWidthRatio = (float)MyGlobals.screenHeight / MyGlobals.baseScreenHeight;
-            float baseHeightRatio = (float)MyGlobals.screenWidth / MyGlobals.baseScreenWidth;
+            float screenHeightRatio = (float)MyGlobals.screenHeight / MyGlobals.baseScreenHeight;
+            float screenWidthRatio = (float)MyGlobals.screenWidth / MyGlobals.baseScreenWidth;
             int newWidth = videoView.Width, newHeight = videoView.Height;
 
             if (!isAudio)
@@ -111,10 +111,10 @@ namespace AlarmClock.Droid.Views
 
             using (var topLayoutParams = new FrameLayout.LayoutParams(newWidth, newHeight))
             {
-                topLayoutParams.LeftMargin = (int)(baseHeightRatio * 13.3125f);
-                topLayoutParams.RightMargin = (int)(baseHeightRatio * 13.3125f);
-                topLayoutParams.TopMargin = (int)(baseWidthRatio * 13.3125f);
-                topLayoutParams.BottomMargin = (int)(baseWidthRatio * 13.3125f);
+                topLayoutParams.LeftMargin = (int)(screenWidthRatio * 13.3125f);
+                topLayoutParams.RightMargin = (int)(screenWidthRatio * 13.3125f);
+                topLayoutParams.TopMargin = (int)(screenHeightRatio * 13.3125f);
+                topLayoutParams.BottomMargin = (int)(screenHeightRatio * 13.3125f);
                 topLayoutParams.Gravity = GravityFlags.CenterHorizontal;
                 FindViewById<RelativeLayout>(Resource.Id.mediaPreviewRelativeLayout).LayoutParameters = topLayoutParams;
             }
