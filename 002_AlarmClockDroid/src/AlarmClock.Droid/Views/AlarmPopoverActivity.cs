@@ -711,7 +711,7 @@ namespace AlarmClock.Droid.Views
                 {
                     medias.AddRange(
                         remoteMedias
-                            .Where(rm => rm.MediaTypeId == 1 || rm.MediaTypeId == 2)
+                            .Where(rm => rm.MediaTypeId == Convert.ToInt16(MediaTypes.Alarm) || rm.MediaTypeId == Convert.ToInt16(MediaTypes.Reminder))
                             .Select(rm =>
                                     new Media
                                     {

@@ -395,8 +395,8 @@ namespace AlarmClock.Droid.Views
         private void SetRandomMedia()
         {
             var list = _mediaDataService.GetAll().Where(p => p.IsAudio == currentPowerNap.IsAudio &&
-                    (p.MediaTypeId == 1 ||
-                    p.MediaTypeId == 2)).ToList();
+                    (p.MediaTypeId == (int)MediaTypes.Alarm ||
+                    p.MediaTypeId == (int)MediaTypes.Reminder)).ToList();
 
             if (MyGlobals.networkState != NetworkInfo.State.Connected)
             {
@@ -422,8 +422,8 @@ namespace AlarmClock.Droid.Views
                 _mediaDataService.GetAllRemote();
 
                 var remoteList = Session.RemoteContent.Where(r => r.IsAudio == currentPowerNap.IsAudio &&
-                   (r.MediaTypeId == 1 ||
-                   r.MediaTypeId == 2)).ToList();
+                   (r.MediaTypeId == (int)MediaTypes.Alarm ||
+                   r.MediaTypeId == (int)MediaTypes.Reminder)).ToList();
 
                 if (!AllowRContent)
                 {
