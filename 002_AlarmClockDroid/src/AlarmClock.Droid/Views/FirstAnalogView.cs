@@ -149,7 +149,7 @@ namespace AlarmClock.Droid.Views
             widthRatio   = (float) MyGlobals.screenWidth  / (float) MyGlobals.baseScreenWidth;
             heightRatio  = (float) MyGlobals.screenHeight / (float) MyGlobals.baseScreenHeight;
             minRatio     = (widthRatio >= heightRatio) ? heightRatio : widthRatio;
-            densityRatio = (float) MyGlobals.density / (float) MyGlobals.baseDensity;
+            densityRatio = MyGlobals.density / MyGlobals.baseDensity;
             /***** ***** ***** ***** *****/
             
 
@@ -931,7 +931,7 @@ namespace AlarmClock.Droid.Views
         {
             if (MyGlobals.FENVETROAppButtonVisibility)
             {
-                var density = (float) MyGlobals.density / (float) MyGlobals.baseDensity;
+                var density = MyGlobals.density / MyGlobals.baseDensity;
                 var FenveTroAppButton = FindViewById<Button>(Resource.Id.FenveTroAppButton);
                 var FenveTroAppImageView = FindViewById<ImageView>(Resource.Id.FirstViewAnalogFenveTroAppImageView);
 

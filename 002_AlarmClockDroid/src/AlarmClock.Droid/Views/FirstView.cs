@@ -115,7 +115,7 @@ namespace AlarmClock.Droid.Views
 			float screenWidthScaleFactor = (float)MyGlobals.screenWidth / (float)MyGlobals.baseScreenWidth;
 			float screenHeightScaleFactor = (float)MyGlobals.screenHeight / (float)MyGlobals.baseScreenHeight;
 			smallRatio = screenWidthScaleFactor < screenHeightScaleFactor ? screenWidthScaleFactor : screenHeightScaleFactor;
-			densityRatio = (float)MyGlobals.density / (float)MyGlobals.baseDensity;
+			densityRatio = MyGlobals.density / MyGlobals.baseDensity;
 
 			// Set network state variable.
 			SetNetworkState();
