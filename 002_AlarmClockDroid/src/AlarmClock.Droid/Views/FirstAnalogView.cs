@@ -491,7 +491,7 @@ namespace AlarmClock.Droid.Views
         {
             base.OnStart ();
             SetClockHandAngles (null, null);
-            ((INotifyPropertyChanged)VM).PropertyChanged += SetClockHandAngles;
+            VM.PropertyChanged += SetClockHandAngles;
         }
 
         protected override void OnResume ()
@@ -562,7 +562,7 @@ namespace AlarmClock.Droid.Views
         protected override void OnStop ()
         {
             base.OnStop ();
-            ((INotifyPropertyChanged)VM).PropertyChanged -= SetClockHandAngles;
+            VM.PropertyChanged -= SetClockHandAngles;
         }
 
         protected override void OnDestroy ()
