@@ -283,15 +283,15 @@ namespace AlarmClock.Droid.Views
 
                 IList<ResolveInfo> activities = this.PackageManager.QueryIntentActivities(intent, PackageInfoFlags.Activities);
                 int i = 0;
-                bool tryAgain = activities.Count == 0;
-                while (!tryAgain)
+                bool done = activities.Count == 0;
+                while (!done)
                 {
-                    tryAgain = (activities[i].ActivityInfo.PackageName.ToUpperInvariant() == packageName.ToUpperInvariant());
+                    done = (activities[i].ActivityInfo.PackageName.ToUpperInvariant() == packageName.ToUpperInvariant());
 
-                    if (tryAgain)
+                    if (done)
                         LaunchFenveTro(activities[i].ActivityInfo.PackageName, activities[i++].ActivityInfo.Name);
                     else
-                        tryAgain = activities.Count == ++i;
+                        done = activities.Count == ++i;
                 }
 
             }
