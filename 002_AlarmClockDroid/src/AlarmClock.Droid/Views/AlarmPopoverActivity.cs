@@ -682,12 +682,12 @@ namespace AlarmClock.Droid.Views
                 if (medias.Count > 0)
                 {
                     // Prevent background sounds repeat!
-                    int mediaIdendx = new Random().Next(medias.Count);
+                    int mediaIndex = new Random().Next(medias.Count);
                     if (Session.PrevAlarm != null && medias.Any(a => !a.Title.Equals(Session.PrevAlarm.Title)))
-                        while (Session.PrevAlarm.Title.Equals(medias[mediaIdendx].Title))
-                            mediaIdendx = new Random().Next(medias.Count);
+                        while (Session.PrevAlarm.Title.Equals(medias[mediaIndex].Title))
+                            mediaIndex = new Random().Next(medias.Count);
 
-                    chosenMedia = medias[mediaIdendx];
+                    chosenMedia = medias[mediaIndex];
                 }
                 else
                 {
@@ -739,13 +739,13 @@ namespace AlarmClock.Droid.Views
 
                 if (medias.Count > 0)
                 {
-                    int mediaIdendx = new Random().Next(medias.Count);
+                    int mediaIndex = new Random().Next(medias.Count);
 
                     if (Session.PrevAlarm != null && medias.Any(a => !a.Title.Equals(Session.PrevAlarm.Title)))
-                        while (Session.PrevAlarm.Title.Equals(medias[mediaIdendx].Title))
-                            mediaIdendx = new Random().Next(medias.Count);
+                        while (Session.PrevAlarm.Title.Equals(medias[mediaIndex].Title))
+                            mediaIndex = new Random().Next(medias.Count);
 
-                    chosenMedia = medias[mediaIdendx];
+                    chosenMedia = medias[mediaIndex];
                 }
                 else
                 {
