@@ -545,8 +545,8 @@ namespace AlarmClock.Droid.Views
 
         void SetSnoozeDisableMedia()
         {
-            IPGRatingDataService service2 = Mvx.Resolve<IPGRatingDataService>();
-            AllowRContent = service2.Get().AllowRContent;
+            IPGRatingDataService service = Mvx.Resolve<IPGRatingDataService>();
+            AllowRContent = service.Get().AllowRContent;
 
             List<Media> snoozeMedias = mediaDataService.GetAll().Where(s => s.MediaTypeId == Convert.ToInt16(MediaTypes.Snooze) && !s.IsDefaultContent).ToList();
 
@@ -789,17 +789,17 @@ namespace AlarmClock.Droid.Views
                     }
                 }
 
-                RemoteContentResult to = AlarmClock.MVVM.Session.RemoteContent.Where(r => r.Id == currentAlarm.RemoteMediaId).FirstOrDefault();
-                if (to == null) // When not exist in session because of network connection issue!
+                RemoteContentResult remote = AlarmClock.MVVM.Session.RemoteContent.Where(r => r.Id == currentAlarm.RemoteMediaId).FirstOrDefault();
+                if (remote == null) // When not exist in session because of network connection issue!
                     chosenMedia = defaultMedia;
                 else
-                    chosenMedia = ((to.IsRRated && AllowRContent == false) || String.IsNullOrWhiteSpace(currentAlarm.MobileContentUrl)) ? defaultMedia : new Media()
+                    chosenMedia = ((remote.IsRRated && AllowRContent == false) || String.IsNullOrWhiteSpace(currentAlarm.MobileContentUrl)) ? defaultMedia : new Media()
                 {
                     Filename = currentAlarm.MobileContentUrl,
                     IsAudio = currentAlarm.IsAudio,
                     IsDefaultContent = false,
                     IsLocal = false,
-                    IsRRated = to.IsRRated,
+                    IsRRated = remote.IsRRated,
                     Title = currentAlarm.Title
                 };
             }
