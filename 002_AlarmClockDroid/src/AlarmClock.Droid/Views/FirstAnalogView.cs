@@ -884,46 +884,46 @@ namespace AlarmClock.Droid.Views
 
         private float GetAngle(float RawX, float RawY)
         {
-            var radianAngle = (float)(Math.Atan2(RawY - natureSoundPivotY, RawX - natureSoundPivotX) * 180 / Math.PI);
+            var degrees = (float)(Math.Atan2(RawY - natureSoundPivotY, RawX - natureSoundPivotX) * 180 / Math.PI);
 
-            if (radianAngle >= 0 && radianAngle <= 90)
+            if (degrees >= 0 && degrees <= 90)
                 return 0;
-            else if (radianAngle > 90 && radianAngle < 180)
+            else if (degrees > 90 && degrees < 180)
                 return 180;
-            return radianAngle;
+            return degrees;
         }
 
         private float SetAngle(float RawX, float RawY)
         {
-            var radianAngle = (float)(Math.Atan2(RawY - natureSoundPivotY, RawX - natureSoundPivotX) * 180 / Math.PI);
+            var degrees = (float)(Math.Atan2(RawY - natureSoundPivotY, RawX - natureSoundPivotX) * 180 / Math.PI);
 
-            if (radianAngle >= -22.5 && radianAngle < 90)
+            if (degrees >= -22.5 && degrees < 90)
             {
-                radianAngle = 0;
+                degrees = 0;
                 NatureSoundState = 0;
             }
-            else if ((radianAngle >= 90 && radianAngle <= 180) || (radianAngle >= -180 && radianAngle < -147.5))
+            else if ((degrees >= 90 && degrees <= 180) || (degrees >= -180 && degrees < -147.5))
             {
-                radianAngle = -180;
+                degrees = -180;
                 NatureSoundState = 4;
             }
-            else if (radianAngle >= -147.5 && radianAngle < -112.5)
+            else if (degrees >= -147.5 && degrees < -112.5)
             {
-                radianAngle = -135;
+                degrees = -135;
                 NatureSoundState = 3;
             }
-            else if (radianAngle >= -112.5 && radianAngle < -67.5)
+            else if (degrees >= -112.5 && degrees < -67.5)
             {
-                radianAngle = -90;
+                degrees = -90;
                 NatureSoundState = 2;
             }
             else
             {
-                radianAngle = -45;
+                degrees = -45;
                 NatureSoundState = 1;
             }
 
-            return radianAngle;
+            return degrees;
         }
 
         #region DORVEFEN Yoga Connection
