@@ -129,9 +129,9 @@ namespace AlarmClock.Droid.Views
 			}
 
 			var natureSound = FindViewById<SeekBar>(Resource.Id.seekbarSoundBar);
-			int width1 = (int)(smallRatio * 98 * densityRatio);
-			int height1 = (int)(smallRatio * 100 * densityRatio);
-			using (var b = ScaledGreaterBitmap(DecodeFile(Resource.Drawable.alarm_thumb, width1, height1), width1, height1))
+			int natureSoundWidth = (int)(smallRatio * 98 * densityRatio);
+			int natureSoundHeight = (int)(smallRatio * 100 * densityRatio);
+			using (var b = ScaledGreaterBitmap(DecodeFile(Resource.Drawable.alarm_thumb, natureSoundWidth, natureSoundHeight), natureSoundWidth, natureSoundHeight))
 			using (var d = new BitmapDrawable(b))
 			{
 				natureSound.SetThumb(d);
@@ -352,9 +352,9 @@ namespace AlarmClock.Droid.Views
 
 			using (var lp = new RelativeLayout.LayoutParams(-1, -1))
 			{
-				int natureSoundWidth = (int)(smallRatio * 83.86875 * densityRatio);
-				int natureSoundHeight = (int)(smallRatio * 89.19375 * densityRatio);
-				using (var b = ScaledGreaterBitmap(DecodeFile(Resource.Drawable.alarm_seek_sleep_small, natureSoundWidth, natureSoundHeight), natureSoundWidth, natureSoundHeight))
+				int powerNapWidth = (int)(smallRatio * 83.86875 * densityRatio);
+				int powerNapHeight = (int)(smallRatio * 89.19375 * densityRatio);
+				using (var b = ScaledGreaterBitmap(DecodeFile(Resource.Drawable.alarm_seek_sleep_small, powerNapWidth, powerNapHeight), powerNapWidth, powerNapHeight))
 				using (var d = new BitmapDrawable(b))
 				{
 					FindViewById<SeekBar>(Resource.Id.seekbarPowerNap).SetThumb(d);
