@@ -279,14 +279,14 @@ namespace AlarmClock.Droid.Views
 			{
 				Task.Factory.StartNew(() =>
 				{
-					var ampmBitamp = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_ampmTime_blank);
+					var ampmBitmap = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_ampmTime_blank);
 					RunOnUiThread(() =>
 					{
-						using (var d = new BitmapDrawable(ampmBitamp))
+						using (var d = new BitmapDrawable(ampmBitmap))
 						{
 							FindViewById<ImageView>(Resource.Id.imgAmPm).SetBackgroundDrawable(d);
 						}
-						ampmBitamp.Dispose();
+						ampmBitmap.Dispose();
 					});
 				});
 				
@@ -300,14 +300,14 @@ namespace AlarmClock.Droid.Views
 			{
 				Task.Factory.StartNew(() =>
 				{
-					var nextAlarmLine = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_ampmTime_blank);
+					var ampmBitmap = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_ampmTime_blank);
 					RunOnUiThread(() =>
 					{
-						using (var d = new BitmapDrawable(nextAlarmLine))
+						using (var d = new BitmapDrawable(ampmBitmap))
 						{
 							FindViewById<ImageView>(Resource.Id.imgAmPm2).SetBackgroundDrawable(d);
 						}
-						nextAlarmLine.Dispose();
+						ampmBitmap.Dispose();
 					});
 				});
 			}
