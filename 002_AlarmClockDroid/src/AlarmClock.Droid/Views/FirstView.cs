@@ -141,8 +141,8 @@ namespace AlarmClock.Droid.Views
 			var nextAlarmLineImageView = FindViewById<ImageView>(Resource.Id.NextAlarmLine);
 			nextAlarmLineImageView.BringToFront();
 
-			var m = FindViewById<ImageButton>(Resource.Id.InfoImageButton);
-			m.SetBackgroundDrawable(Resources.GetDrawable(Resource.Drawable.alarm_info));
+			var infoImageButton = FindViewById<ImageButton>(Resource.Id.InfoImageButton);
+			infoImageButton.SetBackgroundDrawable(Resources.GetDrawable(Resource.Drawable.alarm_info));
 
 			SetHourMinuteLayout(Resource.Id.HourFirstLayout, smallRatio);
 			SetHourMinuteLayout(Resource.Id.HourSecondLayout, smallRatio);
