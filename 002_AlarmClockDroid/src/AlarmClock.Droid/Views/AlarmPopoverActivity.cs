@@ -283,15 +283,15 @@ namespace AlarmClock.Droid.Views
 
                 IList<ResolveInfo> activities = this.PackageManager.QueryIntentActivities(intent, PackageInfoFlags.Activities);
                 int i = 0;
-                bool tryAgain = activities.Count == 0;
-                while (!tryAgain)
+                bool done = activities.Count == 0;
+                while (!done)
                 {
-                    tryAgain = (activities[i].ActivityInfo.PackageName.ToUpperInvariant() == packageName.ToUpperInvariant());
+                    done = (activities[i].ActivityInfo.PackageName.ToUpperInvariant() == packageName.ToUpperInvariant());
 
-                    if (tryAgain)
+                    if (done)
                         LaunchFenveTro(activities[i].ActivityInfo.PackageName, activities[i++].ActivityInfo.Name);
                     else
-                        tryAgain = activities.Count == ++i;
+                        done = activities.Count == ++i;
                 }
 
             }
@@ -545,8 +545,8 @@ namespace AlarmClock.Droid.Views
 
         void SetSnoozeDisableMedia()
         {
-            IPGRatingDataService service2 = Mvx.Resolve<IPGRatingDataService>();
-            AllowRContent = service2.Get().AllowRContent;
+            IPGRatingDataService service = Mvx.Resolve<IPGRatingDataService>();
+            AllowRContent = service.Get().AllowRContent;
 
             List<Media> snoozeMedias = mediaDataService.GetAll().Where(s => s.MediaTypeId == Convert.ToInt16(MediaTypes.Snooze) && !s.IsDefaultContent).ToList();
 
@@ -682,12 +682,12 @@ namespace AlarmClock.Droid.Views
                 if (medias.Count > 0)
                 {
                     // Prevent background sounds repeat!
-                    int mediaIdendx = new Random().Next(medias.Count);
+                    int mediaIndex = new Random().Next(medias.Count);
                     if (Session.PrevAlarm != null && medias.Any(a => !a.Title.Equals(Session.PrevAlarm.Title)))
-                        while (Session.PrevAlarm.Title.Equals(medias[mediaIdendx].Title))
-                            mediaIdendx = new Random().Next(medias.Count);
+                        while (Session.PrevAlarm.Title.Equals(medias[mediaIndex].Title))
+                            mediaIndex = new Random().Next(medias.Count);
 
-                    chosenMedia = medias[mediaIdendx];
+                    chosenMedia = medias[mediaIndex];
                 }
                 else
                 {
@@ -711,7 +711,7 @@ namespace AlarmClock.Droid.Views
                 {
                     medias.AddRange(
                         remoteMedias
-                            .Where(rm => rm.MediaTypeId == 1 || rm.MediaTypeId == 2)
+                            .Where(rm => rm.MediaTypeId == Convert.ToInt16(MediaTypes.Alarm) || rm.MediaTypeId == Convert.ToInt16(MediaTypes.Reminder))
                             .Select(rm =>
                                     new Media
                                     {
@@ -739,13 +739,13 @@ namespace AlarmClock.Droid.Views
 
                 if (medias.Count > 0)
                 {
-                    int mediaIdendx = new Random().Next(medias.Count);
+                    int mediaIndex = new Random().Next(medias.Count);
 
                     if (Session.PrevAlarm != null && medias.Any(a => !a.Title.Equals(Session.PrevAlarm.Title)))
-                        while (Session.PrevAlarm.Title.Equals(medias[mediaIdendx].Title))
-                            mediaIdendx = new Random().Next(medias.Count);
+                        while (Session.PrevAlarm.Title.Equals(medias[mediaIndex].Title))
+                            mediaIndex = new Random().Next(medias.Count);
 
-                    chosenMedia = medias[mediaIdendx];
+                    chosenMedia = medias[mediaIndex];
                 }
                 else
                 {
@@ -789,17 +789,17 @@ namespace AlarmClock.Droid.Views
                     }
                 }
 
-                RemoteContentResult to = AlarmClock.MVVM.Session.RemoteContent.Where(r => r.Id == currentAlarm.RemoteMediaId).FirstOrDefault();
-                if (to == null) // When not exist in session because of network connection issue!
+                RemoteContentResult remote = AlarmClock.MVVM.Session.RemoteContent.Where(r => r.Id == currentAlarm.RemoteMediaId).FirstOrDefault();
+                if (remote == null) // When not exist in session because of network connection issue!
                     chosenMedia = defaultMedia;
                 else
-                    chosenMedia = ((to.IsRRated && AllowRContent == false) || String.IsNullOrWhiteSpace(currentAlarm.MobileContentUrl)) ? defaultMedia : new Media()
+                    chosenMedia = ((remote.IsRRated && AllowRContent == false) || String.IsNullOrWhiteSpace(currentAlarm.MobileContentUrl)) ? defaultMedia : new Media()
                 {
                     Filename = currentAlarm.MobileContentUrl,
                     IsAudio = currentAlarm.IsAudio,
                     IsDefaultContent = false,
                     IsLocal = false,
-                    IsRRated = to.IsRRated,
+                    IsRRated = remote.IsRRated,
                     Title = currentAlarm.Title
                 };
             }

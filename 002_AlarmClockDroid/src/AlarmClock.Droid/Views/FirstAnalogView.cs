@@ -149,7 +149,7 @@ namespace AlarmClock.Droid.Views
             widthRatio   = (float) MyGlobals.screenWidth  / (float) MyGlobals.baseScreenWidth;
             heightRatio  = (float) MyGlobals.screenHeight / (float) MyGlobals.baseScreenHeight;
             minRatio     = (widthRatio >= heightRatio) ? heightRatio : widthRatio;
-            densityRatio = (float) MyGlobals.density / (float) MyGlobals.baseDensity;
+            densityRatio = MyGlobals.density / MyGlobals.baseDensity;
             /***** ***** ***** ***** *****/
             
 
@@ -491,7 +491,7 @@ namespace AlarmClock.Droid.Views
         {
             base.OnStart ();
             SetClockHandAngles (null, null);
-            ((INotifyPropertyChanged)VM).PropertyChanged += SetClockHandAngles;
+            VM.PropertyChanged += SetClockHandAngles;
         }
 
         protected override void OnResume ()
@@ -562,7 +562,7 @@ namespace AlarmClock.Droid.Views
         protected override void OnStop ()
         {
             base.OnStop ();
-            ((INotifyPropertyChanged)VM).PropertyChanged -= SetClockHandAngles;
+            VM.PropertyChanged -= SetClockHandAngles;
         }
 
         protected override void OnDestroy ()
@@ -884,46 +884,46 @@ namespace AlarmClock.Droid.Views
 
         private float GetAngle(float RawX, float RawY)
         {
-            var radianAngle = (float)(Math.Atan2(RawY - natureSoundPivotY, RawX - natureSoundPivotX) * 180 / Math.PI);
+            var degrees = (float)(Math.Atan2(RawY - natureSoundPivotY, RawX - natureSoundPivotX) * 180 / Math.PI);
 
-            if (radianAngle >= 0 && radianAngle <= 90)
+            if (degrees >= 0 && degrees <= 90)
                 return 0;
-            else if (radianAngle > 90 && radianAngle < 180)
+            else if (degrees > 90 && degrees < 180)
                 return 180;
-            return radianAngle;
+            return degrees;
         }
 
         private float SetAngle(float RawX, float RawY)
         {
-            var radianAngle = (float)(Math.Atan2(RawY - natureSoundPivotY, RawX - natureSoundPivotX) * 180 / Math.PI);
+            var degrees = (float)(Math.Atan2(RawY - natureSoundPivotY, RawX - natureSoundPivotX) * 180 / Math.PI);
 
-            if (radianAngle >= -22.5 && radianAngle < 90)
+            if (degrees >= -22.5 && degrees < 90)
             {
-                radianAngle = 0;
+                degrees = 0;
                 NatureSoundState = 0;
             }
-            else if ((radianAngle >= 90 && radianAngle <= 180) || (radianAngle >= -180 && radianAngle < -147.5))
+            else if ((degrees >= 90 && degrees <= 180) || (degrees >= -180 && degrees < -147.5))
             {
-                radianAngle = -180;
+                degrees = -180;
                 NatureSoundState = 4;
             }
-            else if (radianAngle >= -147.5 && radianAngle < -112.5)
+            else if (degrees >= -147.5 && degrees < -112.5)
             {
-                radianAngle = -135;
+                degrees = -135;
                 NatureSoundState = 3;
             }
-            else if (radianAngle >= -112.5 && radianAngle < -67.5)
+            else if (degrees >= -112.5 && degrees < -67.5)
             {
-                radianAngle = -90;
+                degrees = -90;
                 NatureSoundState = 2;
             }
             else
             {
-                radianAngle = -45;
+                degrees = -45;
                 NatureSoundState = 1;
             }
 
-            return radianAngle;
+            return degrees;
         }
 
         #region DORVEFEN Yoga Connection
@@ -931,7 +931,7 @@ namespace AlarmClock.Droid.Views
         {
             if (MyGlobals.FENVETROAppButtonVisibility)
             {
-                var density = (float) MyGlobals.density / (float) MyGlobals.baseDensity;
+                var density = MyGlobals.density / MyGlobals.baseDensity;
                 var FenveTroAppButton = FindViewById<Button>(Resource.Id.FenveTroAppButton);
                 var FenveTroAppImageView = FindViewById<ImageView>(Resource.Id.FirstViewAnalogFenveTroAppImageView);
 

@@ -115,7 +115,7 @@ namespace AlarmClock.Droid.Views
 			float screenWidthScaleFactor = (float)MyGlobals.screenWidth / (float)MyGlobals.baseScreenWidth;
 			float screenHeightScaleFactor = (float)MyGlobals.screenHeight / (float)MyGlobals.baseScreenHeight;
 			smallRatio = screenWidthScaleFactor < screenHeightScaleFactor ? screenWidthScaleFactor : screenHeightScaleFactor;
-			densityRatio = (float)MyGlobals.density / (float)MyGlobals.baseDensity;
+			densityRatio = MyGlobals.density / MyGlobals.baseDensity;
 
 			// Set network state variable.
 			SetNetworkState();
@@ -129,9 +129,9 @@ namespace AlarmClock.Droid.Views
 			}
 
 			var natureSound = FindViewById<SeekBar>(Resource.Id.seekbarSoundBar);
-			int width1 = (int)(smallRatio * 98 * densityRatio);
-			int height1 = (int)(smallRatio * 100 * densityRatio);
-			using (var b = ScaledGreaterBitmap(DecodeFile(Resource.Drawable.alarm_thumb, width1, height1), width1, height1))
+			int natureSoundWidth = (int)(smallRatio * 98 * densityRatio);
+			int natureSoundHeight = (int)(smallRatio * 100 * densityRatio);
+			using (var b = ScaledGreaterBitmap(DecodeFile(Resource.Drawable.alarm_thumb, natureSoundWidth, natureSoundHeight), natureSoundWidth, natureSoundHeight))
 			using (var d = new BitmapDrawable(b))
 			{
 				natureSound.SetThumb(d);
@@ -141,8 +141,8 @@ namespace AlarmClock.Droid.Views
 			var nextAlarmLineImageView = FindViewById<ImageView>(Resource.Id.NextAlarmLine);
 			nextAlarmLineImageView.BringToFront();
 
-			var m = FindViewById<ImageButton>(Resource.Id.InfoImageButton);
-			m.SetBackgroundDrawable(Resources.GetDrawable(Resource.Drawable.alarm_info));
+			var infoImageButton = FindViewById<ImageButton>(Resource.Id.InfoImageButton);
+			infoImageButton.SetBackgroundDrawable(Resources.GetDrawable(Resource.Drawable.alarm_info));
 
 			SetHourMinuteLayout(Resource.Id.HourFirstLayout, smallRatio);
 			SetHourMinuteLayout(Resource.Id.HourSecondLayout, smallRatio);
@@ -279,14 +279,14 @@ namespace AlarmClock.Droid.Views
 			{
 				Task.Factory.StartNew(() =>
 				{
-					var ampmBitamp = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_ampmTime_blank);
+					var ampmBitmap = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_ampmTime_blank);
 					RunOnUiThread(() =>
 					{
-						using (var d = new BitmapDrawable(ampmBitamp))
+						using (var d = new BitmapDrawable(ampmBitmap))
 						{
 							FindViewById<ImageView>(Resource.Id.imgAmPm).SetBackgroundDrawable(d);
 						}
-						ampmBitamp.Dispose();
+						ampmBitmap.Dispose();
 					});
 				});
 				
@@ -300,14 +300,14 @@ namespace AlarmClock.Droid.Views
 			{
 				Task.Factory.StartNew(() =>
 				{
-					var nextAlarmLine = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_ampmTime_blank);
+					var ampmBitmap = BitmapFactory.DecodeResource(Resources, Resource.Drawable.alarm_ampmTime_blank);
 					RunOnUiThread(() =>
 					{
-						using (var d = new BitmapDrawable(nextAlarmLine))
+						using (var d = new BitmapDrawable(ampmBitmap))
 						{
 							FindViewById<ImageView>(Resource.Id.imgAmPm2).SetBackgroundDrawable(d);
 						}
-						nextAlarmLine.Dispose();
+						ampmBitmap.Dispose();
 					});
 				});
 			}
@@ -352,9 +352,9 @@ namespace AlarmClock.Droid.Views
 
 			using (var lp = new RelativeLayout.LayoutParams(-1, -1))
 			{
-				int natureSoundWidth = (int)(smallRatio * 83.86875 * densityRatio);
-				int natureSoundHeight = (int)(smallRatio * 89.19375 * densityRatio);
-				using (var b = ScaledGreaterBitmap(DecodeFile(Resource.Drawable.alarm_seek_sleep_small, natureSoundWidth, natureSoundHeight), natureSoundWidth, natureSoundHeight))
+				int powerNapWidth = (int)(smallRatio * 83.86875 * densityRatio);
+				int powerNapHeight = (int)(smallRatio * 89.19375 * densityRatio);
+				using (var b = ScaledGreaterBitmap(DecodeFile(Resource.Drawable.alarm_seek_sleep_small, powerNapWidth, powerNapHeight), powerNapWidth, powerNapHeight))
 				using (var d = new BitmapDrawable(b))
 				{
 					FindViewById<SeekBar>(Resource.Id.seekbarPowerNap).SetThumb(d);
