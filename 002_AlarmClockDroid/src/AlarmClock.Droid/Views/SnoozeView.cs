@@ -37,8 +37,8 @@ namespace AlarmClock.Droid.Views
             snoozeTitle.SetTypeface(FontDW, TypefaceStyle.Normal);
             FindViewById<TextView>(Resource.Id.snoozeEnabledLabel).SetTypeface(FontDW, TypefaceStyle.Normal);
             FindViewById<TextView>(Resource.Id.snoozeIntervalLabel).SetTypeface(FontDW, TypefaceStyle.Normal);
-            var maxSnoozeLabel = FindViewById<Button>(Resource.Id.snoozeIntervalButton);
-            maxSnoozeLabel.SetTypeface(FontDW, TypefaceStyle.Normal);
+            var intervalButton = FindViewById<Button>(Resource.Id.snoozeIntervalButton);
+            intervalButton.SetTypeface(FontDW, TypefaceStyle.Normal);
 
             snoozeSwitch = FindViewById<CheckBox>(Resource.Id.snoozeEnabledSwitch);
             snoozeIntervalButton = FindViewById<Button>(Resource.Id.snoozeIntervalButton);
